@@ -1,0 +1,14 @@
+using System.Windows.Interop;
+using System.Windows.Media;
+
+namespace AnalyseTool.Services
+{
+    public static class HardwareHelper
+    {
+        public static void EnabledHardwareAcceleration(bool enable)
+        {
+            // This setting is process-wide and affects every window in the process.
+            RenderOptions.ProcessRenderMode = enable ? RenderMode.Default : RenderMode.SoftwareOnly;
+        }
+    }
+}

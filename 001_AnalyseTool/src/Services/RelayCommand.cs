@@ -1,0 +1,34 @@
+using System;
+using System.Windows.Input;
+
+namespace AnalyseTool.Services;
+
+public sealed class RelayCommand : ICommand
+{
+    private readonly Action<object > _execute;
+    private readonly Func<object , bool> _canExecute;
+
+    public RelayCommand(Action<object > execute, Func<object , bool> canExecute = null)
+    {
+        _execute = execute;
+        _canExecute = canExecute;
+    }
+
+    /// <summary>
+    /// With no canExecute delegate, the command is always executable.
+    /// </summary>
+    public bool CanExecute(object  parameter) 
+        => _canExecute?.Invoke(parameter) ?? true;
+
+    public void Execute(object  parameter) 
+        => _execute(parameter);
+
+    /// <summary>
+    /// Raised only by RaiseCanExecuteChanged. Owners must call it whenever the condition behind
+    /// canExecute changes.
+    /// </summary>
+    public event EventHandler CanExecuteChanged;
+
+    public void RaiseCanExecuteChanged()
+        => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+}

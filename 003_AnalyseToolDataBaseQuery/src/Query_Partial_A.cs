@@ -1,0 +1,22 @@
+using AnalyseTool.DataBase.Query.Objects;
+using Oracle.ManagedDataAccess.Client;
+using System.Data.SqlClient;
+using System.Threading;
+
+namespace AnalyseTool.DataBase.Query
+{
+    /// <summary>
+    /// Query controller
+    /// </summary>
+    public partial class Query
+    {
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public Query(CancellationToken CancelToken)
+        {
+            // Apply the inputs
+            this.CancelToken = CancelToken;
+        }
+    }
+}
