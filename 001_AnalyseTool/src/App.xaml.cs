@@ -54,6 +54,9 @@ namespace AnalyseTool
             {
                 DebugOptions.DebugToolInitialized = true;
                 DebugToolHost.Run(args, StartUiSafe);
+                // "exit" or the end of input leaves the console without a window: end the process.
+                if (MainWindow == null)
+                    Shutdown();
                 return;
             }
 

@@ -13,11 +13,10 @@ namespace AnalyseTool.DebugTooling
 
         public static  void Run(string[] args, Action startUi)
         {
-            // Arguments are applied before the console is enabled so PauseOnExit from them takes
-            // effect.
+            // App_Startup has already applied the arguments, before the console is enabled, so
+            // PauseOnExit from them takes effect.
             args ??= [];
 
-            DebugOptionsArgs.Apply(args);
             ConsoleRuntime.Enable(pauseOnExit: DebugOptions.GetBool("PauseOnExit", false));
 
             // "-start" skips the prompt and launches the UI straight after applying options.

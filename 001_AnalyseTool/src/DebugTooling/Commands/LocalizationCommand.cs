@@ -17,16 +17,16 @@ public class LocalizationCommand : IDebugCommand
 
         if (args.Length == 1)
         {
-            // Only "on" and "off" are accepted, in any case; this sets the MisLoc option and
-            // prints nothing on success.
+            // Only "on" and "off" are accepted, in any case; this sets the Log.MisLoc option that
+            // App.StartUi reads and prints nothing on success.
             switch (args[0].ToLowerInvariant())
             {
                 case "on":
-                    DebugOptions.Set("MisLoc", "true");
+                    DebugOptions.Set("Log.MisLoc", "true");
                     return CommandResult.Continue;
 
                 case "off":
-                    DebugOptions.Set("MisLoc", "false");
+                    DebugOptions.Set("Log.MisLoc", "false");
                     return CommandResult.Continue;
             }
         }

@@ -65,14 +65,14 @@ namespace AnalyseTool.DebugTooling.Commands
 
         private static void Show()
         {
-            // These defaults are what the log settings show when a key was never set; they should
-            // match whatever LogBootstrap assumes.
+            // These defaults are what the log settings show when a key was never set; they match
+            // what LogBootstrap assumes.
             SafeConsole.WriteLine($"Log.Enabled   = {DebugOptions.GetBool("Log.Enabled", true)}");
             SafeConsole.WriteLine($"Log.MinLevel  = {DebugOptions.GetString("Log.MinLevel", "Info")}");
             SafeConsole.WriteLine($"Log.Console   = {DebugOptions.GetBool("Log.Console", false)}");
             SafeConsole.WriteLine($"Log.File      = {DebugOptions.GetBool("Log.File", true)}");
-            SafeConsole.WriteLine($"Log.Ui        = {DebugOptions.GetBool("Log.Ui", true)}");
-            SafeConsole.WriteLine($"Log.Api       = {DebugOptions.GetBool("Log.Api", true)}");
+            SafeConsole.WriteLine($"Log.Ui        = {DebugOptions.GetBool("Log.Ui", false)}");
+            SafeConsole.WriteLine($"Log.Api       = {DebugOptions.GetBool("Log.Api", false)}");
         }
 
         private static void SetBool(string key, bool val, string label)
