@@ -1,0 +1,139 @@
+// Stand-in for MaterialDesignThemes.Wpf: the controls, attached properties and enums AnalyseTool's XAML and C# use.
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Markup;
+
+namespace MaterialDesignThemes.Wpf
+{
+    public class PackIcon : Control
+    {
+        public static readonly DependencyProperty KindProperty =
+            DependencyProperty.Register(nameof(Kind), typeof(PackIconKind), typeof(PackIcon));
+
+        public PackIconKind Kind
+        {
+            get => (PackIconKind)GetValue(KindProperty);
+            set => SetValue(KindProperty, value);
+        }
+    }
+
+    /// <summary>{materialDesign:PackIcon Kind=X} gives a PackIcon of that kind.</summary>
+    [MarkupExtensionReturnType(typeof(PackIcon))]
+    public class PackIconExtension : MarkupExtension
+    {
+        public PackIconKind Kind { get; set; }
+
+        public override object ProvideValue(IServiceProvider serviceProvider) => new PackIcon { Kind = Kind };
+    }
+
+    public static class HintAssist
+    {
+        public static readonly DependencyProperty HintProperty =
+            DependencyProperty.RegisterAttached("Hint", typeof(object), typeof(HintAssist));
+
+        public static void SetHint(DependencyObject element, object value) => element.SetValue(HintProperty, value);
+
+        public static object GetHint(DependencyObject element) => element.GetValue(HintProperty);
+    }
+
+    public class Card : ContentControl
+    {
+    }
+
+    public enum PopupBoxPopupMode
+    {
+        Click,
+    }
+
+    [ContentProperty(nameof(PopupContent))]
+    public class PopupBox : ContentControl
+    {
+        public static readonly DependencyProperty PopupContentProperty =
+            DependencyProperty.Register(nameof(PopupContent), typeof(object), typeof(PopupBox));
+
+        public static readonly DependencyProperty StaysOpenProperty =
+            DependencyProperty.Register(nameof(StaysOpen), typeof(bool), typeof(PopupBox));
+
+        public static readonly DependencyProperty PopupModeProperty =
+            DependencyProperty.Register(nameof(PopupMode), typeof(PopupBoxPopupMode), typeof(PopupBox));
+
+        public static readonly DependencyProperty IsPopupOpenProperty =
+            DependencyProperty.Register(nameof(IsPopupOpen), typeof(bool), typeof(PopupBox));
+
+        public object PopupContent
+        {
+            get => GetValue(PopupContentProperty);
+            set => SetValue(PopupContentProperty, value);
+        }
+
+        public bool StaysOpen
+        {
+            get => (bool)GetValue(StaysOpenProperty);
+            set => SetValue(StaysOpenProperty, value);
+        }
+
+        public PopupBoxPopupMode PopupMode
+        {
+            get => (PopupBoxPopupMode)GetValue(PopupModeProperty);
+            set => SetValue(PopupModeProperty, value);
+        }
+
+        public bool IsPopupOpen
+        {
+            get => (bool)GetValue(IsPopupOpenProperty);
+            set => SetValue(IsPopupOpenProperty, value);
+        }
+    }
+
+    [ContentProperty(nameof(Message))]
+    public class Snackbar : Control
+    {
+        public static readonly DependencyProperty MessageProperty =
+            DependencyProperty.Register(nameof(Message), typeof(SnackbarMessage), typeof(Snackbar));
+
+        public static readonly DependencyProperty IsActiveProperty =
+            DependencyProperty.Register(nameof(IsActive), typeof(bool), typeof(Snackbar));
+
+        public SnackbarMessage Message
+        {
+            get => (SnackbarMessage)GetValue(MessageProperty);
+            set => SetValue(MessageProperty, value);
+        }
+
+        public bool IsActive
+        {
+            get => (bool)GetValue(IsActiveProperty);
+            set => SetValue(IsActiveProperty, value);
+        }
+    }
+
+    public class SnackbarMessage : ContentControl
+    {
+        public static readonly DependencyProperty ActionContentProperty =
+            DependencyProperty.Register(nameof(ActionContent), typeof(object), typeof(SnackbarMessage));
+
+        public static readonly DependencyProperty ActionCommandProperty =
+            DependencyProperty.Register(nameof(ActionCommand), typeof(ICommand), typeof(SnackbarMessage));
+
+        public object ActionContent
+        {
+            get => GetValue(ActionContentProperty);
+            set => SetValue(ActionContentProperty, value);
+        }
+
+        public ICommand ActionCommand
+        {
+            get => (ICommand)GetValue(ActionCommandProperty);
+            set => SetValue(ActionCommandProperty, value);
+        }
+    }
+
+    /// <summary>Light comes first so that an unset BaseTheme is not Dark.</summary>
+    public enum BaseTheme
+    {
+        Light,
+        Dark,
+    }
+}
