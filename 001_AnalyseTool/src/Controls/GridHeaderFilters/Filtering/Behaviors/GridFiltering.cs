@@ -259,7 +259,8 @@ public static class GridFiltering
 
         foreach (var col in grid.Columns)
         {
-            var key = GetKey(col);
+            // A column without Key uses its text header as the key.
+            var key = GetKey(col) ?? col.Header as string;
             if (string.IsNullOrWhiteSpace(key)) continue;
 
             // Keeps filter and sort state across reloads and only restores the template if a style
@@ -292,16 +293,18 @@ public static class GridFiltering
             if (useFilter || useSort)
             {
                 var vm = new GridHeaderFilter(
-                    filterSet: set,
+                    set: set,
                     key: key,
-                    header: col.Header,
+                    headerContent: col.Header,
                     filter: filter,
-                    showFilter: useFilter,
-                    showSort: useSort,
-                    threeStateSort: GetThreeStateSort(col),
+                    useFilter: useFilter,
+                    useSort: useSort,
+                    threeStateOrder: GetThreeStateSort(col),
                     sortMemberPath: sortInfo,
                     layoutMode: layoutMode,
-                    buttonsVisibility: buttonsVisibility);
+                    buttonsVisibility: buttonsVisibility,
+                    headerBinding: BindingOperations.GetBindingBase(col, DataGridColumn.HeaderProperty),
+                    headerFallback: col.Header);
 
                 SetHeaderVm(col, vm);
 
@@ -313,7 +316,7 @@ public static class GridFiltering
         // Apply default sort
         foreach (var col in grid.Columns)
         {
-            var key = GetKey(col);
+            var key = GetKey(col) ?? col.Header as string;
             if (string.IsNullOrWhiteSpace(key))
                 continue;
 

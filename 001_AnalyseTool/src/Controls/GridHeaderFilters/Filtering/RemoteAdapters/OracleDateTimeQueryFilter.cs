@@ -22,9 +22,9 @@ namespace AnalyseTool.Controls.GridHeaderFilters.Filtering.RemoteAdapters
         public override (string WhereClause, OracleParameter Parameter) GetWhere(int parmIndex)
         {
             // same
-            if (Mode == DateTimeFilterMode.Same)
+            if (Mode is DateTimeFilterMode.Exact or DateTimeFilterMode.Same)
             {
-                // Same mode uses only From, with exact equality, so a value with a time part
+                // Exact and Same use only From, with exact equality, so a value with a time part
                 // matches only that exact instant.
                 if (From == null) return (null, null);
 
