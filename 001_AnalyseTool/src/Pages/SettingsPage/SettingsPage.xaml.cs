@@ -37,9 +37,9 @@ public partial class SettingsPage
     }
     private void EmailBtn_OnClick(object sender, RoutedEventArgs e)
     {
-        // On .NET Framework, ProcessStartInfo uses shell execute by default, so the mailto URI
-        // opens the default mail handler. It throws if no handler is registered.
-        Process.Start(new ProcessStartInfo { FileName = "mailto:tool.support@contact.example" });
+        // Shell execute hands the mailto URI to the default mail handler. It throws if no handler
+        // is registered.
+        Process.Start(new ProcessStartInfo { FileName = "mailto:tool.support@contact.example", UseShellExecute = true });
     }
     #endregion
     #region CODE SHEMA 

@@ -154,6 +154,9 @@ namespace AnalyseTool.Pages.SettingsPage
             set
             {
                 _selectedLanguageIndex = value;
+                // Writes Application.Language, which MainWindowViewModel hands to LangService.
+                if (value is int i && i >= 0 && i < Languages.Length)
+                    Settings.SetPath("Application.Language", Languages[i].Meta.LanguageId);
                 OnPropertyChanged();
             }
         }
@@ -170,6 +173,7 @@ namespace AnalyseTool.Pages.SettingsPage
         public SettingsPageViewModel()
         {
             _languages = LangService.Packages.Values.ToArray();
+            _selectedLanguageIndex = LanguageIndex;
             _newVersion = new VersionInfo();
 
             // Baud rates are listed in ascending order.
@@ -242,7 +246,7 @@ namespace AnalyseTool.Pages.SettingsPage
             {
                 // The page is asked for the same base theme the application is currently showing.
                 string theme = ThemeManager.CurrentBaseTheme == BaseTheme.Dark ? "dark" : "light";
-                System.Diagnostics.Process.Start($"https://updates.example/AnalyseTool/?theme={theme}");
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo($"https://updates.example/AnalyseTool/?theme={theme}") { UseShellExecute = true });
             }, _ => true);
             UpdateApplication = new RelayCommand(_ =>
             {
@@ -392,9 +396,9 @@ namespace AnalyseTool.Pages.SettingsPage
             _dbArgsChecking = false;
 
 
-            // The list is null when the Application section or the CodeShemaCollection key is
+            // The list is null when the Application section or the CodeSchemaCollection key is
             // missing, and the next line turns that into an empty list.
-            List<CodeSchemaItemViewModel> codeSchemas = Settings.Get["Application"]?["CodeShemaCollection"]?.ToObject<List<CodeSchema>>()?.Select(x => new CodeSchemaItemViewModel(x))?.ToList();
+            List<CodeSchemaItemViewModel> codeSchemas = Settings.Get["Application"]?["CodeSchemaCollection"]?.ToObject<List<CodeSchema>>()?.Select(x => new CodeSchemaItemViewModel(x))?.ToList();
 
             codeSchemas ??= new List<CodeSchemaItemViewModel>();
 
@@ -410,9 +414,9 @@ namespace AnalyseTool.Pages.SettingsPage
                     Schemas.Add(res);
                     // The stored list is read again from the settings before the new schema is
                     // appended, so its order stays in step with Schemas.
-                    List<CodeSchema> tempList = Settings.Get["Application"]?["CodeShemaCollection"]?.ToObject<List<CodeSchema>>() ?? new List<CodeSchema>();
+                    List<CodeSchema> tempList = Settings.Get["Application"]?["CodeSchemaCollection"]?.ToObject<List<CodeSchema>>() ?? new List<CodeSchema>();
                     tempList.Add(res.ToCodeSchema());
-                    Settings.SetPath("Application.CodeShemaCollection", tempList);
+                    Settings.SetPath("Application.CodeSchemaCollection", tempList);
                     OnPropertyChanged(nameof(Schemas));
                     PopUpHelper.ClosePopUp();
                 });
@@ -423,12 +427,12 @@ namespace AnalyseTool.Pages.SettingsPage
                 if (arg is not CodeSchemaItemViewModel csi) return;
                 // Nothing is removed unless the user answers Yes in the confirmation dialog.
                 if (new MsgBox(new MsgBoxArgs() { Buttons = MsgBoxButtons.YesNo, Type = MsgBoxType.Warning, Message = $"Biztos törölni szeretnéd ezt a sémát?{Environment.NewLine}{csi.Name}" }).ShowDialog() != true) return;
-                List<CodeSchema> tempList = Settings.Get["Application"]?["CodeShemaCollection"]?.ToObject<List<CodeSchema>>() ?? new List<CodeSchema>();
+                List<CodeSchema> tempList = Settings.Get["Application"]?["CodeSchemaCollection"]?.ToObject<List<CodeSchema>>() ?? new List<CodeSchema>();
                 // Only the first stored entry with the same Name and Pattern is removed. If there
                 // is no such entry, Find returns null, Remove does nothing, and the item still
                 // leaves the screen.
                 tempList.Remove(tempList.Find(x => x.Name == csi.Name && x.Pattern == csi.Pattern));
-                Settings.SetPath("Application.CodeShemaCollection", tempList);
+                Settings.SetPath("Application.CodeSchemaCollection", tempList);
                 Schemas.Remove(csi);
                 OnPropertyChanged(nameof(Schemas));
             });
@@ -441,18 +445,20 @@ namespace AnalyseTool.Pages.SettingsPage
                 int idx = Schemas.IndexOf(csi);
                 CodeSchemaEditor cse = new CodeSchemaEditor(csi, res =>
                 {
-                    List<CodeSchema> tempList = Settings.Get["Application"]?["CodeShemaCollection"]?.ToObject<List<CodeSchema>>() ?? new List<CodeSchema>();
+                    List<CodeSchema> tempList = Settings.Get["Application"]?["CodeSchemaCollection"]?.ToObject<List<CodeSchema>>() ?? new List<CodeSchema>();
                     // The indexer throws when idx is outside the stored list, for example when the
                     // settings hold fewer entries than Schemas.
                     tempList[idx] = res.ToCodeSchema();
-                    Settings.SetPath("Application.CodeShemaCollection", tempList);
+                    Settings.SetPath("Application.CodeSchemaCollection", tempList);
                     Schemas[idx] = res;
                     OnPropertyChanged(nameof(Schemas));
                     PopUpHelper.ClosePopUp();
                 });
                 PopUpHelper.ShowPopUp(new InternalPopUpArgs() { BackDropEnabled = true, CustomContent = cse, VerticalContentAlignment = System.Windows.VerticalAlignment.Center, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center });
             });
-
+            // Moves a schema one place up or down, in the stored list and on screen alike.
+            OrderUpSchema = new RelayCommand(arg => MoveSchema(arg, -1));
+            OrderDownSchema = new RelayCommand(arg => MoveSchema(arg, 1));
 
 
             // Makes the empty-history state visible before anything has been loaded.
@@ -496,6 +502,18 @@ namespace AnalyseTool.Pages.SettingsPage
                     VersionPreviewsIsBusy = false;
                 }
             });
+        }
+
+        private void MoveSchema(object arg, int step)
+        {
+            if (arg is not CodeSchemaItemViewModel csi) return;
+            int idx = Schemas.IndexOf(csi);
+            List<CodeSchema> tempList = Settings.Get["Application"]?["CodeSchemaCollection"]?.ToObject<List<CodeSchema>>() ?? new List<CodeSchema>();
+            if (idx < 0 || idx + step < 0 || idx + step >= tempList.Count) return;
+            (tempList[idx], tempList[idx + step]) = (tempList[idx + step], tempList[idx]);
+            Settings.SetPath("Application.CodeSchemaCollection", tempList);
+            Schemas.Move(idx, idx + step);
+            OnPropertyChanged(nameof(Schemas));
         }
 
         private bool _versionPreviewsIsBusy;
