@@ -88,7 +88,7 @@ namespace AnalyseTool.DataBase.Query
         /// <param name="category">터미널 분류(탭) 식별자. null이면 General.</param>
         /// <param name="message">출력할 메시지 본문.</param>
         /// <param name="ex">관련 예외(선택).</param>
-        public static void Log(TerminalLevel level, string category, string message, Exception ex)
+        public static void Log(TerminalLevel level, string category, string message, Exception ex = null)
         {
             // Info/Debug는 IsEnabled 게이트 적용.
             // Error/Warn은 항상 포워딩하여 항상 출력되도록 함.

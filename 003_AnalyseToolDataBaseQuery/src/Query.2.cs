@@ -34,9 +34,9 @@ namespace AnalyseTool.DataBase.Query
                 // inside this block.
                 return await ExecuteMesQuery(async cmd =>
                 {
-                    using (var reader = await cmd.ExecuteReaderAsync(ey))
+                    using (var reader = await cmd.ExecuteReaderAsync(CancelToken))
                     {
-                        while (await reader.ReadAsync(ey))
+                        while (await reader.ReadAsync(CancelToken))
                         {
                             var data = new WipHistoryLog { Name = "WipInfo" };
                             data.BaseUnitId = unitId;
@@ -107,9 +107,9 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteMesQuery(async cmd =>
                 {
-                    using (var reader = await cmd.ExecuteReaderAsync(ey))
+                    using (var reader = await cmd.ExecuteReaderAsync(CancelToken))
                     {
-                        while (await reader.ReadAsync(ey))
+                        while (await reader.ReadAsync(CancelToken))
                         {
                             var data = new EvaInfo { Name = "EvaInfo" };
                             data.UnitId = reader["RUNID"].ToString();
@@ -166,9 +166,9 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteMesQuery(async cmd =>
                 {
-                    using (var reader = await cmd.ExecuteReaderAsync(ey))
+                    using (var reader = await cmd.ExecuteReaderAsync(CancelToken))
                     {
-                        while (await reader.ReadAsync(ey))
+                        while (await reader.ReadAsync(CancelToken))
                         {
                             var data = new EvaInfo { Name = "EvaInfo" };
                             data.UnitId = reader["RUNID"].ToString();
@@ -221,9 +221,9 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteMesQuery(async cmd =>
                 {
-                    using (var reader = await cmd.ExecuteReaderAsync(ey))
+                    using (var reader = await cmd.ExecuteReaderAsync(CancelToken))
                     {
-                        while (await reader.ReadAsync(ey))
+                        while (await reader.ReadAsync(CancelToken))
                         {
                             var data = new EvaTestRunInfo { Name = "EvaTestRunInfo" };
                             data.Sequence = reader["ORDER_ID"].ToString();
@@ -279,9 +279,9 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteMesQuery(async cmd =>
                 {
-                    using (var reader = await cmd.ExecuteReaderAsync(ey))
+                    using (var reader = await cmd.ExecuteReaderAsync(CancelToken))
                     {
-                        while (await reader.ReadAsync(ey))
+                        while (await reader.ReadAsync(CancelToken))
                         {
                             var data = new EvaTestRunInfo { Name = "EvaTestRunInfo" };
                             data.Sequence = reader["ORDER_ID"].ToString();
@@ -332,9 +332,9 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteMesQuery(async cmd =>
                 {
-                    using (var reader = await cmd.ExecuteReaderAsync(ey))
+                    using (var reader = await cmd.ExecuteReaderAsync(CancelToken))
                     {
-                        if (await reader.ReadAsync(ey))
+                        if (await reader.ReadAsync(CancelToken))
                         {
                             rtn.RawValue = reader["TXT_INFO"].ToString();
                         }
@@ -370,9 +370,9 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteMesQuery(async cmd =>
                 {
-                    using (var reader = await cmd.ExecuteReaderAsync(ey))
+                    using (var reader = await cmd.ExecuteReaderAsync(CancelToken))
                     {
-                        while (await reader.ReadAsync(ey))
+                        while (await reader.ReadAsync(CancelToken))
                         {
                             var data = new EvaTestInfoText { Name = "EvaTestInfoText" };
                             data.Id = reader["STEP_ID"].ToString();
@@ -419,9 +419,9 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteMesQuery(async cmd =>
                 {
-                    using (var reader = await cmd.ExecuteReaderAsync(ey))
+                    using (var reader = await cmd.ExecuteReaderAsync(CancelToken))
                     {
-                        if (await reader.ReadAsync(ey))
+                        if (await reader.ReadAsync(CancelToken))
                         {
                             rtn.Release = reader["TP_RELEASE"].ToString();
                             rtn.Version = reader["TP_VERSION"].ToString();
@@ -465,9 +465,9 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteMesQuery(async cmd =>
                 {
-                    using (var reader = await cmd.ExecuteReaderAsync(ey))
+                    using (var reader = await cmd.ExecuteReaderAsync(CancelToken))
                     {
-                        while (await reader.ReadAsync(ey))
+                        while (await reader.ReadAsync(CancelToken))
                         {
                             var data = new TestPlanParameter { Name = "TestPlanParameter" };
                             data.Nr = reader["TPP_ORDER"].ToString();

@@ -34,7 +34,8 @@ namespace AnalyseTool.DataBase.Query
             }
 
             // Create the return item
-            var rtn = new ArrayResult<OrderInventoryUnit>() { Name = "Order Inventory" };
+            var rtn = new ArrayResult<OrderInventoryUnit>() { Name = "Order Inventory",
+                InitialCount = (await GetResultCount("WIP.V_WIP_SUBSET_JOIN", "JOB", $"'{order?.Replace("'", "''")}' {settings?.CustomWhere}")).GetValueOrDefault() };
 
             // Execute the query
             try

@@ -23,8 +23,8 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteMesQuery(async (OracleCommand cmd) =>
                 {
-                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(ey);
-                    while (await reader.ReadAsync(ey))
+                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(CancelToken);
+                    while (await reader.ReadAsync(CancelToken))
                     {
                         TestPlanTestStep test = new TestPlanTestStep() { Name = $"TestPlanTestStep" };
                         test.Sequence = reader["TR_ORDER"].ToString();
@@ -69,8 +69,8 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteMesQuery(async (OracleCommand cmd) =>
                 {
-                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(ey);
-                    while (await reader.ReadAsync(ey))
+                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(CancelToken);
+                    while (await reader.ReadAsync(CancelToken))
                     {
                         TestPlanAttribute atributes = new TestPlanAttribute() { Name = $"TestPlanAttribute" };
                         atributes.Sequence = reader["AT_ORDER"].ToString();
@@ -109,8 +109,8 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteMesQuery(async (OracleCommand cmd) =>
                 {
-                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(ey);
-                    if (await reader.ReadAsync(ey))
+                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(CancelToken);
+                    if (await reader.ReadAsync(CancelToken))
                     {
                         rtn.RawValue = reader["MATERIAL_NAME"];
                     }
@@ -139,8 +139,8 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteProductAnalyseQuery(async (System.Data.SqlClient.SqlCommand cmd) =>
                 {
-                    using System.Data.SqlClient.SqlDataReader reader = await cmd.ExecuteReaderAsync(ey);
-                    if (await reader.ReadAsync(ey))
+                    using System.Data.SqlClient.SqlDataReader reader = await cmd.ExecuteReaderAsync(CancelToken);
+                    if (await reader.ReadAsync(CancelToken))
                     {
                         rtn.RawValue = reader["MATERIAL_NAME"];
                     }
@@ -171,8 +171,8 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteMesQuery(async (OracleCommand cmd) =>
                 {
-                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(ey);
-                    if (await reader.ReadAsync(ey))
+                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(CancelToken);
+                    if (await reader.ReadAsync(CancelToken))
                     {
                         rtn.UnitId = reader["UNIT_ID"].ToString();
                         rtn.UnitIdType = reader["UNIT_ID_TYPE"].ToString();
@@ -221,8 +221,8 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteMesQuery(async (OracleCommand cmd) =>
                 {
-                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(ey);
-                    while (await reader.ReadAsync(ey))
+                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(CancelToken);
+                    while (await reader.ReadAsync(CancelToken))
                     {
                         BuildInfo build = new BuildInfo()
                         {
@@ -267,8 +267,8 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteMesQuery(async (OracleCommand cmd) =>
                 {
-                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(ey);
-                    if (await reader.ReadAsync(ey))
+                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(CancelToken);
+                    if (await reader.ReadAsync(CancelToken))
                     {
                         rtn.UnitId = reader["SUBUNIT_ID"].ToString();
                         rtn.CarrierId = reader["CAR_ID"].ToString();
@@ -302,8 +302,8 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteMesQuery(async (OracleCommand cmd) =>
                 {
-                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(ey);
-                    while (await reader.ReadAsync(ey))
+                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(CancelToken);
+                    while (await reader.ReadAsync(CancelToken))
                     {
                         CarrierInfo info = new CarrierInfo() { Name = "CarrierInfo" };
                         info.UnitId = reader["SUBUNIT_ID"].ToString();
@@ -353,8 +353,8 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteMesQuery(async (OracleCommand cmd) =>
                 {
-                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(ey);
-                    while (await reader.ReadAsync(ey))
+                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(CancelToken);
+                    while (await reader.ReadAsync(CancelToken))
                     {
                         CarrierSubUnitInfo info = new CarrierSubUnitInfo() { Name = "Carrier SubUnitInfo" };
                         info.UnitId = reader["SUBUNIT_ID"].ToString();

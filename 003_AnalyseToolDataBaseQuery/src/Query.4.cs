@@ -30,15 +30,15 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteProductAnalyseQuery(async cmd =>
                 {
-                    // The ey token is passed to both ExecuteReaderAsync and ReadAsync, so
+                    // CancelToken is passed to both ExecuteReaderAsync and ReadAsync, so
                     // cancelling it can stop the query mid-read; the partly filled rtn is then
                     // discarded because the exception propagates.
-                    var reader = await cmd.ExecuteReaderAsync(ey);
+                    var reader = await cmd.ExecuteReaderAsync(CancelToken);
                     try
                     {
                         // One ProductAnalyzeInfo is added per row in the order the query returns
                         // them; zero rows yield a result with an empty Values list, not null.
-                        while (await reader.ReadAsync(ey))
+                        while (await reader.ReadAsync(CancelToken))
                         {
                             var info = new ProductAnalyzeInfo { Name = "ProductAnalyseInfo" };
                             info.RecordUser = reader["FullName"].ToString();
@@ -102,10 +102,10 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteProductAnalyseQuery(async cmd =>
                 {
-                    var reader = await cmd.ExecuteReaderAsync(ey);
+                    var reader = await cmd.ExecuteReaderAsync(CancelToken);
                     try
                     {
-                        while (await reader.ReadAsync(ey))
+                        while (await reader.ReadAsync(CancelToken))
                         {
                             var info = new ProductAnalyzeAllInfo { Name = "ProductAnalyseAllInfo" };
                             info.Plant = reader["Plant"].ToString();
@@ -206,14 +206,14 @@ namespace AnalyseTool.DataBase.Query
                 // analyse queries above.
                 return await ExecuteMesQuery(async cmd =>
                 {
-                    var reader = await cmd.ExecuteReaderAsync(ey);
+                    var reader = await cmd.ExecuteReaderAsync(CancelToken);
                     try
                     {
                         // Only the first row is read; any further rows are ignored. With no row,
                         // the empty OrderInfo is still returned, so callers cannot tell "no such
                         // order" from "order with all fields empty" except by checking fields such
                         // as Job.
-                        if (await reader.ReadAsync(ey))
+                        if (await reader.ReadAsync(CancelToken))
                         {
                             rtn.Job = reader["JOB"].ToString();
                             rtn.JobType = reader["JOB_TYPE"].ToString();

@@ -34,9 +34,9 @@ namespace AnalyseTool.DataBase.Query
                 //Information part
                 var flowBase = await ExecuteMesQuery(async (cmd) =>
                 {
-                    using (var reader = await cmd.ExecuteReaderAsync(_cToken))
+                    using (var reader = await cmd.ExecuteReaderAsync(CancelToken))
                     {
-                        while (await reader.ReadAsync(_cToken))
+                        while (await reader.ReadAsync(CancelToken))
                         {
                             var tmp = new OrderStep()
                             {
@@ -80,9 +80,9 @@ namespace AnalyseTool.DataBase.Query
 
                 return await ExecuteMesQuery(async (cmd) =>
                 {
-                    using (var reader = await cmd.ExecuteReaderAsync(_cToken))
+                    using (var reader = await cmd.ExecuteReaderAsync(CancelToken))
                     {
-                        while (await reader.ReadAsync(_cToken))
+                        while (await reader.ReadAsync(CancelToken))
                         {
                             var tmpFlow = new OrderStepFlow()
                             {
@@ -108,86 +108,6 @@ namespace AnalyseTool.DataBase.Query
                 else
                 { throw; }
             }
-        }
-        /// <summary>
-        /// Get the inventory of a specific order
-        /// </summary>
-        /// <param name="order">Name of the order</param>
-        /// <param name="settings">List with settings. Read QuerySettings for information.</param>
-        /// <returns>List containing the informations in OrderInventory</returns>
-        public async Task<ArrayResult<OrderInventoryUnit>> GetOrderInventory(string order, QuerySettings settings = null)
-        {
-            string qry = QuerySelector.Get("DefaultQueries", "OrderInventoryInfo",
-                                           new Dictionary<string, string>() { { ":jobId", order } }, true);
-            string quotedOrder = "'" + order?.Replace("'", "''") + "'";
-            var rtn = new ArrayResult<OrderInventoryUnit>()
-            {
-                Name = "OrderInventoryInfo query",
-                InitialCount = (await GetResultCount("WIP.V_WIP_SUBSET_JOIN", "JOB", (settings?.CustomWhere != null) ? quotedOrder + " " + settings.CustomWhere : quotedOrder)).GetValueOrDefault()
-            };
-            try
-            {
-                return await ExecuteMesQuery(async (cmd) =>
-                {
-                    using (var reader = await cmd.ExecuteReaderAsync(_cToken))
-                    {
-                        while (await reader.ReadAsync(_cToken))
-                        {
-                            var tmp = new OrderInventoryUnit()
-                            {
-                                Name = "OrderInventoryUnit",
-                                Job = reader["JOB"].ToString(),
-                                Equipment = reader["EQUIPMENT"].ToString(),
-                                SubDevice = reader["SUB_DEVICE"].ToString(),
-                                UnitId = reader["UNIT_ID_IN"].ToString(),
-                                UnitIdType = reader["UNIT_ID_IN_TYPE"].ToString(),
-                                ProcessStepId = reader["PROCESS_STEP_ID"].ToString(),
-                                ProcessStep = reader["PROCESS_STEP"].ToString(),
-                                SubsetId = reader["SUBSET_ID_L"].ToString(),
-                                RepeatCounter = int.TryParse(reader["STEP_REPEAT_COUNTER"].ToString(), out int tmp1) ? tmp1 : (int?)null,
-                                QtyCheckIn = int.TryParse(reader["QTY_CHECKIN"].ToString(), out int tmp2) ? tmp2 : (int?)null,
-                                QtyFail = int.TryParse(reader["QTY_FAIL"].ToString(), out int tmp3) ? tmp3 : (int?)null,
-                                QtyYield = int.TryParse(reader["QTY_YIELD"].ToString(), out int tmp4) ? tmp4 : (int?)null,
-                                QtyLoss = int.TryParse(reader["QTY_LOSS"].ToString(), out int tmp5) ? tmp5 : (int?)null,
-                                UserStringId = reader["USER_STR_DESCRIPT"].ToString(),
-                                LockId = reader["LOCK_DESCRIPT"].ToString(),
-                                Created = reader.IsDBNull(reader.GetOrdinal("CREATED")) ? (DateTime?)null : reader.GetDateTime(reader.GetOrdinal("CREATED")),
-                                Updated = reader.IsDBNull(reader.GetOrdinal("UPDATED")) ? (DateTime?)null : reader.GetDateTime(reader.GetOrdinal("UPDATED"))
-                            };
-                            if (!string.IsNullOrWhiteSpace(tmp.LockId) && tmp.LockId != "0")
-                            {
-                                tmp.LockInfo = new LockInfoShort()
-                                {
-                                    Name = "Unit LockInfo",
-                                    Id = tmp.LockId,
-                                    StepId = reader["LOCK_STEP_ID"].ToString(),
-                                    Operator = reader["LOCK_OPERATOR"].ToString(),
-                                    Comment = reader["LOCK_COMMENT"].ToString(),
-                                    Created = reader.IsDBNull(reader.GetOrdinal("LOCK_CREATED")) ? (DateTime?)null : reader.GetDateTime(reader.GetOrdinal("LOCK_CREATED"))
-                                };
-                                tmp.LockInfo?.SetEndTime();
-                            }
-
-                            tmp.SetEndTime();
-                            rtn.Values.Add(tmp);
-                        }
-
-                        rtn.SetEndTime();
-
-                        return rtn;
-                    }
-                }, qry);
-            }
-            catch (Exception ex)
-            {
-                DebugTerminal.Send("QueryException : " + ex.Message);
-                if (DebugTerminal.IgnoreThrow)
-                { return null; }
-                else
-                { throw; }
-            }
-
-
         }
         /// <summary>
         /// Get the inventory of a specific order -> With Page options!
@@ -224,7 +144,7 @@ namespace AnalyseTool.DataBase.Query
                         cmd.Parameters.Add(new OracleParameter(p.ParameterName, p.Value));
                     }
 
-                    return Convert.ToInt32(await cmd.ExecuteScalarAsync(_cToken));
+                    return Convert.ToInt32(await cmd.ExecuteScalarAsync(CancelToken));
                 }, countSql);
             }
             catch (Exception ex)
@@ -259,11 +179,11 @@ namespace AnalyseTool.DataBase.Query
                         cmd.Parameters.Add(new OracleParameter(p.ParameterName, p.Value));
                     }
 
-                    using (var reader = await cmd.ExecuteReaderAsync(_cToken))
+                    using (var reader = await cmd.ExecuteReaderAsync(CancelToken))
                     {
                         var rtn = new List<OrderInventoryUnit>();
 
-                        while (await reader.ReadAsync(_cToken))
+                        while (await reader.ReadAsync(CancelToken))
                         {
                             var tmp = new OrderInventoryUnit()
                             {

@@ -22,13 +22,13 @@ namespace AnalyseTool.DataBase.Query
         /// <param name="filters">Collection of filters</param>
         /// <param name="page">Query result position</param>
         /// <param name="orderBy">Query result order</param>
-        /// <param name="locator">Where to search</param>
+        /// <param name="queryID">Where to search</param>
         /// <returns>Count, OrderIInfo collection array</returns>
         public async Task<(int Count, ArrayResult<OrderInfo> List)> GetOrderInfoPageAsync(
             IEnumerable<QueryFilter> filters = null,
             QueryPage page = null,
             QueryOrder orderBy = null,
-            QueryLocator locator = QueryLocator.All)
+            QueryLocator queryID = QueryLocator.All)
         {
             // Compose filter portion of select statement
             List<OracleParameter> queryParameters;
@@ -38,7 +38,7 @@ namespace AnalyseTool.DataBase.Query
 
             // combine where clause
             string sql;
-            switch (locator)
+            switch (queryID)
             {
                 case QueryLocator.Online:
                     sql = QuerySelector.Get("DefaultQueries",
@@ -46,6 +46,7 @@ namespace AnalyseTool.DataBase.Query
                     break;
 
                 case QueryLocator.History:
+                case QueryLocator.Offline:
                     sql = QuerySelector.Get("DefaultQueries",
                         "OrderInfoHistory", null, true);
                     break;
@@ -92,7 +93,7 @@ namespace AnalyseTool.DataBase.Query
                                     p.Value));
 
                         return Convert.ToInt32(
-                            await cmd.ExecuteScalarAsync(ey));
+                            await cmd.ExecuteScalarAsync(CancelToken));
                     },
                     SQLTotal);
             }
@@ -129,14 +130,14 @@ namespace AnalyseTool.DataBase.Query
                                     p.Value));
 
                         //Execute query
-                        var reader = await cmd.ExecuteReaderAsync(ey);
+                        var reader = await cmd.ExecuteReaderAsync(CancelToken);
                         try
                         {
                             // Create new order list
                             var orderInfoList = new List<OrderInfo>();
 
                             // Iterate result
-                            while (await reader.ReadAsync(ey))
+                            while (await reader.ReadAsync(CancelToken))
                             {
 
                                 // convert results to OrderInfo
@@ -296,11 +297,11 @@ namespace AnalyseTool.DataBase.Query
                     {
 
                         // Execute sql statement
-                        var reader = await cmd.ExecuteReaderAsync(ey);
+                        var reader = await cmd.ExecuteReaderAsync(CancelToken);
                         try
                         {
                             // Iterate result
-                            while (await reader.ReadAsync(ey))
+                            while (await reader.ReadAsync(CancelToken))
                             {
 
                                 // convert results to OrderIntegration
@@ -366,11 +367,11 @@ namespace AnalyseTool.DataBase.Query
                 return await ExecuteMesQuery<ArrayResult<OrderIntegration>>(
                     async (cmd) =>
                     {
-                        var reader = await cmd.ExecuteReaderAsync(ey);
+                        var reader = await cmd.ExecuteReaderAsync(CancelToken);
                         try
                         {
                             // Iterate result
-                            while (await reader.ReadAsync(ey))
+                            while (await reader.ReadAsync(CancelToken))
                             {
 
                                 // convert results to OrderIntegration
@@ -434,11 +435,11 @@ namespace AnalyseTool.DataBase.Query
                     {
 
                         // Execute sql statement
-                        var reader = await cmd.ExecuteReaderAsync(ey);
+                        var reader = await cmd.ExecuteReaderAsync(CancelToken);
                         try
                         {
                             // Iterate result
-                            while (await reader.ReadAsync(ey))
+                            while (await reader.ReadAsync(CancelToken))
                             {
 
                                 // convert results to OrderLog
@@ -509,11 +510,11 @@ namespace AnalyseTool.DataBase.Query
                     {
 
                         // Execute sql statement
-                        var reader = await cmd.ExecuteReaderAsync(ey);
+                        var reader = await cmd.ExecuteReaderAsync(CancelToken);
                         try
                         {
                             // Iterate result
-                            while (await reader.ReadAsync(ey))
+                            while (await reader.ReadAsync(CancelToken))
                             {
 
                                 // convert results to OrderIntegration

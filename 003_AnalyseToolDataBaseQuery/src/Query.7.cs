@@ -146,19 +146,19 @@ namespace AnalyseTool.DataBase.Query
                 if (filter is QueryFilterGroup group)
                 {
                     var groupResult = group.GetWhere(filterIndex, out _);
-                    if (groupResult.Where != null && groupResult.Parameters != null)
+                    if (groupResult.Where != null && groupResult.WhereParam != null)
                     {
                         rtnWheres.Add(groupResult.Where);
-                        rtnParameters.AddRange(groupResult.Parameters);
+                        rtnParameters.AddRange(groupResult.WhereParam);
                     }
                     continue;
                 }
 
                 var itm = filter.GetWhere(filterIndex);
-                if (itm.Where != null && itm.Parameter != null)
+                if (itm.Where != null && itm.WhereParam != null)
                 {
                     rtnWheres.Add(itm.Where);
-                    rtnParameters.Add(itm.Parameter);
+                    rtnParameters.Add(itm.WhereParam);
                 }
             }
 
@@ -210,7 +210,7 @@ namespace AnalyseTool.DataBase.Query
         /// <param name="material">material value</param>
         /// <param name="sapData">Use sap data ? false = WIP data</param>
         /// <returns>MaterialInfo with installations</returns>
-        public async Task<ArrayResult<MaterialInfoBase>> GetMaterialInstallations(string material, bool sapData)
+        public async Task<ArrayResult<MaterialInfoBase>> GetMaterialInstallations(string material, bool sapData = false)
         {
             // Check mate source using MMS or SAP
             if (sapData)

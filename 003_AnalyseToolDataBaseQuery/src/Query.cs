@@ -8,18 +8,16 @@ using System.Data.SqlClient;
 
 namespace AnalyseTool.DataBase.Query
 {
-    public class Query
+    public partial class Query
     {
         #region ctor
-
-        private CancellationToken _cancellationToken;
 
         private readonly SemaphoreSlim _mesQueryLock;
         private readonly SemaphoreSlim _productAnalyseQueryLock;
 
         public Query(CancellationToken token = default)
         {
-            _cancellationToken = token;
+            CancelToken = token;
             _mesQueryLock = new SemaphoreSlim(initialCount: 3, maxCount: 10);
             _productAnalyseQueryLock = new SemaphoreSlim(initialCount: 3, maxCount: 10);
         }
@@ -36,7 +34,7 @@ namespace AnalyseTool.DataBase.Query
             string sql,
             string queryName)
         {
-            await _mesQueryLock.WaitAsync(_cancellationToken);
+            await _mesQueryLock.WaitAsync(CancelToken);
 
             bool logOn = QueryLogging.MesOn;
             QueryLogDetail detail = QueryLogging.MesDetail;
@@ -107,7 +105,7 @@ namespace AnalyseTool.DataBase.Query
             Func<SqlCommand, Task<T>> queryFunc,
             string sql)
         {
-            await _productAnalyseQueryLock.WaitAsync(_cancellationToken);
+            await _productAnalyseQueryLock.WaitAsync(CancelToken);
 
             bool logOn = QueryLogging.PaOn;
             QueryLogDetail detail = QueryLogging.PaDetail;
@@ -183,7 +181,7 @@ namespace AnalyseTool.DataBase.Query
         /// <param name="unitId">The unique identifier of the unit to retrieve information for. Cannot be null or empty.</param>
         /// <returns>A task that represents the asynchronous operation. The task result contains the UnitInfo for the specified
         /// unit, or null if no unit with the given ID is found.</returns>
-        public async Task<UnitInfo> GetUnitInfo(string unitId)
+        public async Task<UnitInfo> GetUnitBaseInfo(string unitId)
         {
             string sql = QuerySelector.Get("DefaultQueries", "UnitInfo", new()
             {
@@ -199,8 +197,8 @@ namespace AnalyseTool.DataBase.Query
             {
                 var unit = await ExecuteMesQuery(async cmd =>
             {
-                using OracleDataReader reader = await cmd.ExecuteReaderAsync(_cancellationToken);
-                while (await reader.ReadAsync(_cancellationToken))
+                using OracleDataReader reader = await cmd.ExecuteReaderAsync(CancelToken);
+                while (await reader.ReadAsync(CancelToken))
                 {
                     rtn.UnitId = cmd.Parameters.Add(":unitId", unitId).Value.ToString();
                     rtn.UnitIdType = Converters.ResArrayToUnitIdType(reader["BITRAG_STATUS"].ToString(), reader["SERIALIZED"].ToString());
@@ -215,7 +213,7 @@ namespace AnalyseTool.DataBase.Query
                     rtn.LastDate = reader.IsDBNull(reader.GetOrdinal("DATED")) ? null : reader.GetDateTime(reader.GetOrdinal("DATED"));
                     rtn.Bitrag = reader["BITRAG_STATUS"].ToString();
                     rtn.BitragState = Converters.ResToBitragState(reader["BITRAG_STATUS"].ToString());
-                    rtn.Location = reader["LOCATION_ID"].ToString();
+                    rtn.Location = Enum.TryParse(reader["LOCATION_ID"].ToString(), true, out UnitLocation location) ? location : null;
 
                     rtn.SetEndTime();
                     return rtn;
@@ -262,8 +260,8 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteMesQuery(async cmd =>
                 {
-                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(_cancellationToken);
-                    if (await reader.ReadAsync(_cancellationToken))
+                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(CancelToken);
+                    if (await reader.ReadAsync(CancelToken))
                     {
                         rtn.RawValue = reader["UNIT_ID_IN"];
                     }
@@ -308,8 +306,8 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteMesQuery(async cmd =>
                 {
-                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(_cancellationToken);
-                    while (await reader.ReadAsync(_cancellationToken))
+                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(CancelToken);
+                    while (await reader.ReadAsync(CancelToken))
                     {
                         UnitIdChangeInfo unit = new()
                         {
@@ -371,8 +369,8 @@ namespace AnalyseTool.DataBase.Query
 
                 return await ExecuteMesQuery(async cmd =>
                 {
-                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(_cancellationToken);
-                    if (await reader.ReadAsync(_cancellationToken))
+                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(CancelToken);
+                    if (await reader.ReadAsync(CancelToken))
                     {
                         rtn.RawValue = reader["UNIT_ID_OUT"];
                     }
@@ -419,8 +417,8 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteMesQuery(async cmd =>
                 {
-                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(_cancellationToken);
-                    while (await reader.ReadAsync(_cancellationToken))
+                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(CancelToken);
+                    while (await reader.ReadAsync(CancelToken))
                     {
                         UnitIdChangeInfo unit = new()
                         {
@@ -476,8 +474,8 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteMesQuery(async cmd =>
                 {
-                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(_cancellationToken);
-                    while (await reader.ReadAsync(_cancellationToken))
+                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(CancelToken);
+                    while (await reader.ReadAsync(CancelToken))
                     {
                         WipInfo unit = new()
                         {
@@ -549,8 +547,8 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteMesQuery(async cmd =>
                 {
-                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(_cancellationToken);
-                    if (await reader.ReadAsync(_cancellationToken))
+                    using OracleDataReader reader = await cmd.ExecuteReaderAsync(CancelToken);
+                    if (await reader.ReadAsync(CancelToken))
                     {
                         rtn.Order = reader["JOB"].ToString();
                         rtn.LockId = reader["LOCK_DESCRIPT"].ToString();

@@ -10,13 +10,5 @@ namespace AnalyseTool.DataBase.Query
     /// </summary>
     public partial class Query
     {
-        /// <summary>
-        /// Constructor
-        /// </summary>
-        public Query(CancellationToken CancelToken)
-        {
-            // Apply the inputs
-            this.CancelToken = CancelToken;
-        }
     }
 }

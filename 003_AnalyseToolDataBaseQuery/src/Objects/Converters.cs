@@ -89,7 +89,7 @@ public static class Converters
     /// </summary>
     /// <param name="buildType">The string representation of the build type.</param>
     /// <returns>The corresponding BuildType enum.</returns>
-    public static BuildType StringToBuildType(string buildType)
+    public static BuildType StringToBuildType(this string buildType)
     {
         return buildType.ToUpper() switch
         {
@@ -114,6 +114,22 @@ public static class Converters
             _ => OrderStepFlowType.None
         };
     }
+
+    /// <summary>
+    /// Converts a unit status text to a UnitResult, as StringToUnitResult does.
+    /// </summary>
+    public static UnitResult ResToUnitStatus(string status) => StringToUnitResult(status);
+
+    /// <summary>
+    /// A BITRAG state is set when the text is neither blank nor "0".
+    /// </summary>
+    public static bool ResToBitragState(string bitrag) => !string.IsNullOrWhiteSpace(bitrag) && bitrag != "0";
+
+    /// <summary>
+    /// Unit id type from the BITRAG and SERIALIZED states: the first one set names it, else empty.
+    /// </summary>
+    public static string ResArrayToUnitIdType(string bitrag, string serialized) =>
+        ResToBitragState(bitrag) ? "BITRAG" : ResToBitragState(serialized) ? "SERIALIZED" : string.Empty;
 
     /// <summary>
     /// Converts a double value to a float value.

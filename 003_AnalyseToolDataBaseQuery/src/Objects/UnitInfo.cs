@@ -25,7 +25,7 @@ public class UnitInfo : QueryResult
     /// <summary>
     /// All carrier unit infos, if any
     /// </summary>
-    public List<CarrierSubUnitInfo>? CurrentCarrierUnitInfos { get; set; }
+    public List<CarrierSubUnitInfo>? CurrentCarrierUnitInfos { get; set; } = new();
 
     public UnitLocation? Location { get; set; }
 
@@ -89,4 +89,15 @@ public class UnitInfo : QueryResult
     /// </summary>
     public string Description { get; set; } = string.Empty;
 
+    // Filled by the single UnitInfo query (GetUnitBaseInfo).
+    public string Product { get; set; }
+    public string ProductDesc { get; set; }
+    public UnitResult LastStatus { get; set; }
+    public string LastHistMainline { get; set; }
+    public string LastHistStep { get; set; }
+    public string LastStepId { get; set; }
+    public System.DateTime? LastHistDate { get; set; }
+    public System.DateTime? LastDate { get; set; }
+    public string Bitrag { get; set; }
+    public bool BitragState { get; set; }
 }
