@@ -97,6 +97,7 @@ namespace AnalyseTool
         /// <inheritdoc/>
         protected override void OnExit(ExitEventArgs e)
         {
+            LogManager.FlushAndShutdown();
             base.OnExit(e);
         }
 

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using AnalyseTool.Annotations;
 using AnalyseTool.Controls;
 using AnalyseTool.DataBase.Query;
 using AnalyseTool.DataBase.Query.Objects;

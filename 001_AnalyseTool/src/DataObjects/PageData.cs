@@ -1,11 +1,13 @@
-using AnalyseTool.MainWindow;
-using AnalyseTool.Pages.MainPage;
+using static AnalyseTool.Pages.MainPage;
 using MaterialDesignThemes.Wpf;
 using System;
 using System.Windows;
 
 namespace AnalyseTool.DataObjects
 {
+    /// <summary>Default: menu beside the page; Extended: the page spans the menu column; FullWindow: the menu is hidden.</summary>
+    public enum PageViewType { Default, Extended, FullWindow }
+
     /// <summary>
     /// Defines display data for items in the tab control.
     /// </summary>
@@ -89,7 +91,7 @@ namespace AnalyseTool.DataObjects
         // check box in left menu page.
         public void PageOnClicked()
         {
-
+            SelectedInvoke();
         }
 
        

@@ -10,6 +10,21 @@ using System.Threading;
 
 namespace AnalyseTool.Logging
 {
+    /// <summary>Ordered from least to most severe; MinLevel filters with &lt;.</summary>
+    public enum LogLevel { Trace, Debug, Info, Warn, Error, Critical }
+
+    public interface ILogger
+    {
+        void Log(LogLevel level, string category, string message, Exception ex = null);
+    }
+
+    public interface ILogSink
+    {
+        void Write(LogEvent e, string formattedLine);
+        void Flush();
+        void Shutdown();
+    }
+
     /// <summary>
     /// Shorthand wrappers over ILogger.Log; only Error and Critical carry an exception, the other
     /// levels always pass null.
@@ -22,6 +37,8 @@ namespace AnalyseTool.Logging
         public static void Warn(this ILogger log, string category, string message) => log.Log(LogLevel.Warn, category, message, null);
         public static void Error(this ILogger log, string category, string message, Exception ex = null) => log.Log(LogLevel.Error, category, message, ex);
         public static void Critical(this ILogger log, string category, string message, Exception ex = null) => log.Log(LogLevel.Critical, category, message, ex);
+        /// <summary>"App".For() is LogManager.For("App").</summary>
+        public static ILogger For(this string source) => LogManager.For(source);
     }
 
     public sealed class LogConfig

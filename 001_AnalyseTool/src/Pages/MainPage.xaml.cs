@@ -28,6 +28,7 @@ namespace AnalyseTool.Pages
                         page.PageOnClicked();
                     };
                     lbi.DataContext = page;
+                    lbi.Content = page;
                     InternalPagesPanel.Children.Add(lbi);
                 }
 
@@ -40,6 +41,7 @@ namespace AnalyseTool.Pages
                         page.PageOnClicked();
                     };
                     lbi.DataContext = page;
+                    lbi.Content = page;
                     AppPagesPanel.Children.Add(lbi);
                 }
                 // Shows the first registered page at startup.

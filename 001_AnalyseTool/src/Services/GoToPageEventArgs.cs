@@ -2,6 +2,9 @@ using System;
 
 namespace AnalyseTool.Services;
 
+/// <summary>Which target a GoToPageEventArgs names; SrcName is 0, the default the name form leaves.</summary>
+public enum PageEventType { SrcName, SrcType, SrcIndex }
+
 /// <summary>
 /// EventType tells which target field is set. The name form leaves EventType at its default value.
 /// </summary>

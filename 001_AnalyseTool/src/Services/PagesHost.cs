@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using AnalyseTool.DataObjects;
 using AnalyseTool.Pages.ListSearchPage;
-using AnalyseTool.Pages.MainPage;
+using static AnalyseTool.Pages.MainPage;
 using AnalyseTool.Pages.OrderSearchPage;
 using AnalyseTool.Pages.PluginsPage;
 using AnalyseTool.Pages.SettingsPage;

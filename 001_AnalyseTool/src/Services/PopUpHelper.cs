@@ -24,7 +24,7 @@ public static class PopUpHelper
         {
             void ShowExternalWindow()
             {
-                new ExternalWindow(args.CreateExternalArgs(), showBorder: true).Show();
+                new ExternalWindow(args.CreateExternalArgs()).Show();
                 // Resets the in-window overlay and raises ClosePopUpEvent, even though only the
                 // external window opened.
                 ClosePopUp();
@@ -41,7 +41,7 @@ public static class PopUpHelper
         popUpBase.PopUpCloseInvoke += (sender2, o2) => ClosePopUp();
         popUpBase.PopUpOpenExternalInvoke += (sender2, o2) =>
         {
-            new ExternalWindow(args.CreateExternalArgs(), showBorder: true).Show();
+            new ExternalWindow(args.CreateExternalArgs()).Show();
             ClosePopUp();
         };
         PopUpHostServiceInstance.Content = popUpBase;

@@ -1,5 +1,7 @@
 namespace AnalyseTool.Services
 {
+    public enum SnackBarMessageType { None, Info }
+
     /// <summary>
     /// Every caller shares one queue, the one held by Instance.
     /// </summary>

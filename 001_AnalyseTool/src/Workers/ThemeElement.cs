@@ -40,10 +40,10 @@ namespace AnalyseTool.Workers
                 obj.Source = source;
                 obj.ThemeName = name;
                 // Only "Dark", "dark" or "1" select Dark; any other value, including a missing
-                // BaseType or "DARK", falls back to Default.
+                // BaseType or "DARK", falls back to Light.
                 obj.ThemeBaseType = (baseType == "Dark" || baseType == "dark" || baseType == "1")
                     ? AnalyseToolPluginContracts.ThemeBaseType.Dark
-                    : AnalyseToolPluginContracts.ThemeBaseType.Default;
+                    : AnalyseToolPluginContracts.ThemeBaseType.Light;
             }
 
             return obj;

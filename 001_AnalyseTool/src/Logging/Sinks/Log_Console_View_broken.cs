@@ -80,6 +80,7 @@ namespace AnalyseTool.Logging.Sinks
     {
         public void Write(LogEvent e, string formattedLine)
         {
+            SD.Debug.WriteLine(formattedLine);
         }
 
         public void Flush() { }

@@ -1,0 +1,23 @@
+using System.IO;
+using AnalyseToolPluginContracts;
+using MaterialDesignThemes.Wpf;
+
+namespace AnalyseTool.Workers
+{
+    public static class ThemeManager
+    {
+        /// <summary>Light until SetTheme runs, as the default Theme setting.</summary>
+        public static BaseTheme CurrentBaseTheme { get; private set; } = BaseTheme.Light;
+
+        /// <summary>
+        /// A theme file of that name under AppData\AnalyseTool\Themes gives the base type;
+        /// without one, "Dark" selects dark and any other name light.
+        /// </summary>
+        public static void SetTheme(string name)
+        {
+            var file = Path.Combine(ApplicationDirectories.AppDataFolder, "Themes", name + ".json");
+            var type = File.Exists(file) ? ThemeElement.LoadFromJson(file).ThemeBaseType : name == "Dark" ? ThemeBaseType.Dark : ThemeBaseType.Light;
+            CurrentBaseTheme = type == ThemeBaseType.Dark ? BaseTheme.Dark : BaseTheme.Light;
+        }
+    }
+}
