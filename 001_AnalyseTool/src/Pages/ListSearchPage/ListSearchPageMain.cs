@@ -387,7 +387,8 @@ public static class ListSearchPageHelper
     
     /// <summary>
     /// Navigation comes first so the page exists and is current before its view model receives the
-    /// ids; if the content or DataContext is of another type the ids are silently dropped.
+    /// ids and searches them; if the content or DataContext is of another type the ids are silently
+    /// dropped.
     /// </summary>
     public static void GoToPageAndSearch(string[] unitIds)
     {
@@ -395,6 +396,7 @@ public static class ListSearchPageHelper
         if(PagesHost.GetPage("ListSearch").PageContent is not ListSearchPage page) return;
         if(page.DataContext is not ListSearchPageViewModel viewModel) return;
         viewModel.SetSearchText(unitIds);
+        viewModel.SearchButtonCommand.Execute(null);
     }
 }
 
@@ -410,7 +412,7 @@ public class ListViewPageData : PageData
         DisplayName = "Tömeges keresés";
         DisplayNameLocalizedPath = "Pages.ListSearch.PageTitle";
         MenuItemIcon = PackIconKind.TextSearch;
-        PageContent = new ListSearchPage();
+        PageContent = new ListSearchPage { DataContext = new ListSearchPageViewModel() };
     }
 
     public void SetListString(string[] list)

@@ -246,7 +246,7 @@ public class ListSearchPageViewModel : ViewModelBase
 
             var cols = new[]
             {
-                new ExportColumnOption(0,  Loc.Tr("Pages.ListSearch.SearchDataGrid.InListOrder",  "Sorrend"),    null, isPreSelected: true),
+                new ExportColumnOption(0,  Loc.Tr("Pages.ListSearch.SearchDataGrid.InListOrder",  "Sorrend"),    null, changeable: true),
             };
 
             var popup = new DataGridExportPopUp("LIST_SEARCH", grid, cols);
