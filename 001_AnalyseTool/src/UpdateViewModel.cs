@@ -79,6 +79,8 @@ namespace AnalyseTool
         public UpdateViewModel()
         {
             CancelCommand = new RelayCommand(_ => _cts.Cancel(), _ => IsRunning);
+            // The bound Cancel button re-reads CanExecute whenever IsRunning changes.
+            PropertyChanged += (_, e) => { if (e.PropertyName == nameof(IsRunning)) ((RelayCommand)CancelCommand).RaiseCanExecuteChanged(); };
         }
 
         /// <summary>
@@ -124,8 +126,8 @@ namespace AnalyseTool
 
                 await ZipExtractor.ExtractWithProgressAsync(
                     zipPath: saveZipPath,
-                    destDir: extractDir,
-                    ct: _cts.Token,
+                    targetDir: extractDir,
+                    cancel: _cts.Token,
                     onProgress: (cur, total, entry) =>
                     {
                         ProgressPercent = total > 0 ? (cur * 100.0 / total) : 0;

@@ -10,7 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using ICSharpCode.AvalonEdit.Highlighting;
-using AnalyseTool.Additional;
+using AnalyseTool.Workers;
 using CodingSeb.Localization;
 using AnalyseTool.Services;
 using Microsoft.Win32;

@@ -477,11 +477,11 @@ public class DataGridExportPopUpViewModel : ViewModelBase {
     public List < ExportColumnOption > ? ColumnNames { get ; set ; }
     public List < List < string? > > ? Values { get ; set ; }
 
-    public DataGridExportPopUpViewModel () : this ( null ! ) {
+    public DataGridExportPopUpViewModel () {
     }
 
     /// <summary>
-    /// A null grid leaves the view model empty. The parameterless constructor relies on this.
+    /// A null grid leaves the view model empty, as the parameterless constructor does.
     /// </summary>
     public DataGridExportPopUpViewModel ( DataGrid? dataGrid , IEnumerable < ExportColumnOption >? columnOptions = null ) {
         if ( dataGrid is null ) return ;

@@ -11,7 +11,7 @@ public static class VisualTreeHelpers
     /// Depth-first search: each child is tested before its own subtree, so the first match in
     /// document order wins. With no name, any element of type T matches.
     /// </summary>
-    public static T? FindChild<T>(DependencyObject parent, string? childName = null)
+    public static T? FindChild<T>(this DependencyObject parent, string? childName = null)
         where T : DependencyObject
     {
         if (parent == null) return null;

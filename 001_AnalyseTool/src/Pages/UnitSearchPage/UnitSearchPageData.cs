@@ -16,6 +16,7 @@ public class UnitSearchPageData : PageData
         DisplayNameLocalizedPath = "Pages.UnitSearch.PageTitle";
         MenuItemIcon = PackIconKind.DataMatrix;
         PageContent = new UnitSearchPage();
+        ContentDataContext = new UnitSearchPageViewModel();
         // Selecting the page hides its chip if it was showing.
         SelectedEvent += (_, _) =>
                          {

@@ -444,8 +444,8 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
                 // Loc.Tr is the fallback text used when no translation is found.
                 var exportColumns = new ExportColumnOption[]
                 {
-                    new(ColumnIndex: 0, ColumnName: Loc.Tr("Pages.UnitSearch.PopUps.EvaRunsPopUp.TestRunGrid.Sequence", "Sorrend"), Formatter: null, UseFormatter: true),
-                    new(ColumnIndex: 1, ColumnName: Loc.Tr("Pages.UnitSearch.PopUps.EvaRunsPopUp.TestRunGrid.SubSequence", "Alsorrend"), Formatter: null, UseFormatter: true),
+                    new(0, Loc.Tr("Pages.UnitSearch.PopUps.EvaRunsPopUp.TestRunGrid.Sequence", "Sorrend"), null, true),
+                    new(1, Loc.Tr("Pages.UnitSearch.PopUps.EvaRunsPopUp.TestRunGrid.SubSequence", "Alsorrend"), null, true),
                 };
                 var extra = new DataGridExportPopUp("EVA_TEST_STEPS", ctrl, exportColumns);
                 _externalArgs.Content = extra;
@@ -471,8 +471,8 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
                 }
                 var exportColumns = new ExportColumnOption[]
                 {
-                    new(ColumnIndex: 0, ColumnName: Loc.Tr("Pages.UnitSearch.PopUps.EvaRunsPopUp.TestPlanGrid.Sequence", "Sorrend"), Formatter: null, UseFormatter: true),
-                    new(ColumnIndex: 1, ColumnName: Loc.Tr("Pages.UnitSearch.PopUps.EvaRunsPopUp.TestPlanGrid.SubSequence", "Alsorrend"), Formatter: null, UseFormatter: true),
+                    new(0, Loc.Tr("Pages.UnitSearch.PopUps.EvaRunsPopUp.TestPlanGrid.Sequence", "Sorrend"), null, true),
+                    new(1, Loc.Tr("Pages.UnitSearch.PopUps.EvaRunsPopUp.TestPlanGrid.SubSequence", "Alsorrend"), null, true),
                 };
                 var extra = new DataGridExportPopUp("EVA_TEST_PLAN_STEPS", ctrl, exportColumns);
                 _externalArgs.Content = extra;
@@ -487,7 +487,7 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
                 }
                 var exportColumns = new ExportColumnOption[]
                 {
-                    new(ColumnIndex: 0, ColumnName: Loc.Tr("Pages.UnitSearch.PopUps.EvaRunsPopUp.TestPlanGrid.Sequence", "Sorrend"), Formatter: null, UseFormatter: true)
+                    new(0, Loc.Tr("Pages.UnitSearch.PopUps.EvaRunsPopUp.TestPlanGrid.Sequence", "Sorrend"), null, true)
                 };
                 var extra = new DataGridExportPopUp("EVA_TEST_PLAN_STEPS", ctrl, exportColumns);
                 _externalArgs.Content = extra;
@@ -663,6 +663,23 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
 
     public class EvaTestPlanStepViewModel
     {
+        /// <summary>
+        /// A limit the test plan leaves empty is read as NaN and shown as an empty cell.
+        /// </summary>
+        public EvaTestPlanStepViewModel(TestPlanTestStep testStep)
+        {
+            Order = testStep.Sequence;
+            SubOrder = testStep.SubSequence;
+            Id = testStep.Id;
+            Name = testStep.StepName;
+            Description = testStep.Description;
+            DataType = testStep.DataType;
+            Format = testStep.Format;
+            Unit = testStep.Unit;
+            LowerLimit = float.IsNaN(testStep.MinValue) ? null : testStep.MinValue.ToString("0.#############");
+            UpperLimit = float.IsNaN(testStep.MaxValue) ? null : testStep.MaxValue.ToString("0.#############");
+        }
+
         public string Order { get; set; }
         public string SubOrder { get; set; }
         public string Id { get; set; }

@@ -18,7 +18,7 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
             Order = testAttribute.Sequence;
             Description = testAttribute.Description;
             FlowResult = testAttribute.Result;
-            Name = testAttribute.Name;
+            Name = testAttribute.GroupName;
             GroupDescription = testAttribute.GroupDescription;
         }
 

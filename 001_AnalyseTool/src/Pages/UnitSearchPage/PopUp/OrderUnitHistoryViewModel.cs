@@ -31,4 +31,12 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
             };
         }
     }
+
+    public enum OrderUnitHistoryStatus
+    {
+        Active,
+        Locked,
+        History,
+        Terminated
+    }
 }
