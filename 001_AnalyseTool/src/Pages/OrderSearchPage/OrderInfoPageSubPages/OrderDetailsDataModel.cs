@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using AnalyseTool.Model;
 using AnalyseTool.DataBase.Query.Objects;
 using OrderInfo = AnalyseTool.DataBase.Query.Objects.OrderInfo;
 using OrderStep = AnalyseTool.DataBase.Query.Objects.OrderStep;

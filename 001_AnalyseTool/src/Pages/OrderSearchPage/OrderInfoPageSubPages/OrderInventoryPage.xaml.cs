@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 
-using AnalyseTool.Model;
 
 
 namespace AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages {
@@ -29,6 +28,7 @@ namespace AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages {
 
             if (dep is DataGridRow) {
                 var unit = InventoryDataGrid.SelectedItem as OrderInventoryUnitViewModel;
+                (DataContext as OrderInventoryPageViewModel)?.DoubleClickCommand.Execute(unit);
             }
         }
 
@@ -44,6 +44,7 @@ namespace AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages {
                     }
                 }
             });
+            ListSearchPage.ListSearchPageHelper.GoToPageAndSearch(list.ToArray());
         }
     }
 }
