@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json;
+using AnalyseTool.Languages;
+using AnalyseTool.Logging;
+using AnalyseTool.Workers;
+using AnalyseToolPluginContracts;
+using static AnalyseTool.Pages.MainPage;
+
+namespace AnalyseTool.Services
+{
+    /// <summary>
+    /// Loads the plug-ins (002's IAnalyseToolPlugin) from the Plugins folder under AppData\AnalyseTool
+    /// and puts their pages into PagesHost.PluginPages.
+    /// </summary>
+    public static class PluginLoader
+    {
+        public static string PluginFolder => Path.Combine(ApplicationDirectories.AppDataFolder, "Plugins");
+
+        public static List<IAnalyseToolPlugin> Plugins { get; } = [];
+
+        /// <summary>
+        /// Creates one instance of each public IAnalyseToolPlugin class in every *.dll of the folder;
+        /// a file that fails to load is logged and skipped.
+        /// </summary>
+        public static List<IAnalyseToolPlugin> Load(string folder)
+        {
+            var loaded = new List<IAnalyseToolPlugin>();
+            if (!Directory.Exists(folder))
+                return loaded;
+
+            foreach (var file in Directory.GetFiles(folder, "*.dll"))
+            {
+                try
+                {
+                    foreach (var type in Assembly.LoadFrom(file).GetExportedTypes()
+                                 .Where(t => typeof(IAnalyseToolPlugin).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract))
+                        loaded.Add((IAnalyseToolPlugin)Activator.CreateInstance(type));
+                }
+                catch (Exception ex)
+                {
+                    LogManager.For("Plugins").Warn("Plugins", $"Plug-in skipped: {file}: {ex.Message}");
+                }
+            }
+
+            Plugins.AddRange(loaded);
+            return loaded;
+        }
+
+        /// <summary>
+        /// Runs before MainPage is built: each plug-in page becomes a PluginPages entry, and is also in
+        /// AllPage so that PageShift finds it; its themes go to Themes. The plug-ins then get the
+        /// current language and theme.
+        /// </summary>
+        public static void LoadPages()
+        {
+            foreach (var plugin in Load(PluginFolder))
+            {
+                try
+                {
+                    var contents = plugin.Contents.ToList();
+                    Themes.AddRange(contents.OfType<ThemeData>());
+                    foreach (var page in contents.OfType<AnalyseToolPluginContracts.PageData>())
+                    {
+                        var data = new PluginPageData(page);
+                        PagesHost.PluginPages.Add(data);
+                        PagesHost.AllPage.Add(data);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    LogManager.For("Plugins").Warn("Plugins", $"Plug-in pages skipped: {plugin.Name}: {ex.Message}");
+                }
+            }
+
+            if (LangService.Packages.TryGetValue(LangService.CurrentLanguageId, out var pkg))
+                LanguageChange(pkg);
+            // The theme was applied before the plug-in themes were known.
+            Settings.RaiseChanged("Application.Theme");
+        }
+
+        /// <summary>
+        /// Hands each plug-in its texts from the language package ("plugins/&lt;Name&gt;.loc.json", a flat
+        /// key/text object), or an empty set when the package has none.
+        /// </summary>
+        public static void LanguageChange(LangPackage pkg)
+        {
+            foreach (var plugin in Plugins)
+            {
+                try
+                {
+                    plugin.LanguageChange(pkg.RawPluginJsons.TryGetValue(plugin.Name + ".loc", out var json)
+                        ? JsonSerializer.Deserialize<Dictionary<string, string>>(json)
+                        : new Dictionary<string, string>());
+                }
+                catch (Exception ex)
+                {
+                    LogManager.For("Plugins").Warn("Plugins", $"Plug-in language change failed: {plugin.Name}: {ex.Message}");
+                }
+            }
+        }
+
+        /// <summary>The ThemeData contents of the loaded plug-ins, read by ThemeManager.</summary>
+        public static List<ThemeData> Themes { get; } = [];
+    }
+
+    /// <summary>
+    /// A plug-in page (002's PageData) as an entry of 001's page list; the one place the two types meet.
+    /// </summary>
+    public class PluginPageData : DataObjects.PageData
+    {
+        public AnalyseToolPluginContracts.PageData Source { get; }
+
+        public PluginPageData(AnalyseToolPluginContracts.PageData source)
+        {
+            Source = source;
+            Name = source.Name;
+            DisplayName = string.IsNullOrEmpty(source.MenuItem?.MenuItemText) ? source.Name : source.MenuItem.MenuItemText;
+            PageContent = source.PageContent;
+            PageView = source.IsOverlay ? DataObjects.PageViewType.FullWindow : source.IsExtendedPage ? DataObjects.PageViewType.Extended : DataObjects.PageViewType.Default;
+            PageSelectorType = PageSelectorType.PluginPages;
+            SelectedEvent += (_, _) => source.InvokeShowPage();
+            ThemeChanged += (_, _) => source.InvokeThemeChanged();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace ExamplePlugin;
+
+public partial class ExamplePage : UserControl
+{
+    public ExamplePage()
+    {
+        InitializeComponent();
+    }
+}
