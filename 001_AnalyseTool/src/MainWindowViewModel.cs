@@ -392,6 +392,7 @@ namespace AnalyseTool
             MainContentLayerHitTestVisible = true;
             await Task.Delay(50);
             LoadingContent = null;
+            PluginLoader.LoadPages();
             MainContent = new MainPage();
             await Task.Delay(100);
             // The news popup appears whenever the running version differs from the stored

@@ -127,6 +127,7 @@ namespace AnalyseTool.Languages
 
             Loc.Instance.CurrentLanguage = languageId;
             CurrentLanguageId = languageId;
+            AnalyseTool.Services.PluginLoader.LanguageChange(pkg);
 
             // Grids are refreshed last, after the current language is already set.
             AnalyseTool.Controls.GridHeaderFilters.Filtering.Behaviors.GridFiltering.RefreshAllRegisteredGrids();
