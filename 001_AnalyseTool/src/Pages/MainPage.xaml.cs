@@ -44,6 +44,7 @@ namespace AnalyseTool.Pages
                     lbi.Content = page;
                     AppPagesPanel.Children.Add(lbi);
                 }
+                PluginListBox.ItemsSource = PagesHost.PluginPages;
                 // Shows the first registered page at startup.
                 PageShift(0);
 
@@ -82,6 +83,12 @@ namespace AnalyseTool.Pages
 
         private void Selector_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // Plug-in pages share one type, so they are shown by name.
+            if (PluginListBox.SelectedItem is PageData page)
+            {
+                PageShift(page.Name);
+                page.PageOnClicked();
+            }
         }
 
         private void PageShift(Type pageType, object args = null)

@@ -10,13 +10,15 @@ namespace AnalyseTool.Workers
         public static BaseTheme CurrentBaseTheme { get; private set; } = BaseTheme.Light;
 
         /// <summary>
-        /// A theme file of that name under AppData\AnalyseTool\Themes gives the base type;
+        /// A plug-in's ThemeData of that name, else a theme file of that name under
+        /// AppData\AnalyseTool\Themes gives the base type;
         /// without one, "Dark" selects dark and any other name light.
         /// </summary>
         public static void SetTheme(string name)
         {
             var file = Path.Combine(ApplicationDirectories.AppDataFolder, "Themes", name + ".json");
-            var type = File.Exists(file) ? ThemeElement.LoadFromJson(file).ThemeBaseType : name == "Dark" ? ThemeBaseType.Dark : ThemeBaseType.Light;
+            var type = AnalyseTool.Services.PluginLoader.Themes.Find(t => t.Name == name)?.ThemeType
+                       ?? (File.Exists(file) ? ThemeElement.LoadFromJson(file).ThemeBaseType : name == "Dark" ? ThemeBaseType.Dark : ThemeBaseType.Light);
             CurrentBaseTheme = type == ThemeBaseType.Dark ? BaseTheme.Dark : BaseTheme.Light;
         }
     }
