@@ -1,0 +1,8 @@
+// Stand-in for SessionManager.Security (the client's secure value storage): Loadingpage.xaml.cs imports the
+// namespace and uses nothing from it, so it holds no public type.
+namespace SessionManager.Security
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
