@@ -33,6 +33,7 @@ public class EvaTestRunInfo : QueryResult
     public string Sequence { get; set; }
     public string SubSequence { get; set; }
     public string Id { get; set; }
+    public string TestId => Id;
     public string Description { get; set; }
     public float? Value { get; set; }
     public float? MinValue { get; set; }
