@@ -10,6 +10,10 @@ CREATE SCHEMA IF NOT EXISTS TST;
 -- Oracle's one-argument TO_CHAR, used by 001's text filters.
 CREATE OR REPLACE FUNCTION TO_CHAR(anyelement) RETURNS text AS 'SELECT $1::text' LANGUAGE sql IMMUTABLE;
 
+-- Oracle's one-row table; MesDataBaseClient.GetConnection probes it with SELECT * FROM DUAL.
+CREATE TABLE DUAL (DUMMY varchar(1));
+INSERT INTO DUAL VALUES ('X');
+
 CREATE TABLE WIP.V_WIP_SUBSET_JOIN (JOB text, UNIT_ID_IN text, UNIT_ID_IN_TYPE text, SUBSET_ID_L text,
   PROCESS_STEP_ID int, PROCESS_STEP text, EQUIPMENT text, SUB_DEVICE text, MATERIAL text, USER_STR_DESCRIPT text,
   LOCK_DESCRIPT text, STEP_REPEAT_COUNTER int, QTY_CHECKIN int, QTY_FAIL int, QTY_YIELD int, QTY_LOSS int,
