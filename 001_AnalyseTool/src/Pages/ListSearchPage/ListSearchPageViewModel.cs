@@ -16,9 +16,7 @@ using AnalyseTool.Controls.GridHeaderFilters.Filtering;
 using AnalyseTool.DataBase.Query;
 using AnalyseTool.DataBase.Query.Objects;
 using AnalyseTool.DataObjects;
-using AnalyseTool.Extensions;
 using AnalyseTool.Logging;
-using AnalyseTool.Models;
 using AnalyseTool.PopUps;
 using AnalyseTool.Services;
 using AnalyseTool.Pages.UnitSearchPage;
@@ -317,7 +315,7 @@ public class ListSearchPageViewModel : ViewModelBase
             "CARRIER" => item.UnitInfo?.CarrierUnitInfo?.CarrierId,
             "ORDER" => item.UnitInfo?.Order,
             "ORDER_TERM" => item.OrderTerminated,
-            "LOCATION" => item.UnitInfo?.Location.ToString("G"),
+            "LOCATION" => item.UnitInfo?.Location?.ToString("G"),
             "LOCK" => item.IsLocked,
             "WIP_STATION" => item.WipStation,
             "WIP_RES" => item.WipResult,

@@ -1,6 +1,5 @@
 using AnalyseTool.Controls.GridHeaderFilters.Filtering.Core;
 using AnalyseTool.Controls.GridHeaderFilters.Filtering.Core.Enums;
-using AnalyseTool.Controls.GridHeaderFilters.Filtering.Core.Text;
 using AnalyseTool.Controls.GridHeaderFilters.Filtering.Header;
 using System;
 using System.Collections.Generic;

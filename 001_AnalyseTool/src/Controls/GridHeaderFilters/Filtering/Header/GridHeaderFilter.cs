@@ -5,7 +5,6 @@ using System.Windows.Input;
 using AnalyseTool.Controls.GridHeaderFilters.Filtering.Core;
 using AnalyseTool.Controls.GridHeaderFilters.Filtering.Core.Enums;
 using AnalyseTool.DataObjects;
-using AnalyseTool.Resources.Localize;
 using AnalyseTool.Services;
 
 namespace AnalyseTool.Controls.GridHeaderFilters.Filtering.Header

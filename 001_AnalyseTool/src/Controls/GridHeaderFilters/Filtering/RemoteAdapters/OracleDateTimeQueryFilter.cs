@@ -8,7 +8,7 @@ namespace AnalyseTool.Controls.GridHeaderFilters.Filtering.RemoteAdapters
     using global::AnalyseTool.DataBase.Query.Objects;
 
     /// <summary>
-    /// Filtre date côté SQL, avec le même contrat que WhereClause/Parameter.
+    /// Filtre date côté SQL, avec le même contrat que Where/WhereParam.
     /// </summary>
     public sealed class OracleDateTimeQueryFilter : QueryFilter
     {
@@ -19,7 +19,7 @@ namespace AnalyseTool.Controls.GridHeaderFilters.Filtering.RemoteAdapters
         /// <summary>
         /// Returning (null, null) means no condition is added.
         /// </summary>
-        public override (string WhereClause, OracleParameter Parameter) GetWhere(int parmIndex)
+        public override (string Where, OracleParameter WhereParam) GetWhere(int parmIndex)
         {
             // same
             if (Mode is DateTimeFilterMode.Exact or DateTimeFilterMode.Same)

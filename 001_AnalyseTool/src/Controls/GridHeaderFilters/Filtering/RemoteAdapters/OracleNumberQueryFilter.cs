@@ -15,7 +15,7 @@ namespace AnalyseTool.Controls.GridHeaderFilters.Filtering.RemoteAdapters
         public string TextValue { get; set; } = "";
         public int? NumberValue { get; set; }
 
-        public override (string WhereClause, OracleParameter Parameter) GetWhere(int parmIndex)
+        public override (string Where, OracleParameter WhereParam) GetWhere(int parmIndex)
         {
             // The parameter name is built once and shared by every branch.
             var p = $":p{parmIndex}";

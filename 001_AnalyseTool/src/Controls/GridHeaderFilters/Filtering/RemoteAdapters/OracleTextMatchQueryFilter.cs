@@ -8,7 +8,7 @@ namespace AnalyseTool.Controls.GridHeaderFilters.Filtering.RemoteAdapters
     using global::AnalyseTool.DataBase.Query.Objects;
 
     /// <summary>
-    /// Filtre texte SQL (Oracle) qui retourne (WhereClause, Parameter) comme ton builder.
+    /// Filtre texte SQL (Oracle) qui retourne (Where, WhereParam) comme ton builder.
     /// </summary>
     public sealed class OracleTextMatchQueryFilter : QueryFilter
     {
@@ -22,7 +22,7 @@ namespace AnalyseTool.Controls.GridHeaderFilters.Filtering.RemoteAdapters
         /// </summary>
         public bool CaseSensitive { get; set; } = false;
 
-        public override (string WhereClause, OracleParameter Parameter) GetWhere(int parmIndex)
+        public override (string Where, OracleParameter WhereParam) GetWhere(int parmIndex)
         {
             // Blank or whitespace-only text means no filter. Other text is not trimmed, so its
             // spaces take part in the match.

@@ -355,7 +355,7 @@ namespace AnalyseTool.Controls.GridHeaderFilters.Filtering.RemoteAdapters
             return new QueryOrder
             {
                 Column = dbColumn,
-                OrderType = (_activeOrder == OrderType.Ascending) ? QueryOrderType.Asc : QueryOrderType.Desc
+                OrderType = (_activeOrder == OrderType.Ascending) ? QueryOrderType.Ascending : QueryOrderType.Descending
             };
         }
         
