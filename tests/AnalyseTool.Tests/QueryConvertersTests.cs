@@ -3,6 +3,9 @@ using Xunit;
 
 namespace AnalyseTool.Tests;
 
+// Inside the namespace, so it wins over 001's AnalyseTool.Converters namespace.
+using Converters = AnalyseTool.DataBase.Query.Objects.Converters;
+
 public class QueryConvertersTests
 {
     [Theory]
