@@ -5,9 +5,6 @@ using AnalyseTool.Services;
 
 namespace AnalyseTool
 {
-    /// <summary>Which caption buttons a pop-up's external window offers.</summary>
-    public enum PopUpExternalWindowButtons { None, CloseOnly, CloseAndMinimize, All }
-
     /// <summary>
     /// Bindable settings for a popup shown in its own window. Every setter raises PropertyChanged
     /// by name, even when the value has not changed, so any renamed property must also get a

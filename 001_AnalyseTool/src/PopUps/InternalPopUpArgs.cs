@@ -2,6 +2,9 @@ using System;
 using System.Windows;
 
 namespace AnalyseTool.PopUps {
+    /// <summary>Which caption buttons a pop-up's external window offers.</summary>
+    public enum PopUpExternalWindowButtons { None, CloseOnly, CloseAndMinimize, All }
+
     /// <summary>
     /// Settings for one pop-up layer, used as its DataContext. Every setter raises change
     /// notification so that bound views update.
