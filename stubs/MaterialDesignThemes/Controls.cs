@@ -96,6 +96,16 @@ namespace MaterialDesignThemes.Wpf
         public static readonly DependencyProperty IsActiveProperty =
             DependencyProperty.Register(nameof(IsActive), typeof(bool), typeof(Snackbar));
 
+        /// <summary>The queue the Snackbar shows its messages from (MainWindow binds SnackBarHelper's).</summary>
+        public static readonly DependencyProperty MessageQueueProperty =
+            DependencyProperty.Register(nameof(MessageQueue), typeof(SnackbarMessageQueue), typeof(Snackbar));
+
+        public SnackbarMessageQueue MessageQueue
+        {
+            get => (SnackbarMessageQueue)GetValue(MessageQueueProperty);
+            set => SetValue(MessageQueueProperty, value);
+        }
+
         public SnackbarMessage Message
         {
             get => (SnackbarMessage)GetValue(MessageProperty);
