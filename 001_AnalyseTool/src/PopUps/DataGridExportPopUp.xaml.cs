@@ -14,7 +14,6 @@ using AnalyseTool.Workers;
 using CodingSeb.Localization;
 using AnalyseTool.Services;
 using Microsoft.Win32;
-using Xamarin.Forms.Platform.WPF.Helpers;
 using Clipboard = System.Windows.Clipboard;
 using MessageBox = System.Windows.MessageBox;
 using Task = System.Threading.Tasks.Task;

@@ -4,7 +4,6 @@ using AnalyseTool.Logging;
 using AnalyseTool.PopUps;
 using AnalyseTool.Pages.UnitSearchPage.PopUp;
 using AnalyseTool.Services;
-using AnalyseTool.GraphItems;
 using AnalyseTool.DataObjects;
 using MaterialDesignThemes.Wpf;
 using System;

@@ -10,7 +10,6 @@ using AnalyseTool.DataBase.Query;
 using AnalyseTool.DataBase.Query.Objects;
 using AnalyseTool.DataObjects;
 using AnalyseTool.Logging;
-using AnalyseTool.Models;
 using AnalyseTool.PopUps;
 using AnalyseTool.Services;
 using AnalyseTool.ViewModels;
@@ -187,7 +186,7 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
                                                                                    MinHeight = 600,
                                                                                    MinWidth = 600,
                                                                                    Content = subUnitsPopUp,
-                                                                               }, runInApp: true);
+                                                                               });
 
                                                         externalWindow.ShowDialog();
                                                     });

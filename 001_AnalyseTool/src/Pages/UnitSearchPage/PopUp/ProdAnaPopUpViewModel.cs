@@ -3,8 +3,6 @@ using AnalyseTool.Controls.GridHeaderFilters.Filtering;
 using AnalyseTool.DataBase.Query;
 using AnalyseTool.DataBase.Query.Objects;
 using AnalyseTool.Logging;
-using AnalyseTool.Pages.DbQueryPage;
-using AnalyseTool.Pages.PUMExecPage;
 using AnalyseTool.PopUps;
 using AnalyseTool.Services;
 using System;

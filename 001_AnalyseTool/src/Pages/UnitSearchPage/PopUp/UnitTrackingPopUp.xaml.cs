@@ -1,9 +1,4 @@
 using AnalyseTool.DataBase.Query.Objects;
-using AnalyseTool.EventBus;
-using AnalyseTool.EventBus.Events;
-using AnalyseTool.Pages.UnitSearchPage.ContextMenu;
-using AnalyseTool.Processing.LocalData;
-using AnalyseTool.Processing.Query;
 using MaterialDesignThemes.Wpf;
 using System;
 using System.Collections.Generic;
