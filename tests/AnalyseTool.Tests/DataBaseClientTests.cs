@@ -68,7 +68,7 @@ public class DataBaseClientTests : IAsyncLifetime
             pid = await cmd.ExecuteScalarAsync();
         }
         // The server ends the session: the probe now fails as 'not connected', a fatal error.
-        await Db.Exec(Db.Mes, "SELECT pg_terminate_backend($1)", pid);
+        await Db.Exec(Db.Mes, "SELECT pg_terminate_backend($1, 5000)", pid);
 
         Assert.Null(await MesDataBaseClient.GetConnection(autoReconnect: false));
         var renewed = await MesDataBaseClient.GetConnection();
