@@ -1,30 +1,6 @@
-// Stand-in for the two Xamarin.Forms(.Platform.WPF) helper extensions AnalyseTool calls:
-// TreeHelper.FindChild (named child in the visual tree) and EnumerableExtensions.IndexOf (first match by predicate).
+// Stand-in for the Xamarin.Forms helper extension AnalyseTool calls: EnumerableExtensions.IndexOf (first match by predicate).
 using System;
 using System.Collections.Generic;
-using System.Windows;
-using System.Windows.Media;
-
-namespace Xamarin.Forms.Platform.WPF.Helpers
-{
-    public static class TreeHelper
-    {
-        /// <summary>The first descendant (depth first) of type T whose Name is childName; null if there is none.</summary>
-        public static T FindChild<T>(this DependencyObject parent, string childName) where T : DependencyObject
-        {
-            if (parent == null) return null;
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
-            {
-                var child = VisualTreeHelper.GetChild(parent, i);
-                if (child is T found && child is FrameworkElement element && element.Name == childName)
-                    return found;
-                var inner = FindChild<T>(child, childName);
-                if (inner != null) return inner;
-            }
-            return null;
-        }
-    }
-}
 
 namespace Xamarin.Forms.Internals
 {
