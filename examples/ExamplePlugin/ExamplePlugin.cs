@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
 using AnalyseToolPluginContracts;
 
 namespace ExamplePlugin;
@@ -10,7 +12,7 @@ namespace ExamplePlugin;
 public class ExamplePlugin : IAnalyseToolPlugin
 {
     private List<IAnalyseToolPluginContent>? _contents;
-    private ExamplePage? _page;
+    private TextBlock? _title;
 
     public string Name => "ExamplePlugin";
     public string Description => "Shows one page.";
@@ -23,13 +25,18 @@ public class ExamplePlugin : IAnalyseToolPlugin
     /// <summary>The page is built on first use, on the UI thread.</summary>
     public IEnumerable<IAnalyseToolPluginContent> Contents => _contents ??=
     [
-        new PageData { Name = "ExamplePage", PageContent = _page = new ExamplePage(), MenuItem = new MenuItemData(0) { MenuItemText = "Example" } }
+        new PageData
+        {
+            Name = "ExamplePage",
+            PageContent = new StackPanel { Margin = new Thickness(16), Children = { (_title = new TextBlock { Text = "Example plug-in page", FontSize = 20 }) } },
+            MenuItem = new MenuItemData(0) { MenuItemText = "Example" }
+        }
     ];
 
     /// <summary>Keys of plugins/ExamplePlugin.loc.json in the language package; "Title" is the page's heading.</summary>
     public void LanguageChange(Dictionary<string, string> keys)
     {
-        if (_page != null && keys.TryGetValue("Title", out var title))
-            _page.TitleText.Text = title;
+        if (_title != null && keys.TryGetValue("Title", out var title))
+            _title.Text = title;
     }
 }

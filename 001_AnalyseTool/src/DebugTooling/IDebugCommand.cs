@@ -1,3 +1,6 @@
+// The tests drive the console through DebugToolHost and CommandRegistry, which are internal.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("AnalyseTool.Tests")]
+
 namespace AnalyseTool.DebugTooling
 {
     /// <summary>
