@@ -9,8 +9,9 @@ namespace AnalyseTool.Tests;
 /// <summary>
 /// The -debugtool console: DebugToolHost.Run reads typed lines and runs them through the commands
 /// CommandRegistry.CreateDefault registers. Console and DebugOptions are process-wide, so these run
-/// in one class, one after another.
+/// one after another, with the other start-up tests.
 /// </summary>
+[Collection("Startup")]
 public class DebugToolTests
 {
     private readonly string _appData = Directory.CreateTempSubdirectory("debugtool").FullName;
