@@ -145,7 +145,7 @@ namespace AnalyseTool.DataBase.Query
                 // Check if this is a query filter group
                 if (filter is QueryFilterGroup group)
                 {
-                    var groupResult = group.GetWhere(filterIndex, out _);
+                    var groupResult = group.GetWhere(filterIndex, out filterIndex);
                     if (groupResult.Where != null && groupResult.WhereParam != null)
                     {
                         rtnWheres.Add(groupResult.Where);
