@@ -9,6 +9,12 @@ CREATE SCHEMA IF NOT EXISTS TST;
 
 -- Oracle's one-argument TO_CHAR, used by 001's text filters.
 CREATE OR REPLACE FUNCTION TO_CHAR(anyelement) RETURNS text AS 'SELECT $1::text' LANGUAGE sql IMMUTABLE;
+-- Oracle turns a text value compared with a number into a number: 001's inventory state filters compare
+-- QTY_* with the text bind '0'.
+CREATE FUNCTION ORA_NUM_EQ(numeric, text) RETURNS boolean AS 'SELECT $1 = $2::numeric' LANGUAGE sql IMMUTABLE;
+CREATE FUNCTION ORA_NUM_NE(numeric, text) RETURNS boolean AS 'SELECT $1 <> $2::numeric' LANGUAGE sql IMMUTABLE;
+CREATE OPERATOR = (LEFTARG = numeric, RIGHTARG = text, FUNCTION = ORA_NUM_EQ);
+CREATE OPERATOR <> (LEFTARG = numeric, RIGHTARG = text, FUNCTION = ORA_NUM_NE);
 
 -- Oracle's one-row table; MesDataBaseClient.GetConnection probes it with SELECT * FROM DUAL.
 CREATE TABLE DUAL (DUMMY varchar(1));
