@@ -27,7 +27,8 @@ public class OrderQueryTests : IAsyncLifetime
     private static Task Jobs() =>
         Mes("INSERT INTO WIP.JOBS (JOB, JOB_TYPE, ORDER_NUMBER, MATERIAL, MATERIAL_TYPE, MATERIAL_VERSION, QTY_TOTAL, IS_HISTORY, CREATED, UPDATED) VALUES " +
             "('J1', 'PROD', '100', 'M1', 'FERT', 'A', 10, 'FALSE', '2026-01-01', '2026-01-05'), ('J2', 'PROD', '200', 'M2', 'FERT', 'A', 5, 'FALSE', '2026-01-02', '2026-01-04'), " +
-            "('J3', 'REWORK', '300', 'M1', 'FERT', 'B', 20, 'TRUE', '2026-01-03', '2026-01-06'), ('J4', 'PROD', '400', 'X1', 'HALB', 'A', 1, 'TRUE', '2026-01-04', '2026-01-03')");
+            "('J3', 'REWORK', '300', 'M1', 'FERT', 'B', 20, 'TRUE', '2026-01-03', '2026-01-06'), ('J4', 'PROD', '400', 'X1', 'HALB', 'A', 1, 'TRUE', '2026-01-04', '2026-01-03'), " +
+            "('J5', 'PROD', '500', 'M5', 'FERT', 'A', 50, 'FALSE', '2026-01-05', '2026-01-02')");
 
     // The inventory page's unit-state filters (OrderInventoryPageViewModel): 0 = any quantity set, 2 = none set.
     private static QueryFilter[] State(int state) => state == 0
@@ -66,19 +67,19 @@ public class OrderQueryTests : IAsyncLifetime
         var query = new Query();
         var byUpdated = new QueryOrder { Column = "UPDATED", OrderType = QueryOrderType.Desc };
 
-        // All (the list page's default locator and sort): every order, page 2 of 3 rows.
+        // All (the list page's default locator and sort): every order, page 2 of 3 rows each.
         var (count, page) = await query.GetOrderInfoPageAsync(null, new QueryPage { PageIndex = 2, PageSize = 3 }, byUpdated, QueryLocator.All);
-        Assert.Equal(4, count);
-        Assert.Equal(["J4"], page.Values.Select(o => o.Job));
+        Assert.Equal((5, "J4 J5"), (count, Ids(page.Values.Select(o => o.Job))));
         (_, page) = await query.GetOrderInfoPageAsync(null, new QueryPage { PageSize = 3 }, byUpdated);
         Assert.Equal(["J3", "J1", "J2"], page.Values.Select(o => o.Job));
         Assert.Equal(("M1", "FERT", "B", 20, true), (page.Values[0].Material, page.Values[0].MaterialType, page.Values[0].MaterialVersion, page.Values[0].QtyTotal, page.Values[0].IsHistory));
 
-        // Online, header text and number filters.
+        // Online, header text and number filters, smallest quantity first.
         (count, page) = await query.GetOrderInfoPageAsync(
             [new OracleTextMatchQueryFilter { Column = "PRODUCT_DEFINITION", SrcText = "m", MatchMode = TextMatchMode.Contains },
-             new OracleNumberQueryFilter { Column = "QTY_TOTAL", Mode = NumberMatchMode.Less, NumberValue = 10 }], new QueryPage(), byUpdated, QueryLocator.Online);
-        Assert.Equal((1, "J2"), (count, Ids(page.Values.Select(o => o.Job))));
+             new OracleNumberQueryFilter { Column = "QTY_TOTAL", Mode = NumberMatchMode.Less, NumberValue = 20 }],
+            new QueryPage(), new QueryOrder { Column = "QTY_TOTAL", OrderType = QueryOrderType.Asc }, QueryLocator.Online);
+        Assert.Equal((2, "J2 J1"), (count, Ids(page.Values.Select(o => o.Job))));
 
         // Offline is the history: number text match (TO_CHAR) and a date range from a day, oldest first.
         var history = await query.GetOrderInfoPageAsync(null, new QueryPage(), new QueryOrder { Column = "CREATED", OrderType = QueryOrderType.Asc }, QueryLocator.History);
