@@ -51,6 +51,29 @@ public class ExportAndUpdateTests
         Assert.Equal(new object[] { "x", "" }, vm.GridView[0].Row.ItemArray);
     }
 
+    [Fact]
+    public void WipHistoryHeaderlessColumnsExportUnderTheCodesNames()
+    {
+        // WipHistoryPopUp.xaml's columns as the view model's grid constructor lists them ($"{column.Header}",
+        // one cell per column); the constructor itself needs WPF's DataGrid, which does not run here.
+        string[] headers = ["", "", "T_TYPE", "SRC_JOB", "SRC_PRC_ID", "SRC_PRC_STEP", "SRC_PRC_STEP_DESC", "DST_JOB", "DST_PRC_ID", "DST_PRC_STEP",
+            "DST_PRC_STEP_DESC", "UID_IN", "UID_IN_TYPE", "UID_OUT", "UID_OUT_TYPE", "QTY", "QTY_LOSS", "QTY_FAIL", "OPERATOR", "COMMENT", "CREATED"];
+        var vm = new DataGridExportPopUpViewModel
+        {
+            ColumnNames = headers.Select(h => new ExportColumnOption(h)).ToList(),
+            Values = [["", "", "move", "J1", "P1", "10", "Solder", "J1", "P1", "20", "Test", "U1", "SN", "U1", "SN", "1", "0", "0", "op", "", "2024-01-02 03:04:05"]],
+        };
+
+        vm.SelectedFormat = "Excel";
+        Assert.Equal(["Column", "Column_2", "T_TYPE", "SRC_JOB"], vm.GridView.Table.Columns.Cast<System.Data.DataColumn>().Take(4).Select(c => c.ColumnName));
+        Assert.Equal("move", vm.GridView[0]["T_TYPE"]);
+
+        vm.SelectedFormat = "XML";
+        var row = System.Xml.Linq.XElement.Parse(vm.PreviewText).Element("row");
+        Assert.Equal(["COL_0", "COL_1", "T_TYPE"], row.Elements().Take(3).Select(e => e.Name.LocalName));
+        Assert.Equal("2024-01-02 03:04:05", row.Element("CREATED").Value);
+    }
+
     private static string MakeZip(string dir, params (string Name, string Text)[] entries)
     {
         var zip = Path.Combine(dir, "update.zip");

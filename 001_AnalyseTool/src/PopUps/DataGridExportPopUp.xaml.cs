@@ -393,9 +393,9 @@ public partial class DataGridExportPopUp : UserControl
         // Null collections pass these checks, while empty ones return an empty string.
         if (columnNames is {Count: <= 0}) return Task.FromResult(sb.ToString());
         if (rows is {Count: <= 0}) return Task.FromResult(sb.ToString());
-        // Each value becomes an element named after its column, so a column name must be a valid
-        // XML name or XElement throws. Blank values are written as the text NULL.
-        List<System.Xml.Linq.XElement> rowList =rows.Select(x=> new System.Xml.Linq.XElement("row",x.Select((y,i)=> new System.Xml.Linq.XElement(columnNames[i].ToString(),string.IsNullOrWhiteSpace(y)?"NULL":y)))).ToList();
+        // Each value becomes an element named after its column (COL_i when blank, as in the preview),
+        // so a name must be a valid XML name or XElement throws. Blank values are written as NULL.
+        List<System.Xml.Linq.XElement> rowList =rows.Select(x=> new System.Xml.Linq.XElement("row",x.Select((y,i)=> new System.Xml.Linq.XElement(string.IsNullOrWhiteSpace(columnNames[i].ToString())?$"COL_{i}":columnNames[i].ToString(),string.IsNullOrWhiteSpace(y)?"NULL":y)))).ToList();
         System.Xml.Linq.XDocument xDoc = new(new System.Xml.Linq.XDeclaration("1.0", "utf-8","yes"), new System.Xml.Linq.XElement("data",rowList));
         if (string.IsNullOrEmpty(filePath))
             return Task.FromResult(xDoc.ToString());

@@ -496,13 +496,13 @@ public class DataGridExportPopUpViewModel : ViewModelBase {
         // first. Columns whose matched option has Viewable false are dropped, and unmatched
         // columns are kept under their own header.
         ColumnNames = columnOptions is not null
-            ? columns.FindAll ( x => columnOptions.FirstOrDefault ( y => y.TargetName == x.Header ? .ToString () || y.TargetIndex == x.DisplayIndex ) ? .Viewable ?? true ).Select ( column => columnOptions.FirstOrDefault ( x => x.TargetName == column.Header ? .ToString () || x.TargetIndex == column.DisplayIndex ) ?? new ExportColumnOption ( column.Header.ToString () ! ) ).ToList ()
-            : columns.Select ( column => new ExportColumnOption ( column.Header.ToString () ! ) ).ToList () ;
+            ? columns.FindAll ( x => columnOptions.FirstOrDefault ( y => y.TargetName == x.Header ? .ToString () || y.TargetIndex == x.DisplayIndex ) ? .Viewable ?? true ).Select ( column => columnOptions.FirstOrDefault ( x => x.TargetName == column.Header ? .ToString () || x.TargetIndex == column.DisplayIndex ) ?? new ExportColumnOption ( $"{column.Header}" ) ).ToList ()
+            : columns.Select ( column => new ExportColumnOption ( $"{column.Header}" ) ).ToList () ;
 
-        // Applies the same Viewable filter as ColumnNames so cells line up with headers. Only
-        // bound columns with a Binding contribute cells, so template columns shift later values
-        // left relative to ColumnNames. The new-item placeholder row is skipped.
-        var values = dataGrid.Items.Cast < object > ().Where ( row => row != CollectionView.NewItemPlaceholder ).Select ( row => columns.FindAll ( x => columnOptions ? .FirstOrDefault ( y => y.TargetName == x.Header ? .ToString () || y.TargetIndex == x.DisplayIndex ) ? .Viewable ?? true ).Select ( static x => x as DataGridBoundColumn ).Select ( static t => t ? .Binding ).OfType < Binding > ().Select ( static binding => binding.Path.Path ).Select ( propertyName => PropertyPathReader.GetValue ( row , propertyName ) ).Select ( value => ( string? ) $"{value}" ).ToList () ).ToList () ;
+        // Applies the same Viewable filter as ColumnNames so cells line up with headers: one cell
+        // per column, read through the column's Binding path or, for a template column, its
+        // SortMemberPath (empty when it has none). The new-item placeholder row is skipped.
+        var values = dataGrid.Items.Cast < object > ().Where ( row => row != CollectionView.NewItemPlaceholder ).Select ( row => columns.FindAll ( x => columnOptions ? .FirstOrDefault ( y => y.TargetName == x.Header ? .ToString () || y.TargetIndex == x.DisplayIndex ) ? .Viewable ?? true ).Select ( static x => ( x as DataGridBoundColumn ) ? .Binding is Binding binding ? binding.Path.Path : x.SortMemberPath ).Select ( propertyName => PropertyPathReader.GetValue ( row , propertyName ) ).Select ( value => ( string? ) $"{value}" ).ToList () ).ToList () ;
         Values = values ;
 
         OnLoading = false ;
