@@ -1,5 +1,5 @@
-// Stand-in for MaterialDesignThemes.Wpf: SnackbarMessageQueue holds the queued messages in order
-// (nothing here shows them; a Snackbar would take them from the head).
+// Stand-in for MaterialDesignThemes.Wpf: SnackbarMessageQueue holds the queued messages in order; a Snackbar bound to
+// it takes them from the head (TakeNext) as it shows them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -62,6 +62,22 @@ namespace MaterialDesignThemes.Wpf
                     _items.Insert(_items.TakeWhile(x => x.IsPromoted).Count(), item);
                 else
                     _items.Add(item);
+            }
+            Enqueued?.Invoke();
+        }
+
+        /// <summary>Raised after a message is queued (on the caller's thread).</summary>
+        internal event Action Enqueued;
+
+        /// <summary>Removes and returns the head, or null when nothing waits.</summary>
+        internal SnackbarMessageQueueItem TakeNext()
+        {
+            lock (_items)
+            {
+                if (_items.Count == 0) return null;
+                var item = _items[0];
+                _items.RemoveAt(0);
+                return item;
             }
         }
 
