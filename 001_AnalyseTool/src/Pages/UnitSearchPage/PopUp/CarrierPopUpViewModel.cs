@@ -226,9 +226,8 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
             }
             finally
             {
-                // IsBusy is cleared here only when the first carrier is temporary. With no
-                // carriers the overlay stays up until Stop is pressed, which then closes the
-                // pop-up.
+                // IsBusy is cleared here when the first carrier is temporary or there is no
+                // carrier at all; otherwise the sub-unit load started by the selection clears it.
                 if (Carriers?.Count > 0)
                 {
                     // csak temporary-nál van busy, a többi esetnél belépéskor van SelectedCarrier setelés, ami az egészet végigsöpri
@@ -236,6 +235,10 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
                     {
                         IsBusy = false;
                     }
+                }
+                else
+                {
+                    IsBusy = false;
                 }
             }
         }
