@@ -47,7 +47,7 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
             OrderHistoryFilterSet.RegisterText("JOB", x => x.Model.Job);
             OrderHistoryFilterSet.RegisterText("TYPE", x => x.Model.IdType);
             OrderHistoryFilterSet.RegisterText("MATERIAL", x => x.Model.Material);
-            OrderHistoryFilterSet.RegisterText("STATION_GROUP", x => x.Model.Material);
+            OrderHistoryFilterSet.RegisterText("STATION_GROUP", x => x.Model.StationGroup);
             OrderHistoryFilterSet.RegisterText("STATION", x => x.Model.Station);
             OrderHistoryFilterSet.RegisterText("STATION_NAME", x => x.Model.StationName);
             OrderHistoryFilterSet.RegisterNumber("CHECKIN", x => x.Model.CheckIn);

@@ -1,0 +1,39 @@
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using AnalyseTool.Controls.GridHeaderFilters.Filtering.Core.Enums;
+using AnalyseTool.Controls.GridHeaderFilters.Filtering.Editors;
+using AnalyseTool.DataBase.Query.Objects;
+using AnalyseTool.Pages.UnitSearchPage;
+using AnalyseTool.Pages.UnitSearchPage.PopUp;
+using AnalyseTool.Services;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace AnalyseTool.Tests;
+
+/// <summary>The unit search's order history pop-up filters.</summary>
+public class OrderHistoryPopUpTests
+{
+    private static OrderUnitHistoryViewModel Row(string material, string stationGroup)
+    {
+        // The constructor picks WPF brushes for the row header, so the row is made without it.
+        var row = (OrderUnitHistoryViewModel)RuntimeHelpers.GetUninitializedObject(typeof(OrderUnitHistoryViewModel));
+        row.Model = new OrderUnitHistory { Material = material, StationGroup = stationGroup };
+        return row;
+    }
+
+    [Fact]
+    public void StationGroupFilterTestsTheStationGroup()
+    {
+        var vm = new OrderHistoryPopUpViewModel();
+        OrderUnitHistoryViewModel[] rows = [Row("M1", "SG1"), Row("SG1", "SG2")];
+
+        vm.OrderHistoryFilterSet.TryGetFilter("STATION_GROUP", out var filter);
+        var editor = (TextFilterEditor)filter.Editor;
+        (editor.MatchMode, editor.Text) = (TextMatchMode.Equals, "SG1");
+        filter.Apply();
+
+        Assert.Equal(["M1"], rows.Where(vm.OrderHistoryFilterSet.IsMatch).Select(r => r.Model.Material));
+    }
+}
