@@ -37,3 +37,39 @@ public class OrderHistoryPopUpTests
         Assert.Equal(["M1"], rows.Where(vm.OrderHistoryFilterSet.IsMatch).Select(r => r.Model.Material));
     }
 }
+
+/// <summary>
+/// The code-schema step the unit search's Search command runs on the typed or scanned text
+/// (UnitSearchPageHelper.ParseSearchText over Application.CodeSchemaEnabled / CodeSchemaCollection).
+/// </summary>
+[Collection(StartupCollection.Name)]
+public class UnitSearchCodeSchemaTests
+{
+    [Fact]
+    public void SearchTextGoesThroughTheStoredSchemasOnlyWhenTheyAreOn()
+    {
+        var file = Path.Combine(Directory.CreateTempSubdirectory("schemas").FullName, "settings.json");
+        Settings.Initialize(file, 6, () => JObject.FromObject(new
+        {
+            Application = new
+            {
+                CodeSchemaEnabled = false,
+                CodeSchemaCollection = new CodeSchema[]
+                {
+                    new() { Name = "off", Pattern = "^(.+)$", IsEnabled = false },
+                    new() { Name = "unit", Pattern = "^U(?<id>\\d+)-\\d+$", ReturnGroup = "id", IsEnabled = true },
+                }
+            }
+        }));
+
+        var asTyped = UnitSearchPageHelper.ParseSearchText("U123-45");
+        Assert.Equal((true, "U123-45"), (asTyped.Success, asTyped.ExtractedValue));
+
+        Settings.SetPath("Application.CodeSchemaEnabled", true);
+        var parsed = UnitSearchPageHelper.ParseSearchText("U123-45");
+        var failed = UnitSearchPageHelper.ParseSearchText("X9");
+
+        Assert.Equal((true, "unit", "123"), (parsed.Success, parsed.SchemaName, parsed.ExtractedValue));
+        Assert.Equal((false, "Hiányos vagy nem megfelelő séma"), (failed.Success, failed.ErrorMessage));
+    }
+}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using AnalyseTool.Services;
 using AnalyseTool.ViewModels;
 
@@ -31,7 +32,8 @@ public static class UnitSearchPageHelper
 
     /// <summary>
     /// Navigates first, then runs the search on the page's view model. If the page content or its
-    /// DataContext is not the expected type, no search runs.
+    /// DataContext is not the expected type, no search runs. The text is a unit ID already, so it
+    /// skips the code schemas that the search box's text goes through.
     /// </summary>
     public static void GoToPageAndSearch(string text)
     {
@@ -43,6 +45,20 @@ public static class UnitSearchPageHelper
         if (unitSearchPage.DataContext is not UnitSearchPageViewModel unitSearchPageViewModel)
             return;
 
-        unitSearchPageViewModel.SearchCommand.Execute(text);
+        unitSearchPageViewModel.SearchUnit(text);
+    }
+
+    /// <summary>
+    /// The code-schema step of a typed or scanned search text. With Application.CodeSchemaEnabled
+    /// on, the text goes through CodeSchemaParser.Parse with the schemas of
+    /// Application.CodeSchemaCollection in their stored order; otherwise it is searched as typed.
+    /// </summary>
+    public static CodeSchemaParseResult ParseSearchText(string text)
+    {
+        var application = Settings.Get["Application"];
+        if (application?["CodeSchemaEnabled"]?.ToObject<bool>() != true)
+            return new CodeSchemaParseResult { Success = true, ExtractedValue = text };
+
+        return CodeSchemaParser.Parse(text, application["CodeSchemaCollection"]?.ToObject<List<CodeSchema>>());
     }
 }

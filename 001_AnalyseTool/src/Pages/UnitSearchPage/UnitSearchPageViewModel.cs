@@ -220,8 +220,15 @@ namespace AnalyseTool.Pages.UnitSearchPage
             SearchCommand = new RelayCommand((srcTag) =>
             {
                 // The command parameter must be a string or null; any other type throws an
-                // InvalidCastException.
-                SearchUnit((string)srcTag);
+                // InvalidCastException. The typed or scanned text passes the code schemas first;
+                // a failed parse shows the parser's message and searches nothing.
+                var parsed = UnitSearchPageHelper.ParseSearchText((string)srcTag);
+                if (!parsed.Success)
+                {
+                    SnackBarHelper.ShowSnackBar(this, parsed.ErrorMessage, SnackBarMessageType.Info, 3);
+                    return;
+                }
+                SearchUnit(parsed.ExtractedValue);
             },
             (_) =>
             {
@@ -681,7 +688,7 @@ namespace AnalyseTool.Pages.UnitSearchPage
             BuildInfos = null;
         }
 
-        private async void SearchUnit(string unitId)
+        internal async void SearchUnit(string unitId)
         {
             // Any search still running is cancelled first, so a late result from it cannot
             // overwrite this one. The timeout is in milliseconds: 300 * 1000 = 300 000 ms = 5
