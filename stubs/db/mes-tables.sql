@@ -79,10 +79,11 @@ CREATE TABLE CAR.CARRIERS (CAR_ID text, CAR_ID_TYPE text, CAR_TYPE text, LOCK_DE
 CREATE TABLE CAR.POSITIONS (CAR_ID text, CAR_ID_TYPE text, POS_ID text, SUBUNIT_ID text, SUBUNIT_ID_TYPE text,
   CREATED timestamp, DELETED timestamp);
 
+-- RESOURCE is reserved in Oracle: there the column can only be made, and read, quoted (in upper case); so here.
 CREATE TABLE TST.TESTS (ID bigint, EQUIPMENT_SERVICE text, PASS_FAIL text, ID_TYPE text, STATE_ID text,
-  TEST_TYPE text, TEST_STEP_ID text, STATION text, HARDWARE text, RESOURCE text, SOFTWARE_REVISION text,
+  TEST_TYPE text, TEST_STEP_ID text, STATION text, HARDWARE text, "RESOURCE" text, SOFTWARE_REVISION text,
   DATA_COLLECTOR text, SUBSTRATE_ID text, SUBSTRATE_TYPE text, COLLECTION_ORDER int, TEST_TIMESTAMP timestamp);
 CREATE TABLE TST.FAILS (ID bigint, TEST_ID bigint, STATE_ID text, DESCRIPTION text, FAIL_TYPE_1 text,
-  FAIL_TYPE_2 text, ID_TYPE text, TEST_STEP_ID text, STATION text, HARDWARE text, RESOURCE text,
+  FAIL_TYPE_2 text, ID_TYPE text, TEST_STEP_ID text, STATION text, HARDWARE text, "RESOURCE" text,
   SOFTWARE_REVISION text, DATA_COLLECTOR text, SUBSTRATE_ID text, SUBSTRATE_TYPE text, COLLECTION_ORDER int,
   FAIL_TIMESTAMP timestamp);

@@ -194,7 +194,7 @@ public class OrderQueryTests : IAsyncLifetime
     [Fact]
     public async Task QueryTestAndQueryFailTakeACustomWhereSortAndPage()
     {
-        await Mes("INSERT INTO TST.TESTS (ID, PASS_FAIL, STATION, RESOURCE, COLLECTION_ORDER, TEST_TIMESTAMP) VALUES " +
+        await Mes("INSERT INTO TST.TESTS (ID, PASS_FAIL, STATION, \"RESOURCE\", COLLECTION_ORDER, TEST_TIMESTAMP) VALUES " +
                   "(1, 'PASS', 'ST1', 'R1', 1, '2026-01-01 08:00'), (2, 'FAIL', 'ST1', 'R1', 2, '2026-01-01 09:00'), (3, 'PASS', 'ST2', 'R2', 1, NULL)");
         await Mes("INSERT INTO TST.FAILS (ID, TEST_ID, DESCRIPTION, FAIL_TYPE_1, STATION, FAIL_TIMESTAMP) VALUES (10, 2, 'open', 'SOLDER', 'ST1', '2026-01-01 09:01'), (11, 2, 'short', 'SOLDER', 'ST1', NULL), (12, 7, 'x', 'X', 'ST2', NULL)");
         var query = new Query();
