@@ -63,7 +63,7 @@ namespace Oracle.ManagedDataAccess.Client
         }
 
         public Task<OracleDataReader> ExecuteReaderAsync(CancellationToken token = default) =>
-            Run(async ct => new OracleDataReader(await Prepare().ExecuteReaderAsync(ct), _connection), token);
+            Run(async ct => await OracleDataReader.Load(await Prepare().ExecuteReaderAsync(ct), ct), token);
 
         public Task<object> ExecuteScalarAsync(CancellationToken token = default) =>
             Run(ct => Prepare().ExecuteScalarAsync(ct), token);
@@ -81,8 +81,10 @@ namespace Oracle.ManagedDataAccess.Client
 
         private async Task<T> Run<T>(Func<CancellationToken, Task<T>> action, CancellationToken token)
         {
+            await _connection.Gate.WaitAsync(token);
             try { return await action(token); }
             catch (Exception e) when (OracleException.IsDbError(e)) { throw OracleException.From(e, _connection); }
+            finally { _connection.Gate.Release(); }
         }
     }
 }

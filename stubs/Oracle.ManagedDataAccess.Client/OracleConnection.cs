@@ -3,8 +3,11 @@
 // through Npgsql. The connection string is an Npgsql one; a vendor string that names an Oracle server
 // ("Data Source=...", as in MesDataBaseClient) is resolved to the PostgreSQL that the setting
 // MES_DB_CONNECTION names (default below), so no run reaches the hosts named in the code.
+// PostgreSQL runs one command at a time on a connection, ODP.NET lets them overlap: the commands of one
+// connection take turns (Gate), and a reader holds its rows, so the next command need not wait for it.
 using System;
 using System.Data;
+using System.Threading;
 using System.Threading.Tasks;
 using Npgsql;
 
@@ -19,6 +22,7 @@ namespace Oracle.ManagedDataAccess.Client
     {
         internal const string DefaultConnectionString = "Host=127.0.0.1;Port=5432;Database=analysetool_mes;Username=analysetool;Password=analysetool";
         internal readonly NpgsqlConnection Npgsql;
+        internal readonly SemaphoreSlim Gate = new(1, 1);
 
         public OracleConnection(string connectionString)
         {

@@ -1,8 +1,10 @@
 // Stand-in for Oracle.ManagedDataAccess.Client.OracleDataReader (ODP.NET Core), built with
-// -p:DbStandIn=true, over Npgsql's reader. Column names match without regard to case (PostgreSQL
-// folds unquoted names to lower case, Oracle to upper case); GetDateTime and GetFloat convert the
-// PostgreSQL value to the type the caller asks for, as ODP.NET does for DATE and NUMBER columns.
+// -p:DbStandIn=true. It holds the rows that Npgsql's reader gave (read to the end and closed, so the
+// connection is free for the next command while these are read). Column names match without regard to
+// case (PostgreSQL folds unquoted names to lower case, Oracle to upper case); GetDateTime and GetFloat
+// convert the PostgreSQL value to the type the caller asks for, as ODP.NET does for DATE and NUMBER columns.
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Npgsql;
@@ -11,29 +13,48 @@ namespace Oracle.ManagedDataAccess.Client
 {
     public sealed class OracleDataReader : IDisposable
     {
-        private readonly NpgsqlDataReader _reader;
-        private readonly OracleConnection _connection;
+        private readonly string[] _names;
+        private readonly List<object[]> _rows = new();
+        private int _row = -1;
 
-        internal OracleDataReader(NpgsqlDataReader reader, OracleConnection connection)
+        private OracleDataReader(string[] names)
         {
-            _reader = reader;
-            _connection = connection;
+            _names = names;
         }
 
-        public object this[string name] => _reader[name];
-        public object this[int i] => _reader[i];
-
-        public async Task<bool> ReadAsync(CancellationToken token = default)
+        internal static async Task<OracleDataReader> Load(NpgsqlDataReader reader, CancellationToken token)
         {
-            try { return await _reader.ReadAsync(token); }
-            catch (Exception e) when (OracleException.IsDbError(e)) { throw OracleException.From(e, _connection); }
+            await using (reader)
+            {
+                var names = new string[reader.FieldCount];
+                for (int i = 0; i < names.Length; i++) names[i] = reader.GetName(i);
+                var rtn = new OracleDataReader(names);
+                while (await reader.ReadAsync(token))
+                {
+                    var row = new object[names.Length];
+                    reader.GetValues(row);
+                    rtn._rows.Add(row);
+                }
+                return rtn;
+            }
         }
 
-        public int GetOrdinal(string name) => _reader.GetOrdinal(name);
-        public bool IsDBNull(int i) => _reader.IsDBNull(i);
-        public DateTime GetDateTime(int i) => _reader.GetValue(i) is DateTimeOffset d ? d.DateTime : Convert.ToDateTime(_reader.GetValue(i));
-        public float GetFloat(int i) => Convert.ToSingle(_reader.GetValue(i));
-        public void Close() => _reader.Close();
-        public void Dispose() => _reader.Dispose();
+        public object this[string name] => this[GetOrdinal(name)];
+        public object this[int i] => _rows[_row][i];
+
+        public Task<bool> ReadAsync(CancellationToken token = default) =>
+            token.IsCancellationRequested ? Task.FromCanceled<bool>(token) : Task.FromResult(++_row < _rows.Count);
+
+        public int GetOrdinal(string name)
+        {
+            int i = Array.FindIndex(_names, n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase));
+            return i >= 0 ? i : throw new IndexOutOfRangeException($"Field not found in row: {name}");
+        }
+
+        public bool IsDBNull(int i) => this[i] is DBNull;
+        public DateTime GetDateTime(int i) => this[i] is DateTimeOffset d ? d.DateTime : Convert.ToDateTime(this[i]);
+        public float GetFloat(int i) => Convert.ToSingle(this[i]);
+        public void Close() { }
+        public void Dispose() { }
     }
 }

@@ -3,9 +3,12 @@
 // one; a vendor string that names a SQL Server ("Data Source=...", as in
 // ProductAnalyseDataBaseClient) is resolved to the PostgreSQL that the setting PA_DB_CONNECTION
 // names (default below), so no run reaches the hosts named in the code.
+// PostgreSQL runs one command at a time on a connection, SqlClient with MultipleActiveResultSets lets them
+// overlap: the commands of one connection take turns (Gate), and a reader holds its rows (SqlCommand.cs).
 using System;
 using System.Data;
 using System.Data.Common;
+using System.Threading;
 using System.Threading.Tasks;
 using Npgsql;
 
@@ -15,6 +18,7 @@ namespace System.Data.SqlClient
     {
         internal const string DefaultConnectionString = "Host=127.0.0.1;Port=5432;Database=analysetool_pa;Username=analysetool;Password=analysetool";
         internal readonly NpgsqlConnection Npgsql;
+        internal readonly SemaphoreSlim Gate = new(1, 1);
 
         public SqlConnection(string connectionString)
         {

@@ -8,7 +8,8 @@ using Xunit;
 namespace AnalyseTool.Tests;
 
 /// <summary>
-/// The WIP search (003 Query.GetWipInfo by determinator) on rows inserted into the PostgreSQL stand-ins.
+/// The WIP search (003 Query.GetWipInfo by determinator) on rows inserted into the PostgreSQL stand-ins, and queries
+/// that run at once on the one MES and the one ProductAnalyse connection.
 /// </summary>
 [Collection(Db.Collection)]
 public class WipQueryTests : IAsyncLifetime
@@ -48,5 +49,21 @@ public class WipQueryTests : IAsyncLifetime
         // Paged: the settings' filter, order and page apply.
         var paged = (await query.GetWipInfo(search, determinator, new QuerySettings { CustomWhere = " AND JOB <> 'J3'", OrderBy = "CREATED DESC", Page = 1, ResultCount = 1 })).Values;
         Assert.Equal(newestButJ3, Assert.Single(paged).Job);
+    }
+
+    [Fact]
+    public async Task QueriesRunAtOnceOnOneConnectionAllAnswer()
+    {
+        await Rows();
+        await Db.Exec(Db.Pa, "INSERT INTO dbo.ProductAnalyse (UnitId, FullName) VALUES ('U1', 'Ann')");
+        var query = new Query();
+
+        var mesRuns = Task.WhenAll(query.GetWipInfo("J1", "job"), query.GetWipInfo("U1", "board"), query.GetWipInfo("P1", "mainMaterial"));
+        var paRuns = Task.WhenAll(query.GetProductAnalyseInfo("U1"), query.GetProductAnalyseInfo("U1"));
+        var mes = await mesRuns;
+        var pa = await paRuns;
+
+        Assert.Equal([1, 2, 2], mes.Select(r => r?.Values.Count));
+        Assert.All(pa, r => Assert.Equal("Ann", Assert.Single(r?.Values ?? []).RecordUser));
     }
 }
