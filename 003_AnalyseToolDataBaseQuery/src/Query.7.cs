@@ -146,7 +146,7 @@ namespace AnalyseTool.DataBase.Query
                 if (filter is QueryFilterGroup group)
                 {
                     var groupResult = group.GetWhere(filterIndex, out filterIndex);
-                    if (groupResult.Where != null && groupResult.WhereParam != null)
+                    if (!string.IsNullOrEmpty(groupResult.Where) && groupResult.WhereParam != null)
                     {
                         rtnWheres.Add(groupResult.Where);
                         rtnParameters.AddRange(groupResult.WhereParam);
