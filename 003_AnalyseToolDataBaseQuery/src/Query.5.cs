@@ -201,6 +201,7 @@ namespace AnalyseTool.DataBase.Query
                                 QtyFail = int.TryParse(reader["QTY_FAIL"].ToString(), out int tmp3) ? tmp3 : (int?)null,
                                 QtyYield = int.TryParse(reader["QTY_YIELD"].ToString(), out int tmp4) ? tmp4 : (int?)null,
                                 QtyLoss = int.TryParse(reader["QTY_LOSS"].ToString(), out int tmp5) ? tmp5 : (int?)null,
+                                Result = Converters.ResArrayToUnitState(reader["QTY_CHECKIN"].ToString(), reader["QTY_FAIL"].ToString(), reader["QTY_YIELD"].ToString(), reader["QTY_LOSS"].ToString()),
                                 UserStringId = reader["USER_STR_DESCRIPT"].ToString(),
                                 LockId = reader["LOCK_DESCRIPT"].ToString(),
                                 Created = reader.IsDBNull(reader.GetOrdinal("CREATED")) ? (DateTime?)null : reader.GetDateTime(reader.GetOrdinal("CREATED")),
