@@ -123,6 +123,9 @@ namespace AnalyseTool.Pages.OrderSearchPage
                 DataContext = new OrderInventoryPageViewModel()
             },
             new OrderHistoryPage()
+            {
+                DataContext = new OrderHistoryPageViewModel()
+            }
         };
 
         /// <summary>
@@ -312,7 +315,6 @@ namespace AnalyseTool.Pages.OrderSearchPage
                 OrderInfoLoaded = true;
             }
 
-            // OrderHistoryPage has no case, so selecting it loads nothing.
             switch (SelectedPage)
             {
                 case OrderListPage page:
@@ -355,6 +357,16 @@ namespace AnalyseTool.Pages.OrderSearchPage
                         if (refreshContext)
                         {
                             await ((OrderInventoryPageViewModel)page.DataContext).RefreshDataAsync();
+                        }
+                        break;
+                    }
+
+                case OrderHistoryPage page:
+                    {
+                        await ((OrderHistoryPageViewModel)page.DataContext).InitDataAsync(_orderName);
+                        if (refreshContext)
+                        {
+                            await ((OrderHistoryPageViewModel)page.DataContext).RefreshDataAsync();
                         }
                         break;
                     }

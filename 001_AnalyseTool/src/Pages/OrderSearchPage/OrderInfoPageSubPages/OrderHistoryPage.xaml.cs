@@ -6,7 +6,7 @@ namespace AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages {
     /// </summary>
     public partial class OrderHistoryPage : UserControl {
         /// <summary>
-        /// Only loads the XAML; the view holds an empty grid.
+        /// Only loads the XAML; OrderInfoPageViewModel sets the OrderHistoryPageViewModel.
         /// </summary>
         public OrderHistoryPage() {
             InitializeComponent();
