@@ -51,8 +51,9 @@ namespace AnalyseTool.Pages.OrderSearchPage
     public sealed class OrderInfoPageViewModel : ViewModelBase
     {
         /// <summary>
-        /// async void because it is called from the Loaded handler. _isLoaded is set only after
-        /// InitPage completes, so a second Loaded during the await runs the first load again.
+        /// async void because it is called from the Loaded handler. _isLoaded is set after InitPage
+        /// completes, so a second Loaded during the await runs the first load again; TagSet sets it
+        /// too, so a page chosen before the first Loaded stays.
         /// </summary>
         public async void InitContext()
         {
@@ -175,6 +176,7 @@ namespace AnalyseTool.Pages.OrderSearchPage
             // The clamp is written back into the caller's context object.
             if (argContext.PageIndex >= _pages.Count) argContext.PageIndex = _pages.Count - 1;
 
+            _isLoaded = true;
             SelectedIndex = argContext.PageIndex;
 
             if (!string.IsNullOrWhiteSpace(argContext.SrcTag))
