@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using AnalyseTool.Controls.GridHeaderFilters.Filtering.Core.Enums;
 using AnalyseTool.Controls.GridHeaderFilters.Filtering.RemoteAdapters;
 using AnalyseTool.DataBase.Query;
 using AnalyseTool.DataBase.Query.Objects;
+using AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages;
+using Oracle.ManagedDataAccess.Client;
 using Xunit;
 
 namespace AnalyseTool.Tests;
@@ -97,6 +100,32 @@ public class OrderQueryTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task BlankSearchTextAddsNoCondition()
+    {
+        // The search bar's OR group (OrderSearchBarViewModel preview, OrderListPageViewModel) with blank text.
+        var blank = new QueryFilterGroup { UseOr = true, SeparatedWhere = true, Filters = new[] { "JOB", "ORDER_NUMBER", "PRODUCT_DEFINITION", "PRODUCT_VERSION" }
+            .Select(c => (QueryFilter)new OracleTextMatchQueryFilter { Column = c, SrcText = " " }).ToArray() };
+        var buildWhere = typeof(Query).GetMethod("BuildWhere", BindingFlags.NonPublic | BindingFlags.Static)!;
+        string Where(params QueryFilter[] filters) => (((string, List<OracleParameter>))buildWhere.Invoke(null, [filters])!).Item1;
+        Assert.Equal(string.Empty, Where(blank));
+        Assert.Equal(" WHERE UPPER(JOB_TYPE) = UPPER(:p6)", Where(blank, new OracleTextMatchQueryFilter { Column = "JOB_TYPE", SrcText = "rework", MatchMode = TextMatchMode.Equals }));
+
+        // The preview's query: the six newest orders.
+        await Jobs();
+        var (count, page) = await new Query().GetOrderInfoPageAsync([blank], new QueryPage { PageSize = 6 }, new QueryOrder { Column = "UPDATED", OrderType = QueryOrderType.Desc }, QueryLocator.All);
+        Assert.Equal((5, "J3 J1 J2 J4 J5"), (count, Ids(page.Values.Select(o => o.Job))));
+    }
+
+    [Fact]
+    public async Task InventoryRowsShowEachUnitsResult()
+    {
+        await Inventory();
+        var (_, rows) = await new Query().GetOrderInventoryPageAsync("J1", new List<QueryFilter>(), new QueryPage(), new QueryOrder { Column = "UNIT_ID_IN", OrderType = QueryOrderType.Asc });
+        Assert.Equal([("U1", UnitResult.Pass), ("U2", UnitResult.CheckIn), ("U3", UnitResult.None), ("U4", UnitResult.Fail)],
+            rows.Values.Select(u => new OrderInventoryUnitViewModel(u)).Select(u => (u.UnitId, u.Result)));
+    }
+
+    [Fact]
     public async Task OrderInventoryPagesAndCounts()
     {
         await Inventory();
@@ -168,6 +197,22 @@ public class OrderQueryTests : IAsyncLifetime
         var log = (await new Query().GetOrderLog("J1")).Values;
         Assert.Equal([("LOCK", "hold", "op2", "locked"), ("CREATE", "", "op", "created")], log.Select(l => (l.Transaction, l.Comment, l.Operator, l.Log)));
         Assert.Equal(new DateTime(2026, 1, 2, 8, 0, 0), log[0].Created);
+    }
+
+    [Fact]
+    public async Task HistorySubPageLoadsTheOrderLogOnceAndOnRefresh()
+    {
+        await Mes("INSERT INTO WIP.JOB_LOG VALUES ('J1', 'CREATE', NULL, 'op', 'created', '2026-01-01 08:00'), ('J2', 'CREATE', NULL, 'op', 'created', '2026-01-03 08:00')");
+        var history = new OrderHistoryPageViewModel();
+        await history.InitDataAsync("J1");
+        Assert.Equal(["CREATE"], history.Rows.Select(l => l.Transaction));
+
+        await Mes("INSERT INTO WIP.JOB_LOG VALUES ('J1', 'LOCK', 'hold', 'op2', 'locked', '2026-01-02 08:00')");
+        await history.InitDataAsync("J1");
+        Assert.Single(history.Rows);
+        await history.RefreshDataAsync();
+        Assert.Equal(["LOCK", "CREATE"], history.Rows.Select(l => l.Transaction));
+        Assert.False(history.IsLoading);
     }
 
     [Fact]
