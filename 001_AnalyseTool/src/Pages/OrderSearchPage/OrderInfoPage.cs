@@ -51,8 +51,9 @@ namespace AnalyseTool.Pages.OrderSearchPage
     public sealed class OrderInfoPageViewModel : ViewModelBase
     {
         /// <summary>
-        /// async void because it is called from the Loaded handler. _isLoaded is set only after
-        /// InitPage completes, so a second Loaded during the await runs the first load again.
+        /// async void because it is called from the Loaded handler. _isLoaded is set after InitPage
+        /// completes, so a second Loaded during the await runs the first load again; TagSet sets it
+        /// too, so a page chosen before the first Loaded stays.
         /// </summary>
         public async void InitContext()
         {
@@ -123,6 +124,9 @@ namespace AnalyseTool.Pages.OrderSearchPage
                 DataContext = new OrderInventoryPageViewModel()
             },
             new OrderHistoryPage()
+            {
+                DataContext = new OrderHistoryPageViewModel()
+            }
         };
 
         /// <summary>
@@ -172,6 +176,7 @@ namespace AnalyseTool.Pages.OrderSearchPage
             // The clamp is written back into the caller's context object.
             if (argContext.PageIndex >= _pages.Count) argContext.PageIndex = _pages.Count - 1;
 
+            _isLoaded = true;
             SelectedIndex = argContext.PageIndex;
 
             if (!string.IsNullOrWhiteSpace(argContext.SrcTag))
@@ -312,7 +317,6 @@ namespace AnalyseTool.Pages.OrderSearchPage
                 OrderInfoLoaded = true;
             }
 
-            // OrderHistoryPage has no case, so selecting it loads nothing.
             switch (SelectedPage)
             {
                 case OrderListPage page:
@@ -355,6 +359,16 @@ namespace AnalyseTool.Pages.OrderSearchPage
                         if (refreshContext)
                         {
                             await ((OrderInventoryPageViewModel)page.DataContext).RefreshDataAsync();
+                        }
+                        break;
+                    }
+
+                case OrderHistoryPage page:
+                    {
+                        await ((OrderHistoryPageViewModel)page.DataContext).InitDataAsync(_orderName);
+                        if (refreshContext)
+                        {
+                            await ((OrderHistoryPageViewModel)page.DataContext).RefreshDataAsync();
                         }
                         break;
                     }
