@@ -12,14 +12,20 @@ namespace AnalyseTool.Workers
         /// <summary>
         /// A plug-in's ThemeData of that name, else a theme file of that name under
         /// AppData\AnalyseTool\Themes gives the base type;
-        /// without one, "Dark" selects dark and any other name light.
+        /// without one, "Dark" selects dark and any other name light. A plug-in theme's brushes go
+        /// into the application resources under their keys; then every page is told.
         /// </summary>
         public static void SetTheme(string name)
         {
             var file = Path.Combine(ApplicationDirectories.AppDataFolder, "Themes", name + ".json");
-            var type = AnalyseTool.Services.PluginLoader.Themes.Find(t => t.Name == name)?.ThemeType
+            var theme = AnalyseTool.Services.PluginLoader.Themes.Find(t => t.Name == name);
+            var type = theme?.ThemeType
                        ?? (File.Exists(file) ? ThemeElement.LoadFromJson(file).ThemeBaseType : name == "Dark" ? ThemeBaseType.Dark : ThemeBaseType.Light);
             CurrentBaseTheme = type == ThemeBaseType.Dark ? BaseTheme.Dark : BaseTheme.Light;
+            foreach (var brushes in theme?.ThemeBrushCollection ?? [])
+                foreach (var brush in brushes)
+                    System.Windows.Application.Current.Resources[brush.Key] = brush.Value;
+            AnalyseTool.Services.PagesHost.AllPage.ForEach(page => page.ThemeChangedInvoke(CurrentBaseTheme));
         }
     }
 }
