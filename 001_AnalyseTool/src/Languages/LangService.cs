@@ -35,7 +35,11 @@ namespace AnalyseTool.Languages
             LoadEmbedded("Languages.app.en-US@default.loc.json", new LangMeta { LanguageId = "en-US@default", Iso = "en-US", DisplayName = "English" , TranslationVersion = "built-in", CountryId = "US" });
             LoadEmbedded("Languages.app.de-DE@default.loc.json", new LangMeta { LanguageId = "de-DE@default", Iso = "de-DE", DisplayName = "Deutsch", TranslationVersion = "built-in", CountryId = "DE" });
 
-            
+            // The packs of the Languages folder beside Plugins and Themes; one with a built-in id replaces it.
+            var packFolder = Path.Combine(AnalyseTool.Workers.ApplicationDirectories.AppDataFolder, "Languages");
+            if (Directory.Exists(packFolder))
+                foreach (var file in Directory.GetFiles(packFolder))
+                    TryAddKpLang(file);
         }
 
 
@@ -129,8 +133,17 @@ namespace AnalyseTool.Languages
             CurrentLanguageId = languageId;
             AnalyseTool.Services.PluginLoader.LanguageChange(pkg);
 
-            // Grids are refreshed last, after the current language is already set.
+            // Grids are refreshed last, after the current language is already set: the header
+            // filters of the windows (pop-ups too) and of every page, shown or not. Setting
+            // DisplayName again re-evaluates the page's menu name.
             AnalyseTool.Controls.GridHeaderFilters.Filtering.Behaviors.GridFiltering.RefreshAllRegisteredGrids();
+            foreach (System.Windows.Window window in System.Windows.Application.Current.Windows)
+                AnalyseTool.Controls.GridHeaderFilters.Filtering.Behaviors.FilterHeaderLocalizationHelper.RefreshAll(window);
+            foreach (var page in AnalyseTool.Services.PagesHost.AllPage)
+            {
+                page.DisplayName = page.DisplayName;
+                AnalyseTool.Controls.GridHeaderFilters.Filtering.Behaviors.FilterHeaderLocalizationHelper.RefreshAll(page.PageContent);
+            }
 
 
 
