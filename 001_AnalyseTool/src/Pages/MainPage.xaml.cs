@@ -83,11 +83,13 @@ namespace AnalyseTool.Pages
 
         private void Selector_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // Plug-in pages share one type, so they are shown by name.
+            // Plug-in pages share one type, so they are shown by name. The selection is dropped
+            // again, so the next click on the same entry shows the page too.
             if (PluginListBox.SelectedItem is PageData page)
             {
                 PageShift(page.Name);
                 page.PageOnClicked();
+                PluginListBox.SelectedItem = null;
             }
         }
 
