@@ -76,7 +76,7 @@ namespace AnalyseTool.Pages
 
             MsgCopyToDesktop.Click += async (sender, args) =>
             {
-                string appPath = Assembly.GetExecutingAssembly().Location;
+                string appPath = Environment.ProcessPath;
                 string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
                 // The copy runs off the UI thread so the window stays responsive.
                 await Task.Run(() => System.IO.File.Copy(appPath, System.IO.Path.Combine(desktopPath, "AnalyseTool2.exe")));

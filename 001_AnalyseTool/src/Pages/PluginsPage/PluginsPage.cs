@@ -29,10 +29,9 @@ namespace AnalyseTool.Pages.PluginsPage
 
         private void EmailBtn_OnClick(object sender, RoutedEventArgs e)
         {
-            // Starting a mailto: URI relies on the default UseShellExecute of .NET Framework so
-            // the shell hands it to the registered mail client.
+            // UseShellExecute lets the shell hand the mailto: URI to the registered mail client.
             System.Diagnostics.Process proc = new();
-            System.Diagnostics.ProcessStartInfo ps = new("mailto:plugin.support@vendor.example");
+            System.Diagnostics.ProcessStartInfo ps = new("mailto:plugin.support@vendor.example") { UseShellExecute = true };
             proc.StartInfo = ps;
             proc.Start();
         }
@@ -41,7 +40,7 @@ namespace AnalyseTool.Pages.PluginsPage
         {
             // Process.Start with a URL also goes through the shell, opening the chat link in the
             // default handler.
-            System.Diagnostics.Process.Start("https://teams.microsoft.com/v2/l/chat/0/0?users=plugin.support@vendor.example");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://teams.microsoft.com/v2/l/chat/0/0?users=plugin.support@vendor.example") { UseShellExecute = true });
         }
     }
     public class PluginsPageData : PageData
