@@ -134,16 +134,17 @@ namespace AnalyseTool.Languages
             AnalyseTool.Services.PluginLoader.LanguageChange(pkg);
 
             // Grids are refreshed last, after the current language is already set: the header
-            // filters of the windows (pop-ups too) and of every page, shown or not. Setting
-            // DisplayName again re-evaluates the page's menu name.
+            // filters of the windows (pop-ups too) and of every page, shown or not, once the pages
+            // are built. Setting DisplayName again re-evaluates the page's menu name.
             AnalyseTool.Controls.GridHeaderFilters.Filtering.Behaviors.GridFiltering.RefreshAllRegisteredGrids();
             foreach (System.Windows.Window window in System.Windows.Application.Current.Windows)
                 AnalyseTool.Controls.GridHeaderFilters.Filtering.Behaviors.FilterHeaderLocalizationHelper.RefreshAll(window);
-            foreach (var page in AnalyseTool.Services.PagesHost.AllPage)
-            {
-                page.DisplayName = page.DisplayName;
-                AnalyseTool.Controls.GridHeaderFilters.Filtering.Behaviors.FilterHeaderLocalizationHelper.RefreshAll(page.PageContent);
-            }
+            if (AnalyseTool.Services.PluginLoader.PagesLoaded)
+                foreach (var page in AnalyseTool.Services.PagesHost.AllPage)
+                {
+                    page.DisplayName = page.DisplayName;
+                    AnalyseTool.Controls.GridHeaderFilters.Filtering.Behaviors.FilterHeaderLocalizationHelper.RefreshAll(page.PageContent);
+                }
 
 
 

@@ -22,6 +22,9 @@ namespace AnalyseTool.Services
 
         public static List<IAnalyseToolPlugin> Plugins { get; } = [];
 
+        /// <summary>Set once LoadPages has run: PagesHost builds the pages on first use, so nothing touches them before.</summary>
+        public static bool PagesLoaded { get; private set; }
+
         /// <summary>
         /// Creates one instance of each public IAnalyseToolPlugin class in every *.dll of the folder;
         /// a file that fails to load is logged and skipped.
@@ -78,6 +81,7 @@ namespace AnalyseTool.Services
 
             if (LangService.Packages.TryGetValue(LangService.CurrentLanguageId, out var pkg))
                 LanguageChange(pkg);
+            PagesLoaded = true;
             // The theme was applied before the plug-in themes were known.
             Settings.RaiseChanged("Application.Theme");
         }

@@ -13,7 +13,8 @@ namespace AnalyseTool.Workers
         /// A plug-in's ThemeData of that name, else a theme file of that name under
         /// AppData\AnalyseTool\Themes gives the base type;
         /// without one, "Dark" selects dark and any other name light. A plug-in theme's brushes go
-        /// into the application resources under their keys; then every page is told.
+        /// into the application resources under their keys; then every page is told,
+        /// once LoadPages has built them.
         /// </summary>
         public static void SetTheme(string name)
         {
@@ -25,7 +26,8 @@ namespace AnalyseTool.Workers
             foreach (var brushes in theme?.ThemeBrushCollection ?? [])
                 foreach (var brush in brushes)
                     System.Windows.Application.Current.Resources[brush.Key] = brush.Value;
-            AnalyseTool.Services.PagesHost.AllPage.ForEach(page => page.ThemeChangedInvoke(CurrentBaseTheme));
+            if (AnalyseTool.Services.PluginLoader.PagesLoaded)
+                AnalyseTool.Services.PagesHost.AllPage.ForEach(page => page.ThemeChangedInvoke(CurrentBaseTheme));
         }
     }
 }
