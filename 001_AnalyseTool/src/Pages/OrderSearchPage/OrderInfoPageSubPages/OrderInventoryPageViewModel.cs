@@ -181,6 +181,7 @@ public class OrderInventoryPageViewModel : ViewModelBase
         if (string.IsNullOrEmpty(_order))
         {
             LoadingBar = false;
+            OrderInfoPageHelper.SetPageProgressIndicator(false);
             return;
         }
 
