@@ -44,7 +44,6 @@ namespace AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages {
                     }
                 }
             });
-            ListSearchPage.ListSearchPageHelper.GoToPageAndSearch(list.ToArray());
         }
     }
 }
