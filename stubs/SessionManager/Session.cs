@@ -8,6 +8,7 @@
 // OpenAsync opens a session (a new SessionId and token); TestTokenAsync answers for the open session. A file the folder
 // lacks fails as the server's 404; without the variable, or when its folder does not exist, every call fails the way an
 // unreachable server does (HttpRequestException) and no session is opened: the hosts in BaseUrl are never dialled.
+// As over the network, a call answers or fails after it has returned its task (the pop-up that asked is shown by then).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -112,12 +113,12 @@ namespace SessionManager
 
         public async Task<VersionsResponse> GetVersionsAsync()
         {
-            await using var stream = File.OpenRead(ServerFile("versions.json"));
+            await using var stream = File.OpenRead(await Task.Run(() => ServerFile("versions.json")));
             return await JsonSerializer.DeserializeAsync<VersionsResponse>(stream, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
         }
 
         /// <summary>The folder serves one application, so appId picks nothing here.</summary>
-        public async Task<string> GetVersionMarkdownAsync(int versionId, string appId) => await File.ReadAllTextAsync(ServerFile($"{versionId}.md"));
+        public Task<string> GetVersionMarkdownAsync(int versionId, string appId) => Task.Run(() => File.ReadAllTextAsync(ServerFile($"{versionId}.md")));
 
         public Task<TokenTestResponse> TestTokenAsync() => Task.Run(() =>
         {
@@ -131,7 +132,7 @@ namespace SessionManager
         public async Task DownloadVersionFileAsync(int versionId, string saveZipPath, string fileName, CancellationToken cancellationToken,
             IProgress<DownloadProgressInfo> progress)
         {
-            var source = ServerFile($"{versionId}.zip");
+            var source = await Task.Run(() => ServerFile($"{versionId}.zip"), cancellationToken);
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(saveZipPath))!);
             await using var input = File.OpenRead(source);
             await using var output = File.Create(saveZipPath);
