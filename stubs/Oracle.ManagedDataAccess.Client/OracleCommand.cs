@@ -63,7 +63,7 @@ namespace Oracle.ManagedDataAccess.Client
         }
 
         public Task<OracleDataReader> ExecuteReaderAsync(CancellationToken token = default) =>
-            Run(async ct => await OracleDataReader.Load(await Prepare().ExecuteReaderAsync(ct), ct), token);
+            Run(async ct => new OracleDataReader(await StandIn.Db.HeldRows.Load(await Prepare().ExecuteReaderAsync(ct), ct)), token);
 
         public Task<object> ExecuteScalarAsync(CancellationToken token = default) =>
             Run(ct => Prepare().ExecuteScalarAsync(ct), token);
