@@ -45,6 +45,13 @@ namespace AnalyseTool.Pages
                     AppPagesPanel.Children.Add(lbi);
                 }
                 PluginListBox.ItemsSource = PagesHost.PluginPages;
+                // A plug-in page that sets its content while it is shown (for example on ShowPage) shows the new content.
+                foreach (PageData page in PagesHost.PluginPages)
+                    page.PropertyChanged += (_, e) =>
+                    {
+                        if (e.PropertyName == nameof(PageData.PageContent) && page.Selected == true)
+                            PageContent.Content = page.PageContent;
+                    };
                 // Shows the first registered page at startup.
                 PageShift(0);
 

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Text.Json;
 using AnalyseTool.Languages;
 using AnalyseTool.Logging;
+using AnalyseTool.Pages.SettingsPage;
 using AnalyseTool.Workers;
 using AnalyseToolPluginContracts;
 using static AnalyseTool.Pages.MainPage;
@@ -82,6 +83,9 @@ namespace AnalyseTool.Services
             if (LangService.Packages.TryGetValue(LangService.CurrentLanguageId, out var pkg))
                 LanguageChange(pkg);
             PagesLoaded = true;
+            // The settings page's theme list offers the plug-in themes and theme files beside Light and Dark.
+            if (PagesHost.GetPage("Settings")?.ContentDataContext is SettingsPageViewModel settings)
+                settings.Themes = ThemeManager.ThemeNames.Distinct().Select(name => new ThemeItemViewModel(name)).ToList();
             // The theme was applied before the plug-in themes were known.
             Settings.RaiseChanged("Application.Theme");
         }
@@ -113,21 +117,45 @@ namespace AnalyseTool.Services
 
     /// <summary>
     /// A plug-in page (002's PageData) as an entry of 001's page list; the one place the two types meet.
+    /// It follows the page's and its menu item's changes, and HidePage goes back to the previous page.
     /// </summary>
     public class PluginPageData : DataObjects.PageData
     {
         public AnalyseToolPluginContracts.PageData Source { get; }
 
+        private MenuItemData _menuItem;
+
         public PluginPageData(AnalyseToolPluginContracts.PageData source)
         {
             Source = source;
             Name = source.Name;
-            DisplayName = string.IsNullOrEmpty(source.MenuItem?.MenuItemText) ? source.Name : source.MenuItem.MenuItemText;
-            PageContent = source.PageContent;
-            PageView = source.IsOverlay ? DataObjects.PageViewType.FullWindow : source.IsExtendedPage ? DataObjects.PageViewType.Extended : DataObjects.PageViewType.Default;
+            Update();
             PageSelectorType = PageSelectorType.PluginPages;
             SelectedEvent += (_, _) => source.InvokeShowPage();
             ThemeChanged += (_, _) => source.InvokeThemeChanged();
+            source.PropertyChanged += (_, _) => Update();
+            source.HidePage += (_, _) => PagesHost.GoToPage(this, -1);
         }
+
+        /// <summary>Copies the page's name, content and view; MainPage shows a new content of the shown page.</summary>
+        private void Update()
+        {
+            if (_menuItem != Source.MenuItem)
+            {
+                if (_menuItem != null)
+                    _menuItem.PropertyChanged -= MenuItemChanged;
+                _menuItem = Source.MenuItem;
+                if (_menuItem != null)
+                    _menuItem.PropertyChanged += MenuItemChanged;
+            }
+            DisplayName = string.IsNullOrEmpty(_menuItem?.MenuItemText) ? Source.Name : _menuItem.MenuItemText;
+            PageView = Source.IsOverlay ? DataObjects.PageViewType.FullWindow : Source.IsExtendedPage ? DataObjects.PageViewType.Extended : DataObjects.PageViewType.Default;
+            if (PageContent == Source.PageContent)
+                return;
+            PageContent = Source.PageContent;
+            OnPropertyChanged(nameof(PageContent));
+        }
+
+        private void MenuItemChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) => Update();
     }
 }

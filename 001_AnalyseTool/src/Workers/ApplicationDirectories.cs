@@ -14,8 +14,8 @@ namespace AnalyseTool.Workers
         /// <summary>A sub-folder name; its users join it with AppDataFolder.</summary>
         public static string AppUpdateDirectory => "Update";
 
-        /// <summary>The folder the running program was started from.</summary>
-        public static string CurrentAppPath => AppContext.BaseDirectory;
+        /// <summary>The folder the running program was started from, without a trailing separator.</summary>
+        public static string CurrentAppPath => Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory);
 
         public static string NativeResourcesDirectory => Path.Combine(AppDataFolder, "NativeResources");
 

@@ -17,7 +17,7 @@ namespace AnalyseTool.Workers
         /// </summary>
         public bool CheckDirectoryLocation(out DirectoryLocation location)
         {
-            var appDir = Path.TrimEndingDirectorySeparator(ApplicationDirectories.CurrentAppPath);
+            var appDir = ApplicationDirectories.CurrentAppPath;
             location = new DirectoryLocation { IsHostedRoot = Path.TrimEndingDirectorySeparator(Path.GetPathRoot(appDir) ?? "") == appDir };
             return Directory.Exists(ApplicationDirectories.AppDataFolder);
         }
