@@ -15,6 +15,11 @@ CREATE FUNCTION ORA_NUM_EQ(numeric, text) RETURNS boolean AS 'SELECT $1 = $2::nu
 CREATE FUNCTION ORA_NUM_NE(numeric, text) RETURNS boolean AS 'SELECT $1 <> $2::numeric' LANGUAGE sql IMMUTABLE;
 CREATE OPERATOR = (LEFTARG = numeric, RIGHTARG = text, FUNCTION = ORA_NUM_EQ);
 CREATE OPERATOR <> (LEFTARG = numeric, RIGHTARG = text, FUNCTION = ORA_NUM_NE);
+-- Oracle turns a number into text for UPPER and LIKE: 001's header text filters on the inventory's
+-- PROCESS_STEP_ID give UPPER(col) = UPPER(:p), col LIKE :p ESCAPE '\' and the like.
+CREATE FUNCTION UPPER(numeric) RETURNS text AS 'SELECT $1::text' LANGUAGE sql IMMUTABLE;
+CREATE FUNCTION ORA_NUM_LIKE(numeric, text) RETURNS boolean AS 'SELECT $1::text LIKE $2' LANGUAGE sql IMMUTABLE;
+CREATE OPERATOR ~~ (LEFTARG = numeric, RIGHTARG = text, FUNCTION = ORA_NUM_LIKE);
 
 -- Oracle's one-row table; MesDataBaseClient.GetConnection probes it with SELECT * FROM DUAL.
 CREATE TABLE DUAL (DUMMY varchar(1));

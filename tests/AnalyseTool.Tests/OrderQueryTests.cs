@@ -153,6 +153,21 @@ public class OrderQueryTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task InventoryHeaderFilterOnProcessStepIdKeepsTheUnitsAtThatStep()
+    {
+        // The grid's PROCESS_STEP_ID text filter (OrderInventoryPageViewModel) on a number column, matched as text as in Oracle.
+        await Inventory();
+        async Task<(int, string)> AtStep(TextMatchMode mode, string text)
+        {
+            var (total, rows) = await new Query().GetOrderInventoryPageAsync("J1", [new OracleTextMatchQueryFilter { Column = "PROCESS_STEP_ID", SrcText = text, MatchMode = mode }],
+                new QueryPage(), new QueryOrder { Column = "UNIT_ID_IN", OrderType = QueryOrderType.Asc });
+            return (total, Ids(rows.Values.Select(u => u.UnitId)));
+        }
+        Assert.Equal((2, "U2 U3"), await AtStep(TextMatchMode.Contains, "10"));
+        Assert.Equal((2, "U1 U4"), await AtStep(TextMatchMode.Equals, "20"));
+    }
+
+    [Fact]
     public async Task GetOrderOperationFlowHangsEachStepsSuccessorsOnIt()
     {
         await Mes("INSERT INTO WIP.JOB_STEPS (JOB, PROCESS_STEP_ID, PROCESS_STEP, DESCRIPTION_SHORT, EQUIPMENT_LIST, MANDATORY, QTY_YIELD) VALUES " +
