@@ -23,10 +23,6 @@ namespace AnalyseTool.DataBase.Query
             var query = QuerySelector.Get("DefaultQueries", $"WipInformation-{determinator}", new()
             {
                 { ":order", settings?.OrderBy ?? "CREATED" },
-                { ":job", $"{search}"}, // Job is determinator inside the function
-                { ":board", $"{search}"}, // Board is determinator inside the function
-                { ":mainMaterial", $"{search}"},
-                { ":material", $"{search}"},
             }, false);
 
             // Check if query has filters
@@ -38,17 +34,13 @@ namespace AnalyseTool.DataBase.Query
                     { ":order", settings?.OrderBy ?? "CREATED" },
                     { ":pageNumber", $"{(settings.Page < 1 ? 1 : settings.Page)}" },
                     { ":pageSize", $"{settings.ResultCount}" },
-                    { ":job", $"'{search?.Replace("'", "''")}'" }, // Job is determinator inside the function
-                    { ":board", $"'{search?.Replace("'", "''")}'" }, // Board is determinator inside the function
-                    { ":mainMaterial", $"'{search?.Replace("'", "''")}'" },
-                    { ":material", $"'{search?.Replace("'", "''")}'" },
                 }, false);
             }
 
             // Extract the pagination from query search
             if (search.ToUpper().Contains("ORDER BY"))
             {
-                search = search[..search.ToUpper().IndexOf("ORDER BY")];
+                search = search[..search.ToUpper().IndexOf("ORDER BY")].TrimEnd();
             }
 
             // Create the return item
@@ -59,6 +51,8 @@ namespace AnalyseTool.DataBase.Query
             {
                 return await ExecuteMesQuery(async cmd =>
                 {
+                    // The search is bound to the block's placeholder, named as the determinator (:job, :board, ...)
+                    cmd.Parameters.Add(new OracleParameter($":{determinator}", search));
                     using var reader = await cmd.ExecuteReaderAsync(CancelToken);
                     while (await reader.ReadAsync(CancelToken))
                     {

@@ -22,13 +22,14 @@ public class WipQueryTests : IAsyncLifetime
     // Job -> main material, production order quantity.
     private static readonly Dictionary<string, (string Material, int? Qty)> Jobs = new()
     {
-        ["J1"] = ("P1", 10), ["J2"] = ("P1", 5), ["J3"] = ("P2", null),
+        ["J1"] = ("P1", 10), ["J2"] = ("P1", 5), ["J3"] = ("P2", null), ["J5"] = ("O'RING", 2),
     };
 
     private static async Task Rows()
     {
         await Mes("INSERT INTO WIP.JOBS (JOB, MATERIAL, QTY_TOTAL, CREATED, UPDATED) VALUES ('J1', 'P1', 10, '2026-01-01 08:00', '2026-01-04 08:00'), " +
-                  "('J2', 'P1', 5, '2026-01-02 08:00', NULL), ('J3', 'P2', NULL, '2026-01-03 08:00', NULL), ('J4', 'P3', 1, '2026-01-04 08:00', NULL)");
+                  "('J2', 'P1', 5, '2026-01-02 08:00', NULL), ('J3', 'P2', NULL, '2026-01-03 08:00', NULL), ('J4', 'P3', 1, '2026-01-04 08:00', NULL), " +
+                  "('J5', 'O''RING', 2, '2026-01-05 08:00', NULL)");
         await Mes("INSERT INTO WIP.V_WIP_SUBSET_JOIN (JOB, UNIT_ID_IN) VALUES ('J1', 'U1'), ('J1', 'U1'), ('J3', 'U1'), ('J2', 'U2')");
         await Mes("INSERT INTO WIP.JOB_MATERIALS (JOB, PART_NUMBER) VALUES ('J2', 'M7'), ('J3', 'M7'), ('J1', 'M8')");
     }
@@ -38,6 +39,7 @@ public class WipQueryTests : IAsyncLifetime
     [InlineData("board", "U1", new[] { "J1", "J3" }, "J1")]
     [InlineData("mainMaterial", "P1", new[] { "J1", "J2" }, "J2")]
     [InlineData("material", "M7", new[] { "J2", "J3" }, "J2")]
+    [InlineData("mainMaterial", "O'RING", new[] { "J5" }, "J5")] // a quote in the search is a value, not SQL
     public async Task GetWipInfoFindsTheOrdersByEachDeterminator(string determinator, string search, string[] jobs, string newestButJ3)
     {
         await Rows();

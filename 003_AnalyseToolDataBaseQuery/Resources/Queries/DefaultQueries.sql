@@ -49,28 +49,28 @@ ORDER BY w.UPDATED DESC
 -- BLE
 
 -- WipInformation(Test)-<determinator>: the orders of a job, of a board (unit id), with a main material or installing a
--- material. Unpaged, the search comes bare (so quoted here); paged, it comes quoted, and :where adds " AND ...".
+-- material. The search is bound to the determinator's placeholder; paged, :where adds " AND ...".
 -- BLS WipInformation-job
 SELECT JOB, MATERIAL AS PART_NUMBER, QTY_TOTAL AS PROD_ORDER_QTY, CREATED, UPDATED FROM WIP.JOBS
-WHERE JOB = ':job'
+WHERE JOB = :job
 ORDER BY :order
 -- BLE
 
 -- BLS WipInformation-board
 SELECT JOB, MATERIAL AS PART_NUMBER, QTY_TOTAL AS PROD_ORDER_QTY, CREATED, UPDATED FROM WIP.JOBS
-WHERE JOB IN (SELECT JOB FROM WIP.V_WIP_SUBSET_JOIN WHERE UNIT_ID_IN = ':board')
+WHERE JOB IN (SELECT JOB FROM WIP.V_WIP_SUBSET_JOIN WHERE UNIT_ID_IN = :board)
 ORDER BY :order
 -- BLE
 
 -- BLS WipInformation-mainMaterial
 SELECT JOB, MATERIAL AS PART_NUMBER, QTY_TOTAL AS PROD_ORDER_QTY, CREATED, UPDATED FROM WIP.JOBS
-WHERE MATERIAL = ':mainMaterial'
+WHERE MATERIAL = :mainMaterial
 ORDER BY :order
 -- BLE
 
 -- BLS WipInformation-material
 SELECT JOB, MATERIAL AS PART_NUMBER, QTY_TOTAL AS PROD_ORDER_QTY, CREATED, UPDATED FROM WIP.JOBS
-WHERE JOB IN (SELECT JOB FROM WIP.JOB_MATERIALS WHERE PART_NUMBER = ':material')
+WHERE JOB IN (SELECT JOB FROM WIP.JOB_MATERIALS WHERE PART_NUMBER = :material)
 ORDER BY :order
 -- BLE
 
