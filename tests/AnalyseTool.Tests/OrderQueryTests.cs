@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using Analyse.Pane.Extensions.DataBaseCollections;
 using AnalyseTool.Controls.GridHeaderFilters.Filtering.Core.Enums;
 using AnalyseTool.Controls.GridHeaderFilters.Filtering.RemoteAdapters;
 using AnalyseTool.DataBase.Query;
@@ -123,6 +124,15 @@ public class OrderQueryTests : IAsyncLifetime
         var (_, rows) = await new Query().GetOrderInventoryPageAsync("J1", new List<QueryFilter>(), new QueryPage(), new QueryOrder { Column = "UNIT_ID_IN", OrderType = QueryOrderType.Asc });
         Assert.Equal([("U1", UnitResult.Pass), ("U2", UnitResult.CheckIn), ("U3", UnitResult.None), ("U4", UnitResult.Fail)],
             rows.Values.Select(u => new OrderInventoryUnitViewModel(u)).Select(u => (u.UnitId, u.Result)));
+    }
+
+    [Fact]
+    public async Task InventorySeriesAreNumberedFromOneAndNoUnitsGiveNone()
+    {
+        await Inventory();
+        var query = new Query();
+        Assert.Equal([("J1", 1)], (await query.GetOrderInventory("J1")).ToWipLimiterSeriesModels().Select(s => (s.Job, s.Index)));
+        Assert.Empty((await query.GetOrderInventory("J9")).ToWipLimiterSeriesModels());
     }
 
     [Fact]

@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Analyse.Pane.Extensions.DataBaseCollections;
 using AnalyseTool.DataBase.Query;
 using AnalyseTool.DataBase.Query.Objects;
 using Xunit;
@@ -8,7 +10,7 @@ using Xunit;
 namespace AnalyseTool.Tests;
 
 /// <summary>
-/// The WIP search (003 Query.GetWipInfo by determinator) on rows inserted into the PostgreSQL stand-ins, and queries
+/// The WIP search (003 Query.GetWipInfo by determinator) and its material series on rows inserted into the PostgreSQL stand-ins, and queries
 /// that run at once on the one MES and the one ProductAnalyse connection.
 /// </summary>
 [Collection(Db.Collection)]
@@ -51,6 +53,16 @@ public class WipQueryTests : IAsyncLifetime
         // Paged: the settings' filter, order and page apply.
         var paged = (await query.GetWipInfo(search, determinator, new QuerySettings { CustomWhere = " AND JOB <> 'J3'", OrderBy = "CREATED DESC", Page = 1, ResultCount = 1 })).Values;
         Assert.Equal(newestButJ3, Assert.Single(paged).Job);
+    }
+
+    [Fact]
+    public async Task WipMaterialSeriesOfTheFoundOrders()
+    {
+        await Rows();
+        var query = new Query();
+        Assert.Equal([("P1", 1), ("P2", 2)], (await query.GetWipInfo("M7", "material")).ToWipMaterialModels().Select(m => (m.Material, m.Index)));
+        Assert.Equal(new DateTime(2026, 1, 4, 8, 0, 0), Assert.Single((await query.GetWipInfo("J1", "job")).ToWipMaterialModels()).LastUpdated);
+        Assert.Empty(new ArrayResult<WipInfo>().ToWipMaterialModels());
     }
 
     [Fact]

@@ -41,7 +41,7 @@ public static partial class CollectionExtensions
                 }
 
                 // Create a new instance of the model
-                rtn = new WipLimiterSeriesModel() { Job = itm.Job, Material = itm.Material, Index = count++, LastUpdated = itm.Updated ?? DateTime.MinValue };
+                rtn = new WipLimiterSeriesModel() { Job = itm.Job, Material = itm.Material, Index = count, LastUpdated = itm.Updated ?? DateTime.MinValue };
             }
 
             // Update the input
@@ -49,7 +49,9 @@ public static partial class CollectionExtensions
                 rtn.LastUpdated = itm.Updated ?? DateTime.MinValue;
         }
 
-        // Yield the last item
+        // Yield the last item, if the inventory had any
+        if (rtn.Job == default)
+            yield break;
         rtn.Index = count++;
         rtn.LastUpdated = inventory.Values.Where(x => x.Job == rtn.Job).Max(x => x.Updated ?? DateTime.MinValue); // Get all items from this series and get the last updated value ( don't like it )
         yield return rtn;
@@ -62,6 +64,10 @@ public static partial class CollectionExtensions
     {
         // Define return item's
         var rtn = new FailAnalyseSeriesModel();
+
+        // Check base
+        if (evaInfoArray == default)
+            yield break;
 
         // Loop through inventory values
         int count = 1;
@@ -94,7 +100,9 @@ public static partial class CollectionExtensions
             rtn.FailCount++;
         }
 
-        // Yield the last model
+        // Yield the last model, if a failed unit was found
+        if (string.IsNullOrEmpty(rtn.Material))
+            yield break;
         rtn.Index = count++;
         yield return rtn;
     }
@@ -125,7 +133,7 @@ public static partial class CollectionExtensions
                     rtn.Index = count++;
 
                     // Get the last wip updated value
-                    rtn.LastUpdated = wipArray.Values.Where(x => x != wip && (x.Updated > wip.Created)).Max(x => x.Updated).Value;
+                    rtn.LastUpdated = wipArray.Values.Where(x => x.Material == rtn.Material).Max(x => x.Updated ?? DateTime.MinValue);
 
                     // Yield item
                     yield return rtn;
@@ -158,9 +166,11 @@ public static partial class CollectionExtensions
             }
         }
 
-        // Yield the last item
+        // Yield the last item, if a material was found
+        if (rtn.Material == default)
+            yield break;
         rtn.Index = count++;
-        rtn.LastUpdated = wipArray.Values.Where(x => x != wipArray.Values[wipArray.Values.Count - 1] && (x.Updated > wipArray.Values[wipArray.Values.Count - 1].Created)).Max(x => x.Updated).Value;
+        rtn.LastUpdated = wipArray.Values.Where(x => x.Material == rtn.Material).Max(x => x.Updated ?? DateTime.MinValue);
         yield return rtn;
     }
 }
