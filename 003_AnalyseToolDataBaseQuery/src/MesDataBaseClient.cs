@@ -87,14 +87,11 @@ namespace AnalyseTool.DataBase.Query
         {
             if (_connection is null) return;
 
-            // Sits outside any try, so an exception here escapes Disconnect and leaves the field
-            // set.
-            _connection.EndRequest();
-
-            // Closing cursors is best effort; a dead session makes this throw, and teardown
-            // carries on regardless.
+            // Ending the request and closing cursors is best effort; an unopened or dead session
+            // makes this throw, and teardown carries on regardless.
             try
             {
+                _connection.EndRequest();
                 using (var cmd = _connection.CreateCommand())
                 {
                     cmd.CommandText = "BEGIN DBMS_SESSION.CLOSE_ALL_CURSORS; END;";

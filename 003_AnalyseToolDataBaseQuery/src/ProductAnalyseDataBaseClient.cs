@@ -33,9 +33,10 @@ namespace AnalyseTool.DataBase.Query
             }
             catch (Exception e)
             {
-                // Open failures are logged and swallowed: the field keeps the unopened connection
-                // and the caller gets no exception.
+                // Open failures are logged, the field is cleared and the caller gets the exception.
                 DebugTerminal.Error("ProductAnalyse", e);
+                await Disconnect();
+                throw;
             }
         }
 
@@ -64,7 +65,7 @@ namespace AnalyseTool.DataBase.Query
         }
 
         /// <summary>
-        /// Asynchronously gets a valid connection, performing checks and reconnects if needed. Returns null on failure.
+        /// Asynchronously gets a valid connection, performing checks and reconnects if needed. Returns null on failure; a failed reconnect throws its error.
         /// </summary>
         /// <param name="autoReconnect">Whether to attempt to auto reconnect if no connection</param>
         /// <param name="rawConnection">If true, bypasses validation and returns the raw connection (even if null).</param>
@@ -75,8 +76,6 @@ namespace AnalyseTool.DataBase.Query
             // The raw path skips the state check and never reconnects.
             if (rawConnection) return _connection; // Raw connection retrieval
 
-            // Because Connect swallows failures, the field can be set here while the connection is
-            // still closed.
             if (_connection == null && autoReconnect) await Connect();
             if (_connection == null && !autoReconnect) return null;
 
@@ -89,7 +88,6 @@ namespace AnalyseTool.DataBase.Query
                 if (autoReconnect)
                 {
                     DebugTerminal.Log(TerminalLevel.Warn, $"ProductAnalyse", $"Connection lost. Trying to reconnect...");
-                    // Logs "Reconnected" whether or not Connect managed to open the connection.
                     await Connect();
                     DebugTerminal.Log(TerminalLevel.Warn, $"ProductAnalyse", $"Reconnected");
                     return _connection;

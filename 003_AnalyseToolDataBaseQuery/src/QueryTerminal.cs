@@ -38,17 +38,24 @@ public class QueryTerminal
     /// </summary>
     public async Task ConnectAll()
     {
-        // One try covers both connects, so a failure on the MES connect skips the analysis
-        // database entirely.
+        // Each connect has its own try, so a failure on the MES connect does not skip the
+        // analysis database.
         try
         {
             await MesDataBaseClient.Connect();
-            await ProductAnalyseDataBaseClient.Connect();
         }
         catch (Exception e)
         {
             // Exceptions are logged and swallowed; callers cannot tell from the returned task
             // whether either connection opened.
+            DebugTerminal.Error("ConnectAll", e);
+        }
+        try
+        {
+            await ProductAnalyseDataBaseClient.Connect();
+        }
+        catch (Exception e)
+        {
             DebugTerminal.Error("ConnectAll", e);
         }
     }

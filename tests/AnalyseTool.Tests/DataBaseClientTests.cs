@@ -1,4 +1,6 @@
+using System;
 using System.Data;
+using System.Data.SqlClient;
 using System.Threading.Tasks;
 using AnalyseTool.DataBase.Query;
 using Npgsql;
@@ -48,13 +50,26 @@ public class DataBaseClientTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task ProductAnalyseConnectToAWrongPortLogsAndKeepsTheClosedConnection()
+    public async Task ProductAnalyseConnectToAWrongPortRethrowsAndClearsTheConnection()
     {
-        await ProductAnalyseDataBaseClient.Connect(WrongPort(Db.Pa));
-        Assert.Equal(ConnectionState.Closed, (await ProductAnalyseDataBaseClient.GetConnection(rawConnection: true)).State);
+        await Assert.ThrowsAsync<SqlException>(() => ProductAnalyseDataBaseClient.Connect(WrongPort(Db.Pa)));
+        Assert.Null(await ProductAnalyseDataBaseClient.GetConnection(rawConnection: true));
         Assert.Null(await ProductAnalyseDataBaseClient.GetConnection(autoReconnect: false));
         // With auto reconnect, GetConnection connects again from the client's own string (the setting here).
         Assert.Equal(ConnectionState.Open, (await ProductAnalyseDataBaseClient.GetConnection()).State);
+    }
+
+    [Fact]
+    public async Task ConnectAllConnectsTheAnalysisDatabaseWhenTheMesConnectFails()
+    {
+        await ProductAnalyseDataBaseClient.Disconnect();
+        var mes = Environment.GetEnvironmentVariable("MES_DB_CONNECTION");
+        Environment.SetEnvironmentVariable("MES_DB_CONNECTION", WrongPort(Db.Mes));
+        try { await new QueryTerminal().ConnectAll(); }
+        finally { Environment.SetEnvironmentVariable("MES_DB_CONNECTION", mes); }
+
+        Assert.Null(await MesDataBaseClient.GetConnection(rawConnection: true));
+        Assert.Equal(ConnectionState.Open, (await ProductAnalyseDataBaseClient.GetConnection(rawConnection: true))?.State);
     }
 
     [Fact]
