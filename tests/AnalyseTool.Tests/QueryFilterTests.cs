@@ -25,7 +25,7 @@ public class QueryFilterTests
     }
 
     [Fact]
-    public void GroupJoinsItsFiltersAndDropsThoseWithoutParameter()
+    public void GroupJoinsItsFiltersWithOrWithoutParameter()
     {
         var group = new QueryFilterGroup
         {
@@ -39,7 +39,7 @@ public class QueryFilterTests
             ]
         };
         var (where, ps) = group.GetWhere(0, out int end);
-        Assert.Equal("( JOB = :p1 OR QTY > :q )", where);
+        Assert.Equal("( JOB = :p1 OR 1 = 1 OR QTY > :q )", where);
         Assert.Equal([":p1", ":q"], ps.Select(x => x.ParameterName));
         Assert.Equal(3, end);
         Assert.Equal((null, null), group.GetWhere(1));

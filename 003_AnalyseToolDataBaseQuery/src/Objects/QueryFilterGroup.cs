@@ -51,11 +51,11 @@ public class QueryFilterGroup : QueryFilter
         {
             parmIndex++;
             var (sWhere, sParam) = filter.GetWhere(parmIndex);
-            // A filter whose condition has no parameter is dropped entirely, including a
-            // CustomFilter without WhereParam.
-            if (sWhere == null || sParam == null) continue;
+            // A filter without a condition adds nothing; a condition without a parameter, such
+            // as a CustomFilter without WhereParam, adds its condition alone.
+            if (sWhere == null) continue;
             wheres.Add(sWhere);
-            parameters.Add(sParam);
+            if (sParam != null) parameters.Add(sParam);
         }
 
         endIndex = parmIndex;
