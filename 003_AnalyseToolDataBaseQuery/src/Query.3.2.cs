@@ -19,7 +19,7 @@ namespace AnalyseTool.DataBase.Query
         public async Task<ArrayResult<OrderInventoryUnit>> GetOrderInventory(string order, QuerySettings settings = null)
         {
             // Get the query
-            var query = QuerySelector.Get("DefaultQueries", "OrderInventoryInfo", new() { { ":jobId", $"'{order?.Replace("'", "''")}'" }, { ":order", settings?.OrderBy ?? "CREATED" } }, false);
+            var query = QuerySelector.Get("DefaultQueries", "OrderInventoryInfo", new() { { ":jobId", $"'{order?.Replace("'", "''")}' {settings?.CustomWhere}" }, { ":order", settings?.OrderBy ?? "CREATED" } }, false);
 
             // Check if this query has custom filters
             if (settings?.ResultCount > 0)

@@ -42,7 +42,7 @@ namespace AnalyseTool.DataBase.Query
             Get(query, out string data);
 
             if (properties != null && properties.Count > 0)
-                properties.Keys.ToList().ForEach(ps => data = data.Replace(ps, useStringSeparator ? $"'{properties[ps]?.Replace("'", "''")}'" : properties[ps]));
+                properties.Keys.ToList().ForEach(ps => data = data?.Replace(ps, useStringSeparator ? $"'{properties[ps]?.Replace("'", "''")}'" : properties[ps]));
 
             return data;
         }
@@ -53,7 +53,7 @@ namespace AnalyseTool.DataBase.Query
             Get(query, out string data);
 
             var rx = new Regex(@"-- BLS\s*" + blockName + @"\s*([\s\S]*?)-- BLE", RegexOptions.IgnoreCase);
-            var m = rx.Match(data);
+            var m = rx.Match(data ?? "");
             if (!m.Success) throw new Exception($"Lekérdezés '{blockName}' nem található.");
 
             var outStr = m.Groups[1].Value.Trim().Replace(";", "");
