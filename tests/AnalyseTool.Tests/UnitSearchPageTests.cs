@@ -38,6 +38,18 @@ public class OrderHistoryPopUpTests
     }
 }
 
+/// <summary>The unit tracking pop-up's order figures (OrderViewModel).</summary>
+public class OrderViewModelTests
+{
+    [Fact]
+    public void OrderWithZeroTotalShowsNoStartedShare()
+    {
+        var order = new OrderViewModel(new OrderInfo { QtyTotal = 0, QtyStarted = 30 }, []);
+
+        Assert.Equal("0%", order.OrderSizePercentage);
+    }
+}
+
 /// <summary>
 /// The code-schema step the unit search's Search command runs on the typed or scanned text
 /// (UnitSearchPageHelper.ParseSearchText over Application.CodeSchemaEnabled / CodeSchemaCollection).

@@ -49,10 +49,10 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
 
         /// <summary>
         /// Started as a share of the initial quantity, rounded to a whole number. Example: 30
-        /// started of 120 gives "25%". A null initial quantity makes the division null, which falls
-        /// back to "0%".
+        /// started of 120 gives "25%". A null or zero initial quantity makes the division null, which
+        /// falls back to "0%".
         /// </summary>
-        public string OrderSizePercentage { get =>  string.Format("{0}%", (int)Math.Round(((double)(QtyStartedInt * 100 ?? 0) / (double?)QtyInitialInt) ?? 0)); }
+        public string OrderSizePercentage { get =>  string.Format("{0}%", (int)Math.Round(((double)(QtyStartedInt * 100 ?? 0) / (double?)(QtyInitialInt == 0 ? null : QtyInitialInt)) ?? 0)); }
         public string OrderSize { get => string.Format("{0} / {1}", QtyTotalInt, QtyStartedInt); }
 
         public string QtyLeft { get => QtyLeftInt.ToString() ?? "0"; }
@@ -63,11 +63,10 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
         public int? QtyStartedInt { get; set; }
 
         /// <summary>
-        /// Integer division runs before rounding, so the fraction is already cut off. Example:
-        /// total 200 with loss 3 gives 19700 / 200 = 98, shown as "98.00%". A total of zero or null
-        /// gives "0.00%".
+        /// Rounded to two decimals. Example: total 200 with loss 3 gives 19700 / 200 = 98.5, shown
+        /// as "98.50%". A total of zero or null gives "0.00%".
         /// </summary>
-        public string QtyPassPercentage { get => string.Format("{0:F2}%", (int)Math.Round((double)((QtyTotalInt ?? 0) == 0 ? 0 : (100 * ((QtyTotalInt ?? 0) - (QtyLossInt ?? 0))) / QtyTotalInt ?? 0))); }
+        public string QtyPassPercentage { get => string.Format("{0:F2}%", Math.Round((double)((QtyTotalInt ?? 0) == 0 ? 0 : (100.0 * ((QtyTotalInt ?? 0) - (QtyLossInt ?? 0))) / QtyTotalInt ?? 0), 2)); }
         public string QtyPass { get => QtyPassInt.ToString() ?? "0"; }
         public int? QtyPassInt { get; set; }
         public string QtyFail { get => QtyFailInt.ToString() ?? "0"; }
