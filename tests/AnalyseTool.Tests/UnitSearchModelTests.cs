@@ -35,20 +35,21 @@ public class UnitSearchModelTests
     }
 
     [Fact]
-    public void UnitWithoutWipAndEvaRunsKeepsOnlyTheSeparators()
+    public void UnitWithoutWipEvaRunsAndCarrierKeepsOnlyTheSeparators()
     {
         var model = new UnitSearchModel { UnitInfo = new UnitInfo { EvaInfo = [] } };
 
         Assert.Equal(" -  ", model.WipStation);
         Assert.Equal(" - ", model.EvaStation);
         Assert.Equal("", model.EvaDate);
+        Assert.False(model.CarrierContainDeletedUnit);
     }
 
     [Theory]
     [InlineData(false, "U2", "U1", true)]   // another unit was taken off the live carrier
-    [InlineData(false, "U1", "U2", false)]  // only the first deleted sub-unit is checked: it is the searched one
+    [InlineData(false, "U1", "U2", true)]   // the first deleted sub-unit is the searched one, a later one is another
     [InlineData(true, "U2", "U2", false)]   // the carrier itself is deleted
-    public void CarrierContainDeletedUnitLooksAtTheFirstDeletedSubUnit(bool carrierDeleted, string firstDeleted, string secondDeleted, bool expected)
+    public void CarrierContainDeletedUnitLooksForAnotherDeletedSubUnit(bool carrierDeleted, string firstDeleted, string secondDeleted, bool expected)
     {
         DateTime? deleted = new DateTime(2026, 1, 1);
         var model = new UnitSearchModel

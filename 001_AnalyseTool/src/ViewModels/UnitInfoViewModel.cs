@@ -142,13 +142,13 @@ namespace AnalyseTool.ViewModels
       IdType = unitInfo.UnitIdType;
       Material = unitInfo.Material;
       Description = unitInfo.Description;
-      // CarrierUnitInfo is dereferenced without a check, so it must be non-null.
-      CarrierId = unitInfo.CarrierUnitInfo.CarrierId;
-      CarrierPosition = unitInfo.CarrierUnitInfo.Position;
-      CarrierDeleted = unitInfo.CarrierUnitInfo.Deleted != null ? "Törölt" : "";
+      // A unit without carrier info leaves the carrier fields null and CarrierDeleted empty.
+      CarrierId = unitInfo.CarrierUnitInfo?.CarrierId;
+      CarrierPosition = unitInfo.CarrierUnitInfo?.Position;
+      CarrierDeleted = unitInfo.CarrierUnitInfo?.Deleted != null ? "Törölt" : "";
       // A deleted carrier yields an empty working carrier id, while CarrierId still keeps the old
       // one.
-      WorkingCarrierId = unitInfo.CarrierUnitInfo.Deleted == null ? unitInfo.CarrierUnitInfo.CarrierId : "";
+      WorkingCarrierId = unitInfo.CarrierUnitInfo?.Deleted == null ? unitInfo.CarrierUnitInfo?.CarrierId : "";
       Order = unitInfo.Order;
 
       // Locations without a colour here, such as Wip, None and Scrap, keep the transparent

@@ -35,16 +35,16 @@ public class UnitSearchModel
     public string MrgCarrier { get; set; }
 
     /// <summary>
-    /// True only when the carrier itself is not deleted and its first deleted sub-unit, as found by
-    /// Find, is not the searched unit. Later deleted sub-units are not checked.
+    /// True only when the carrier itself is not deleted and holds a deleted sub-unit other than the
+    /// searched unit. A unit without carrier info gives false.
     /// </summary>
     public bool CarrierContainDeletedUnit
     {
         get
         {
-            if (UnitInfo?.CarrierUnitInfo.IsDeleted == false)
+            if (UnitInfo?.CarrierUnitInfo?.IsDeleted == false)
             {
-                var deletedSubUnit = UnitInfo?.CurrentCarrierUnitInfos.Find(x => x.IsDeleted);
+                var deletedSubUnit = UnitInfo?.CurrentCarrierUnitInfos.Find(x => x.IsDeleted && x.UnitId != UnitInfo?.UnitId);
 
                 if (deletedSubUnit != null)
                 {

@@ -532,7 +532,7 @@ namespace AnalyseTool.Pages.UnitSearchPage
                 MrgCarrier = (extCarrierInfo != null && !extCarrierInfo.IsDeleted && !string.IsNullOrWhiteSpace(extCarrierInfo.CarrierId)
                         && unitInfo.CarrierUnitInfo.CarrierId != extCarrierInfo.CarrierId)
                     ? $"{unitInfo.CarrierUnitInfo.CarrierId} ({extCarrierInfo.CarrierId})"
-                    : unitInfo.CarrierUnitInfo.CarrierId
+                    : unitInfo.CarrierUnitInfo?.CarrierId
             };
 
             // The history is most-recent-first with no duplicate IDs. Searching a listed ID again
@@ -697,9 +697,11 @@ namespace AnalyseTool.Pages.UnitSearchPage
             // Every search gets its own Query, bound to the new token, so cancelling reaches the
             // database calls.
             _cts = new CancellationTokenSource(300 * 1000); // 5perc timeout
+            // The task works on its own token and Query, which a later search or a cancel replaces.
+            var cts = _cts;
             ClearModel();
             IsBusy = true;
-            _query = new Query(_cts.Token);
+            var query = _query = new Query(_cts.Token);
             // The Ai fields are reset on every search, before any result arrives.
             AiSearchIsBusy = false;
             AiFieldEnabled = false;
@@ -710,19 +712,20 @@ namespace AnalyseTool.Pages.UnitSearchPage
                 LogManager.For("App").Info("SearchUnit", $"> ID : {unitId}");
                 try
                 {
-                    var unitInfo = await _query.GetUnitInfo(unitId);
+                    var unitInfo = await query.GetUnitInfo(unitId);
                     // A search cancelled while GetUnitInfo was running stops here. Its result is
                     // then neither used for the carrier lookup nor shown.
-                    _cts.Token.ThrowIfCancellationRequested();
+                    cts.Token.ThrowIfCancellationRequested();
 
                     CarrierSubUnitInfo extCar = null;
                     if (unitInfo?.CarrierUnitInfo != null && !string.IsNullOrWhiteSpace(unitInfo.CarrierUnitInfo.CarrierId))
                     {
-                        extCar = await _query.GetCarrierSubUnitInfo(unitInfo.CarrierUnitInfo.CarrierId);
+                        extCar = await query.GetCarrierSubUnitInfo(unitInfo.CarrierUnitInfo.CarrierId);
                     }
 
+                    // Only the newest search shows its result: a later search or a cancel replaces _cts.
                     if (unitInfo != null && unitInfo.UnitId != null)
-                        Application.Current.Dispatcher.Invoke(() => InitModel(unitInfo, extCar));
+                        Application.Current.Dispatcher.Invoke(() => { if (cts == _cts) InitModel(unitInfo, extCar); });
                 }
                 catch (OperationCanceledException)
                 {
@@ -735,10 +738,10 @@ namespace AnalyseTool.Pages.UnitSearchPage
                 }
                 finally
                 {
-                    // IsBusy is cleared only after InitModel has run. Its change notification
-                    // re-evaluates every command's CanExecute, so the buttons see the new Model
-                    // and not the cleared one.
-                    Application.Current.Dispatcher.Invoke(() => IsBusy = false);
+                    // IsBusy is cleared only after InitModel has run, and only by the newest search;
+                    // a cancel has cleared it already. Its change notification re-evaluates every
+                    // command's CanExecute, so the buttons see the new Model and not the cleared one.
+                    Application.Current.Dispatcher.Invoke(() => { if (cts == _cts) IsBusy = false; });
                 }
             });
             // This runs after the await, so it is back on the caller's thread. It runs for
@@ -748,7 +751,8 @@ namespace AnalyseTool.Pages.UnitSearchPage
 
         /// <summary>
         /// This also clears the page and the busy flag at once, without waiting for the background
-        /// task. That task's finally block sets IsBusy to false again later.
+        /// task. That task's finally block then leaves IsBusy alone, as the search is no longer the
+        /// newest.
         /// </summary>
         public void CancelSearch()
         {
