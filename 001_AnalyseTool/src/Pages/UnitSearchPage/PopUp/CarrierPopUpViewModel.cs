@@ -244,11 +244,13 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
         }
 
         /// <summary>
-        /// IsBusy is always cleared in finally, even after a null result or an error.
+        /// IsBusy is cleared in finally, even after a null result or an error, unless a newer load
+        /// has replaced this one's token source and is still running.
         /// </summary>
         private async void SearchSubUnits(string carrierId, string carrierIdType)
         {
             IsBusy = true;
+            CancellationTokenSource cts = null;
 
             try
             {
@@ -256,6 +258,7 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
                 
                 _cts?.Cancel();
                 _cts = new CancellationTokenSource();
+                cts = _cts;
                 _query = new Query(_cts.Token);
 
                 ArrayResult<CarrierSubUnitInfo> subUnits  = await _query.GetCarrierSubUnitsInfo(carrierId, carrierIdType);
@@ -275,7 +278,8 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
             }
             finally
             {
-                IsBusy = false;
+                if (cts == _cts)
+                    IsBusy = false;
             }
         }
     }
