@@ -26,6 +26,11 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
         private Query _query;
         private CancellationTokenSource _cts;
         /// <summary>
+        /// The installation reloads have their own token source, so they cancel only each other
+        /// and not an ingredient reload.
+        /// </summary>
+        private CancellationTokenSource _installationCts;
+        /// <summary>
         /// Index 0 is the source that LoadData fills, so both selectors start out matching the
         /// lists that are loaded first.
         /// </summary>
@@ -136,6 +141,7 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
             StopSearchButtonCommand = new RelayCommand(_ =>
             {
                 _cts?.Cancel();
+                _installationCts?.Cancel();
                 _query = null;
                 IsBusy = false;
                 PopUpHelper.ClosePopUp();
@@ -157,8 +163,8 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
                             case 0:
                                 try
                                 {
-                                    // All loads share one token source, so this cancels the token
-                                    // handed to whichever query ran last.
+                                    // The ingredient loads and LoadData share one token source, so
+                                    // this cancels the token handed to whichever of them ran last.
                                     _cts?.Cancel();
                                     _cts = new CancellationTokenSource();
                                     _query = new Query(_cts.Token);
@@ -220,13 +226,12 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
                                 case 0:
                                     try
                                     {
-                                        _cts?.Cancel();
-                                        _cts = new CancellationTokenSource();
-                                        _query = new Query(_cts.Token);
+                                        _installationCts?.Cancel();
+                                        _installationCts = new CancellationTokenSource();
 
                                         // Index 0 calls the default query. Index 1 calls the same
                                         // query with the extra flag set.
-                                        var result = (await _query.GetMaterialInstallations(WipMaterialInfo.Material))?.Values;
+                                        var result = (await new Query(_installationCts.Token).GetMaterialInstallations(WipMaterialInfo.Material))?.Values;
                                         if (result is { Count: > 0 })
                                         {
                                             foreach (var item in result)
@@ -243,11 +248,10 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
                                 case 1:
                                     try
                                     {
-                                        _cts?.Cancel();
-                                        _cts = new CancellationTokenSource();
-                                        _query = new Query(_cts.Token);
+                                        _installationCts?.Cancel();
+                                        _installationCts = new CancellationTokenSource();
 
-                                        var result = (await _query.GetMaterialInstallations(WipMaterialInfo.Material, true))?.Values;
+                                        var result = (await new Query(_installationCts.Token).GetMaterialInstallations(WipMaterialInfo.Material, true))?.Values;
                                         if (result is { Count: > 0 })
                                         {
                                             foreach (var item in result)
@@ -296,6 +300,8 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
 
                 // Fills each list from the index 0 source of its selector.
                 var ingredients = (await _query.GetOrderAllIntegrations(orderId))?.Values;
+                // A repeated LoadData (Loaded fires again) replaces the rows instead of adding to them.
+                IngredientMaterials.Clear();
 
                 if (ingredients is { Count: > 0 })
                 {
@@ -306,6 +312,7 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
                 }
 
                 var installations = (await _query.GetMaterialInstallations(order.Material))?.Values;
+                InstallationMaterials.Clear();
 
                 if (installations is { Count: > 0 })
                 {
