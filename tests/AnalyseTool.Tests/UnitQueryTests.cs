@@ -1,9 +1,11 @@
 using System;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using AnalyseTool.DataBase.Query;
 using AnalyseTool.DataBase.Query.Objects;
 using AnalyseTool.Pages.UnitSearchPage;
+using AnalyseTool.Pages.UnitSearchPage.PopUp;
 using Xunit;
 
 namespace AnalyseTool.Tests;
@@ -213,6 +215,23 @@ public class UnitQueryTests : IAsyncLifetime
         var attribute = Assert.Single((await query.GetTestPlanAttributes(eva.RunKey, eva.RunSeq)).Values);
         Assert.Equal(("HW", "fixture", "F7", "hardware"), (attribute.Name, attribute.Description, attribute.Result, attribute.GroupDescription));
         Assert.Equal("TestPlanHeader query", (await query.GetTestPlanHeader("K9", "1")).Name);
+    }
+
+    [Fact]
+    public async Task EvaRunPopUpFillsTheRunWhenTheTestPlanTabOpensDuringItsLoad()
+    {
+        await Mes("INSERT INTO EVA.RESULTS VALUES ('U1', 'K0', '1', '10', '1', 'T10', 'Voltage', 'N', 'F', 5.5, NULL, 5, 'V', NULL)");
+        await Mes("INSERT INTO TP.HEADERS VALUES ('K0', '1', 'R2', '2', 'TP1', 'board test', 'QA', 'ICT')");
+
+        // The constructor fills the export window's WPF settings, so the pop-up's two loads are called as it
+        // calls them: the run load, then the test plan load on the tab's selection.
+        var vm = (EvaRunPopUpViewModel)RuntimeHelpers.GetUninitializedObject(typeof(EvaRunPopUpViewModel));
+        var eva = new EvaInfo { UnitId = "U1", RunKey = "K0", RunSeq = "1" };
+        vm.InitRunData(eva);
+        vm.InitTestPlanData(eva);
+        for (int i = 0; i < 100 && (vm.TestRunData is null || !vm.TestPlanDataInited); i++) await Task.Delay(50);
+
+        Assert.Equal(("T10", "TP1"), (vm.TestRunData?.Single().TestId, vm.Name));
     }
 
     [Fact]

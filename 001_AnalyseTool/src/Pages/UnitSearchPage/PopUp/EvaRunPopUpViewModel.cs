@@ -508,7 +508,7 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
             IsBusy = true;
 
             // Any running load is cancelled and a new token source is made. Run and test plan
-            // loads share _cts, so starting one cancels the other.
+            // loads share _cts, so the Stop button cancels both.
             _cts?.Cancel();
             _cts = new();
             _query = new Query(_cts.Token);
@@ -558,8 +558,8 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
         {
             IsBusy = true;
 
-            _cts?.Cancel();
-            _cts = new();
+            // A run load still running keeps going on the same token; a stopped token is replaced.
+            if (_cts is null || _cts.IsCancellationRequested) _cts = new();
             _query = new Query(_cts.Token);
 
             try
