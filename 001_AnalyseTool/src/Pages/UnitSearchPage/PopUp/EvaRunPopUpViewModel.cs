@@ -458,7 +458,7 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
                 {
                     return;
                 }
-                var extra = new DataGridExportPopUp("EVA_TEST_PLAN_STEPS", ctrl, null);
+                var extra = new DataGridExportPopUp("EVA_TEST_INFO_TEXT", ctrl, null);
                 _externalArgs.Content = extra;
                 new ExternalWindow(_externalArgs).ShowDialog();
             });
@@ -489,7 +489,7 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
                 {
                     new(0, Loc.Tr("Pages.UnitSearch.PopUps.EvaRunsPopUp.TestPlanGrid.Sequence", "Sorrend"), null, true)
                 };
-                var extra = new DataGridExportPopUp("EVA_TEST_PLAN_STEPS", ctrl, exportColumns);
+                var extra = new DataGridExportPopUp("EVA_TEST_PLAN_ATTRIBUTES", ctrl, exportColumns);
                 _externalArgs.Content = extra;
                 new ExternalWindow(_externalArgs).ShowDialog();
             });
