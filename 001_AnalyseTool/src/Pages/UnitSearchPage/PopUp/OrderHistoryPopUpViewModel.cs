@@ -126,7 +126,8 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
 
                 var pList = await _query.GetOrderUnitHistory(unitId);
 
-                // Rows are appended to the existing ones; nothing is cleared first.
+                // The rows of an earlier search are replaced, not added to.
+                OrderHistory.Clear();
                 foreach (var item in pList.Values)
                 {
                     OrderHistory.Add(new(item));
