@@ -113,15 +113,16 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
 
         /// <summary>
         /// This is async void, so every failure is handled here. A failed or null result is logged
-        /// and the pop-up closes.
+        /// and the pop-up closes; a search cancelled by Stop or by a newer search is not.
         /// </summary>
         public async void SearchOrderHistory(string unitId)
         {
             IsBusy = true;
+            var cts = new CancellationTokenSource();
             try
             {
                 _cts?.Cancel();
-                _cts = new CancellationTokenSource();
+                _cts = cts;
                 _query = new Query(_cts.Token);
 
                 var pList = await _query.GetOrderUnitHistory(unitId);
@@ -135,12 +136,16 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
             }
             catch (Exception e)
             {
-                LogManager.For("App").Error("OrderHistory", e.Message, e);
-                PopUpHelper.ClosePopUp();
+                if (!cts.IsCancellationRequested)
+                {
+                    LogManager.For("App").Error("OrderHistory", e.Message, e);
+                    PopUpHelper.ClosePopUp();
+                }
             }
             finally
             {
-                IsBusy = false;
+                // A newer search still running keeps the busy overlay.
+                if (_cts == cts) IsBusy = false;
             }
         }
     }
