@@ -282,9 +282,9 @@ public partial class OrderPopUp : UserControl
     {
         var column = e.Column;
         int colIndex = column.DisplayIndex;
-        // The Sorting event fires before the grid flips the column's SortDirection, so this reads
-        // the direction it had before the click. An unsorted column gives DESC.
-        string direction = (column.SortDirection ?? ListSortDirection.Descending) == ListSortDirection.Ascending ? "ASC" : "DESC";
+        // The Sorting event fires before the grid flips the column's SortDirection, so this gives
+        // the direction the grid turns to: DESC after ASC, otherwise ASC.
+        string direction = column.SortDirection == ListSortDirection.Ascending ? "DESC" : "ASC";
 
         switch (colIndex)
         {
