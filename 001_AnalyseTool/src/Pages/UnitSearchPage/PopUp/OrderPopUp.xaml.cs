@@ -240,7 +240,9 @@ public partial class OrderPopUp : UserControl
         }
 
         // A new filter drops the previous sort, and the column arrows are cleared below to match.
+        // It starts again at the first page.
         _inventoryQuerySettings.OrderBy = null;
+        _inventoryQuerySettings.Page = 1;
 
         int sel = 0;
 
