@@ -126,6 +126,8 @@ public partial class OrderPopUp : UserControl
 
         Dispatcher.Invoke(() =>
         {
+            // Another load may have ended since this one cleared the grid; its rows are replaced.
+            InventoryDataGrid.Items.Clear();
             foreach (OrderInventoryUnit unit in invList)
             {
                 InventoryDataGrid.Items.Add(unit);
