@@ -458,7 +458,7 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
                 {
                     return;
                 }
-                var extra = new DataGridExportPopUp("EVA_TEST_PLAN_STEPS", ctrl, null);
+                var extra = new DataGridExportPopUp("EVA_TEST_INFO_TEXT", ctrl, null);
                 _externalArgs.Content = extra;
                 new ExternalWindow(_externalArgs).ShowDialog();
             });
@@ -489,7 +489,7 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
                 {
                     new(0, Loc.Tr("Pages.UnitSearch.PopUps.EvaRunsPopUp.TestPlanGrid.Sequence", "Sorrend"), null, true)
                 };
-                var extra = new DataGridExportPopUp("EVA_TEST_PLAN_STEPS", ctrl, exportColumns);
+                var extra = new DataGridExportPopUp("EVA_TEST_PLAN_ATTRIBUTES", ctrl, exportColumns);
                 _externalArgs.Content = extra;
                 new ExternalWindow(_externalArgs).ShowDialog();
             });
@@ -508,7 +508,7 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
             IsBusy = true;
 
             // Any running load is cancelled and a new token source is made. Run and test plan
-            // loads share _cts, so starting one cancels the other.
+            // loads share _cts, so the Stop button cancels both.
             _cts?.Cancel();
             _cts = new();
             _query = new Query(_cts.Token);
@@ -558,8 +558,8 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
         {
             IsBusy = true;
 
-            _cts?.Cancel();
-            _cts = new();
+            // A run load still running keeps going on the same token; a stopped token is replaced.
+            if (_cts is null || _cts.IsCancellationRequested) _cts = new();
             _query = new Query(_cts.Token);
 
             try

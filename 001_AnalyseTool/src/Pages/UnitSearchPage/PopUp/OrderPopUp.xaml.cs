@@ -126,6 +126,8 @@ public partial class OrderPopUp : UserControl
 
         Dispatcher.Invoke(() =>
         {
+            // Another load may have ended since this one cleared the grid; its rows are replaced.
+            InventoryDataGrid.Items.Clear();
             foreach (OrderInventoryUnit unit in invList)
             {
                 InventoryDataGrid.Items.Add(unit);
@@ -240,7 +242,9 @@ public partial class OrderPopUp : UserControl
         }
 
         // A new filter drops the previous sort, and the column arrows are cleared below to match.
+        // It starts again at the first page.
         _inventoryQuerySettings.OrderBy = null;
+        _inventoryQuerySettings.Page = 1;
 
         int sel = 0;
 
@@ -282,9 +286,9 @@ public partial class OrderPopUp : UserControl
     {
         var column = e.Column;
         int colIndex = column.DisplayIndex;
-        // The Sorting event fires before the grid flips the column's SortDirection, so this reads
-        // the direction it had before the click. An unsorted column gives DESC.
-        string direction = (column.SortDirection ?? ListSortDirection.Descending) == ListSortDirection.Ascending ? "ASC" : "DESC";
+        // The Sorting event fires before the grid flips the column's SortDirection, so this gives
+        // the direction the grid turns to: DESC after ASC, otherwise ASC.
+        string direction = column.SortDirection == ListSortDirection.Ascending ? "DESC" : "ASC";
 
         switch (colIndex)
         {
