@@ -89,12 +89,12 @@ public class OrderInventoryPageViewModel : ViewModelBase
             LogManager.For("App").Error("QueryFilterSet", "Filter set exception", ex);
         };
         // Keeps the grid's filters and sort order for later reloads, including page changes. The
-        // current page index is kept.
+        // reload starts at page 1, since a narrower filter can leave fewer pages than the index.
         RemoteGridFilterSet.ExecuteQueryAsync = async (filters, orderBy) =>
         {
             OrderBy = orderBy;
             Filters = filters.ToList();
-            await ReloadPageAsync();
+            await ReloadPageAsync(true);
         };
         ExportToExcelCommand = new RelayCommand(dg =>
         {
@@ -233,7 +233,19 @@ public class OrderInventoryPageViewModel : ViewModelBase
             LoadingBar = true;
         }
 
-        var (total, data) = await _queryBase.GetOrderInventoryPageAsync(_order, filters, page, OrderBy);
+        int total;
+        ArrayResult<OrderInventoryUnit> data;
+        try
+        {
+            (total, data) = await _queryBase.GetOrderInventoryPageAsync(_order, filters, page, OrderBy);
+        }
+        catch (Exception ex)
+        {
+            // A failed or cancelled query shows no rows, as the query itself returns when it
+            // ignores errors, and the loading state below is still cleared.
+            LogManager.For("App").Error("OrderInventory", ex.Message, ex);
+            (total, data) = (0, null);
+        }
 
         Page.TotalRows = total;
         TotalResultString = $"{total}";

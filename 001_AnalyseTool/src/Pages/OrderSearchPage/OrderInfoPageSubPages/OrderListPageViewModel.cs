@@ -103,13 +103,13 @@ namespace AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages
             RowsFilterSet.RegisterDateTime("PROCESS_END", "PROCESS_END", true);
 
             RowsFilterSet.QueryErrorHandler = ex => { LogManager.For("App").Error("QueryFilterSet", "Filter set exception", ex); };
-            // Header filter or sort changes replace both stored values and reload. The page index
-            // is kept, so a narrower filter can leave the index past the new last page.
+            // Header filter or sort changes replace both stored values and reload from the first
+            // page, since a narrower filter can leave fewer pages than the current index.
             RowsFilterSet.ExecuteQueryAsync = async (filters, orderBy) =>
             {
                 OrderBy = orderBy;
                 Filters = filters.ToList();
-                await ReloadPageAsync();
+                await ReloadPageAsync(true);
             };
 
             SearchBarTextClearCommand = new RelayCommand(async p =>
@@ -275,7 +275,19 @@ namespace AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages
                 LoadingBar = true;
             }
 
-            var (total, result) = await _queryBase.GetOrderInfoPageAsync(fil, pgg, OrderBy, loc);
+            int total;
+            ArrayResult<OrderInfo> result;
+            try
+            {
+                (total, result) = await _queryBase.GetOrderInfoPageAsync(fil, pgg, OrderBy, loc);
+            }
+            catch (Exception ex)
+            {
+                // A failed or cancelled query shows no rows, as the query itself returns when it
+                // ignores errors, and the load state below is still cleared.
+                LogManager.For("App").Error("OrderList", ex.Message, ex);
+                (total, result) = (0, null);
+            }
 
             Page.TotalRows = total;
             TotalResultString = $"{total}";
