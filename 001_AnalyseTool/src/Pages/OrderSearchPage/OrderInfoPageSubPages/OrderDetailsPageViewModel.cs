@@ -120,11 +120,13 @@ namespace AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages
         }
 
         /// <summary>
-        /// Fire-and-forget reload. Errors are logged and not rethrown, and IsLoading is always
-        /// cleared in finally. Without a model or order number the list keeps its previous value.
+        /// Fire-and-forget reload. Errors are logged and not rethrown. Only the latest call sets the
+        /// list and clears IsLoading, so a slower earlier load cannot overwrite a newer one. Without
+        /// a model or order number the list keeps its previous value.
         /// </summary>
         public async void IntegrationsChanged()
         {
+            var load = ++_integrationsLoad;
             try
             {
                 IsLoading = true;
@@ -136,6 +138,7 @@ namespace AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages
                         case 0:
                         {
                             var integrations = await new global::AnalyseTool.DataBase.Query.Query().GetOrderAllIntegrations(Model.Order);
+                            if (load != _integrationsLoad) return;
                             // A null query result yields a null list, not an empty one.
                             Integrations = integrations?.Values?.ToList().Select(integration => new OrderIntegrationViewModel(integration)).ToList();
                             break;
@@ -144,6 +147,7 @@ namespace AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages
                         {
                             var integrations = await new global::AnalyseTool.DataBase.Query.Query().GetOrderBomIntegrations(Model.Material,
                                 Model.Stations.Select(s => s.WorkCenter).ToArray());
+                            if (load != _integrationsLoad) return;
                             Integrations = integrations?.Values?.ToList().Select(integration => new OrderIntegrationViewModel(integration)).ToList();
                             break;
                         }
@@ -156,56 +160,67 @@ namespace AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages
             }
             finally
             {
-                IsLoading = false;
+                if (load == _integrationsLoad) IsLoading = false;
             }
         }
+
+        private int _integrationsLoad;
 
         public async Task InitDataAsync(string order)
         {
             IsLoading = true;
             OrderInfoPageHelper.SetPageProgressIndicator(true);
 
-            // Reloading happens only for a different order. RefreshDataAsync clears _order first
-            // to force this branch for the same order.
-            if (order != _order)
+            try
             {
-                // Clearing the model and filters first keeps the previous order's data and filters
-                // from showing during the load.
-                Model = null;
-                IntegrationGridFilterSet.ClearAllFilters(true);
-
-                var orderInfoTask = new global::AnalyseTool.DataBase.Query.Query().GetOrderInfo(order);
-                var orderInfo = await orderInfoTask;
-                var stepsTask = new global::AnalyseTool.DataBase.Query.Query().GetOrderOperationFlow(order);
-                var steps = await stepsTask;
-                var allIntegrationsTask = new global::AnalyseTool.DataBase.Query.Query().GetOrderAllIntegrations(order);
-                var integrations = await allIntegrationsTask;
-
-                InitData(orderInfo, steps?.Values?.ToList(), integrations?.Values?.ToList());
-
-                // The list must end up on type 0. When it is already 0, the setter would return
-                // early, so a direct call is needed. Otherwise the setter reloads it.
-                switch (SelectedIntegrationType)
+                // Reloading happens only for a different order. RefreshDataAsync clears _order first
+                // to force this branch for the same order.
+                if (order != _order)
                 {
-                    case 0:
-                        IntegrationsChanged();
-                        break;
-                    case 1:
-                        SelectedIntegrationType = 0;
-                        break;
-                    default:
-                        SelectedIntegrationType = 0;
-                        break;
+                    // Clearing the model and filters first keeps the previous order's data and filters
+                    // from showing during the load.
+                    Model = null;
+                    IntegrationGridFilterSet.ClearAllFilters(true);
+
+                    var orderInfoTask = new global::AnalyseTool.DataBase.Query.Query().GetOrderInfo(order);
+                    var orderInfo = await orderInfoTask;
+                    var stepsTask = new global::AnalyseTool.DataBase.Query.Query().GetOrderOperationFlow(order);
+                    var steps = await stepsTask;
+                    var allIntegrationsTask = new global::AnalyseTool.DataBase.Query.Query().GetOrderAllIntegrations(order);
+                    var integrations = await allIntegrationsTask;
+
+                    InitData(orderInfo, steps?.Values?.ToList(), integrations?.Values?.ToList());
+
+                    // The list must end up on type 0. When it is already 0, the setter would return
+                    // early, so a direct call is needed. Otherwise the setter reloads it.
+                    switch (SelectedIntegrationType)
+                    {
+                        case 0:
+                            IntegrationsChanged();
+                            break;
+                        case 1:
+                            SelectedIntegrationType = 0;
+                            break;
+                        default:
+                            SelectedIntegrationType = 0;
+                            break;
+                    }
+
+                    // This is set only after loading, so if a query throws, the same order number is
+                    // retried on the next call.
+                    _order = order;
                 }
-
-                // This is set only after loading, so if a query throws, the same order number is
-                // retried on the next call.
-                _order = order;
             }
-
-            // This is skipped if an exception escapes above, leaving the loading flags set.
-            IsLoading = false;
-            OrderInfoPageHelper.SetPageProgressIndicator(false);
+            catch (Exception exception)
+            {
+                LogManager.For("App").Error("OrderDetails", exception.Message);
+            }
+            finally
+            {
+                // Cleared even when a query throws, so the loading flags never stay set.
+                IsLoading = false;
+                OrderInfoPageHelper.SetPageProgressIndicator(false);
+            }
         }
 
         private string _order;

@@ -7,6 +7,7 @@ using System.Windows.Media;
 using AnalyseTool.DataBase.Query;
 using AnalyseTool.DataBase.Query.Objects;
 using AnalyseTool.DataObjects;
+using AnalyseTool.Logging;
 using AnalyseTool.Services;
 
 namespace AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages
@@ -91,78 +92,86 @@ namespace AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages
             StringResult materialResult;
             ArrayResult<OrderIntegration> bomIntegrations;
 
-            // If this is the order loaded last, no query runs and only the progress indicators are
-            // reset.
-            if(_order != order)
-            { 
-                // The lists are emptied in place, which raises no property change, so the view
-                // relies on InitGraph below.
-                DataVertices.Clear();
-                DataEdges.Clear();
-                SelectedVertex = null;
-                steps = await new Query().GetOrderOperationFlow(order);
-                wipIntegrations = await new Query().GetOrderAllIntegrations(order);
-                materialResult = await new Query().GetOrderMaterial(order);
-                // Must follow the step and material queries, since it takes the material value and
-                // each step's equipment.
-                bomIntegrations = await new Query().GetOrderBomIntegrations(materialResult.Value, steps.Values.Select(s=>s.Equipment).ToArray());
+            try
+            {
+                // If this is the order loaded last, no query runs and only the progress indicators are
+                // reset.
+                if(_order != order)
+                { 
+                    // The lists are emptied in place, which raises no property change, so the view
+                    // relies on InitGraph below.
+                    DataVertices.Clear();
+                    DataEdges.Clear();
+                    SelectedVertex = null;
+                    steps = await new Query().GetOrderOperationFlow(order);
+                    wipIntegrations = await new Query().GetOrderAllIntegrations(order);
+                    materialResult = await new Query().GetOrderMaterial(order);
+                    // Must follow the step and material queries, since it takes the material value and
+                    // each step's equipment.
+                    bomIntegrations = await new Query().GetOrderBomIntegrations(materialResult.Value, steps.Values.Select(s=>s.Equipment).ToArray());
 
-                if (steps.Values is { Count: > 0 })
-                {
-                    foreach (var step in steps.Values
-                                 .Select(step => new DataVertex
-                                 {
-                                     StepId = step.StepId,
-                                     StepName = step.StepName,
-                                     FinishedCount = step.QtyYieldTotal?.ToString() ?? "0",
-                                     IsVirtual = step.IsOptionalStep,
-                                     StartedCount = step.QtyProcessStart?.ToString() ?? "0",
-                                     StepIndex = step.StepIndex ?? 0,
-                                     StepBase = step,
-                                     WorkCenter = step.Equipment,
-                                     WipIntegrations =
-                                         wipIntegrations.Values.Find(x => x.ProcessStep == step.StepId) != null,
-                                     BomIntegrations =
-                                         bomIntegrations.Values.Find(x => x.ProcessStep == step.StepId) != null
-                                 }))
+                    if (steps.Values is { Count: > 0 })
                     {
-                        step.LineIcon = step.AutoLineIcon();
-                        DataVertices.Add(step);
-                    }
-
-                    // Runs only after every vertex is added, because each edge target is found in
-                    // DataVertices by StepIndex. YieldAndFail and None flows draw no edge; Yield
-                    // is green, Fail red, any other type yellow.
-                    foreach (var edge in DataVertices.SelectMany(vertex => vertex.StepBase.Flow
-                                 .OrderByDescending(x => x.NextStep)
-                                 .Where(flow => flow.FlowType is not OrderStepFlowType.YieldAndFail and not OrderStepFlowType.None)
-                                 .Select(flow =>
-                                     new DataEdge(vertex, DataVertices.Find(x => x.StepIndex == flow.NextStep), 1)
+                        foreach (var step in steps.Values
+                                     .Select(step => new DataVertex
                                      {
-                                         Brush = flow.FlowType switch
+                                         StepId = step.StepId,
+                                         StepName = step.StepName,
+                                         FinishedCount = step.QtyYieldTotal?.ToString() ?? "0",
+                                         IsVirtual = step.IsOptionalStep,
+                                         StartedCount = step.QtyProcessStart?.ToString() ?? "0",
+                                         StepIndex = step.StepIndex ?? 0,
+                                         StepBase = step,
+                                         WorkCenter = step.Equipment,
+                                         WipIntegrations =
+                                             wipIntegrations.Values.Find(x => x.ProcessStep == step.StepId) != null,
+                                         BomIntegrations =
+                                             bomIntegrations.Values.Find(x => x.ProcessStep == step.StepId) != null
+                                     }))
+                        {
+                            step.LineIcon = step.AutoLineIcon();
+                            DataVertices.Add(step);
+                        }
+
+                        // Runs only after every vertex is added, because each edge target is found in
+                        // DataVertices by StepIndex. YieldAndFail and None flows draw no edge; Yield
+                        // is green, Fail red, any other type yellow.
+                        foreach (var edge in DataVertices.SelectMany(vertex => vertex.StepBase.Flow
+                                     .OrderByDescending(x => x.NextStep)
+                                     .Where(flow => flow.FlowType is not OrderStepFlowType.YieldAndFail and not OrderStepFlowType.None)
+                                     .Select(flow =>
+                                         new DataEdge(vertex, DataVertices.Find(x => x.StepIndex == flow.NextStep), 1)
                                          {
-                                             OrderStepFlowType.Yield => Brushes.LimeGreen,
-                                             OrderStepFlowType.Fail => Brushes.Red,
-                                             _ => Brushes.Yellow
-                                         }
-                                     })))
-                    {
-                        DataEdges.Add(edge);
+                                             Brush = flow.FlowType switch
+                                             {
+                                                 OrderStepFlowType.Yield => Brushes.LimeGreen,
+                                                 OrderStepFlowType.Fail => Brushes.Red,
+                                                 _ => Brushes.Yellow
+                                             }
+                                         })))
+                        {
+                            DataEdges.Add(edge);
+                        }
+
+                        // Recorded only when steps came back, so an order without steps is queried
+                        // again on the next call.
+                        _order = order;
                     }
 
-                    // Recorded only when steps came back, so an order without steps is queried
-                    // again on the next call.
-                    _order = order;
+                    InitGraph?.Invoke(this, EventArgs.Empty);
                 }
-
-                InitGraph?.Invoke(this, EventArgs.Empty);
             }
+            catch (Exception exception)
+            {
+                LogManager.For("App").Error("OrderOperations", exception.Message);
+            }
+            finally
+            {
+                // Reset even when a query throws, so the progress indicators never stay on.
+                OrderInfoPageHelper.SetPageProgressIndicator(false);
 
-            OrderInfoPageHelper.SetPageProgressIndicator(false);
-
-            LoadingBar = false;
-
-
+                LoadingBar = false;
+            }
         }
 
         public async Task RefreshDataAsync()
