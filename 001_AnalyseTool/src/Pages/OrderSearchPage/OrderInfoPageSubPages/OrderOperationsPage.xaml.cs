@@ -23,15 +23,18 @@ namespace AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages
         {
             this.InitializeComponent();
 
-            // Each DataContext change subscribes to the new model's InitGraph.
+            // Each DataContext change moves the InitGraph subscription from the old model to the
+            // new one; a value that is not the view model gets none.
             DataContextChanged += (s, a) =>
             {
-                CurrentModel.InitGraph += (o, args) =>
-                {
-                    BuildGraph();
-                };
+                if (a.OldValue is OrderOperationsPageViewModel oldModel)
+                    oldModel.InitGraph -= OnInitGraph;
+                if (a.NewValue is OrderOperationsPageViewModel newModel)
+                    newModel.InitGraph += OnInitGraph;
             };
         }
+
+        void OnInitGraph(object sender, EventArgs e) => BuildGraph();
 
         OrderOperationsPageViewModel CurrentModel => DataContext as OrderOperationsPageViewModel;
 
