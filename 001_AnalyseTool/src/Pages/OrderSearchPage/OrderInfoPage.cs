@@ -51,17 +51,17 @@ namespace AnalyseTool.Pages.OrderSearchPage
     public sealed class OrderInfoPageViewModel : ViewModelBase
     {
         /// <summary>
-        /// async void because it is called from the Loaded handler. _isLoaded is set after InitPage
-        /// completes, so a second Loaded during the await runs the first load again; TagSet sets it
-        /// too, so a page chosen before the first Loaded stays.
+        /// async void because it is called from the Loaded handler. _isLoaded is set before the
+        /// first load starts, so a second Loaded during the await does not run it again; TagSet
+        /// sets it too, so a page chosen before the first Loaded stays.
         /// </summary>
         public async void InitContext()
         {
             if (!_isLoaded)
             {
+                _isLoaded = true;
                 SelectedIndex = 0;
                 await InitPage(false);
-                _isLoaded = true;
             }
         }
 
@@ -262,8 +262,11 @@ namespace AnalyseTool.Pages.OrderSearchPage
             }
             else if (queryResult?.Values?.Count() == 1) //1 elem van.
             {
-                // On the list page even one match goes through the list reload instead of setting
-                // _orderName.
+                // The page is loaded by the Job value, whichever of the four columns matched. It is
+                // stored on the list page too, so switching to another page loads this order.
+                _orderName = queryResult.Values.First().Job;
+
+                // On the list page even one match goes through the list reload.
                 if (SelectedIndex == 0)
                 {
                     if (_pages[0] is OrderListPage firstPage && firstPage.DataContext is OrderListPageViewModel firstPageContext)
@@ -274,9 +277,6 @@ namespace AnalyseTool.Pages.OrderSearchPage
                 }
                 else
                 {
-                    // The page is loaded by the Job value, whichever of the four columns matched.
-                    _orderName = queryResult.Values.First().Job;
-
                     await InitPage();
                 }
             }
