@@ -190,6 +190,8 @@ namespace AnalyseTool.Controls
                 LineIcon = PackIconKind.Asterisk;
             else if (StepName.AsSpan().Contains("Qgate", StringComparison.OrdinalIgnoreCase) || StepName.AsSpan().Contains("Q-gate", StringComparison.OrdinalIgnoreCase))
                 LineIcon = PackIconKind.EyeCheck;
+            else if (StepName.AsSpan().Contains("Unloader", StringComparison.OrdinalIgnoreCase))
+                LineIcon = PackIconKind.Export;
             else if (StepName.AsSpan().Contains("Loader", StringComparison.OrdinalIgnoreCase) || StepName.AsSpan().Contains("Loading", StringComparison.OrdinalIgnoreCase))
                 LineIcon = PackIconKind.Import;
             else if (StepName.AsSpan().Contains("Dispensing", StringComparison.OrdinalIgnoreCase))
@@ -214,8 +216,6 @@ namespace AnalyseTool.Controls
                 LineIcon = PackIconKind.Printer3dNozzle;
             else if (StepName.AsSpan().Contains("Press", StringComparison.OrdinalIgnoreCase))
                 LineIcon = PackIconKind.ArrowCollapseVertical;
-            else if (StepName.AsSpan().Contains("Unloader", StringComparison.OrdinalIgnoreCase))
-                LineIcon = PackIconKind.Export;
             else
                 LineIcon = PackIconKind.RobotIndustrial;
         }

@@ -261,7 +261,10 @@ namespace AnalyseTool.Pages.OrderSearchPage.PopUp
                 PageSize = 6,
                 PageIndex = 1
             };
+            var token = _cts.Token;
             (_, ArrayResult<OrderInfo> results) = await _queryBase.GetOrderInfoPageAsync(filters, page, order, GetLocator());
+            // A newer preview cancelled this one while it ran, so its results are stale.
+            if (token.IsCancellationRequested) return;
             // A null result or null Values gives a null list, which is treated the same as no
             // hits.
             var list = results?.Values?.Select(x => new OrderSearchPreviewInfoViewModel(x)).ToList();
