@@ -85,6 +85,7 @@ public class GridFilterTests
     [InlineData(false, "2026-03-05", "10:00", null, null, "Alpha")]       // with a time: that instant only
     [InlineData(true, "2026-03-05", "12:00", "2026-03-06", null, "alphabet,Beta")]   // a to-date without time: to its end
     [InlineData(true, null, null, "2026-03-05", "22:00", "Alpha")]
+    [InlineData(true, "2026-03-06", null, "2026-03-05", null, "Alpha,alphabet,Beta")]  // reversed days: swapped, both whole days
     public void InMemoryDateModes(bool range, string fromDate, string fromTime, string toDate, string toTime, string shown)
     {
         DateTime? D(string s) => s == null ? null : DateTime.Parse(s.Contains(':') ? "2000-01-01 " + s : s);

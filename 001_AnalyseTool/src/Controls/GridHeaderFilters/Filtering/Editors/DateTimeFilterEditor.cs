@@ -135,13 +135,12 @@ namespace AnalyseTool.Controls.GridHeaderFilters.Filtering.Editors
             var from = BuildFrom(FromDate, FromTime);
             var to = BuildTo(ToDate, ToTime);
 
-            // Reversed bounds are swapped, so picking 10 March to 2 March filters 2 March to 10
-            // March; a to-date with no time keeps the end of its day before the swap.
+            // Reversed inputs are swapped, so picking 10 March to 2 March filters 2 March 00:00 to
+            // the end of 10 March; each date keeps its own time, a date without one its whole day.
             if (from.HasValue && to.HasValue && to.Value < from.Value)
             {
-                var swap = to;
-                to = from;
-                from = swap;
+                from = BuildFrom(ToDate, ToTime);
+                to = BuildTo(FromDate, FromTime);
             }
 
             AppliedFrom = from;
