@@ -214,12 +214,15 @@ public static class GridFiltering
         {
             grid.Loaded -= GridOnLoaded;
             grid.Loaded += GridOnLoaded;
+            grid.Unloaded -= GridOnUnloaded;
+            grid.Unloaded += GridOnUnloaded;
 
             var dpd = System.ComponentModel.DependencyPropertyDescriptor.FromProperty(
                 ItemsControl.ItemsSourceProperty, typeof(DataGrid));
             dpd.RemoveValueChanged(grid, GridOnItemsSourceChanged);
             // ItemsSource has no changed event, so it is observed through the property descriptor.
-            // A new source needs the filter set attached to its new view.
+            // A new source needs the filter set attached to its new view. The descriptor holds the
+            // grid strongly, so Unloaded removes the handler and Loaded adds it again.
             dpd.AddValueChanged(grid, GridOnItemsSourceChanged);
 
             Apply(grid);
@@ -228,7 +231,15 @@ public static class GridFiltering
 
     private static void GridOnLoaded(object? sender, RoutedEventArgs e)
     {
-        if (sender is DataGrid grid) Apply(grid);
+        // A grid loaded again after Unloaded observes ItemsSource again before Apply runs.
+        if (sender is DataGrid grid) OnChanged(grid, default);
+    }
+
+    private static void GridOnUnloaded(object? sender, RoutedEventArgs e)
+    {
+        if (sender is DataGrid grid)
+            System.ComponentModel.DependencyPropertyDescriptor.FromProperty(ItemsControl.ItemsSourceProperty, typeof(DataGrid))
+                .RemoveValueChanged(grid, GridOnItemsSourceChanged);
     }
 
     private static void GridOnItemsSourceChanged(object? sender, EventArgs e)
