@@ -37,9 +37,9 @@ namespace AnalyseTool.Converters
                 if (values[2] is bool _hasFocus && !_hasFocus)
                     return Visibility.Collapsed;
             }
-            // Content and focus give ContentEmptyVisibility (Hidden by default); no content gives
-            // Visible.
-            return _hasContent ? ContentEmptyVisibility : Visibility.Visible;
+            // Content with focus, or with no focus value, gives Visible; no content gives
+            // ContentEmptyVisibility (Hidden by default).
+            return _hasContent ? Visibility.Visible : ContentEmptyVisibility;
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter,
