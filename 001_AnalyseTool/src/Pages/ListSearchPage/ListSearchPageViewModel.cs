@@ -183,7 +183,7 @@ public class ListSearchPageViewModel : ViewModelBase
 
         CopyButtonCommand = new RelayCommand(_ =>
         {
-            Clipboard.SetText(SearchText);
+            Clipboard.SetText(SearchText ?? string.Empty);
             SnackBarHelper.ShowSnackBar(this, Loc.Tr("Pages.ListSearch.ListCopyMessage", "Lista másolva"), SnackBarMessageType.Info);
         });
 
@@ -350,15 +350,16 @@ public class ListSearchPageViewModel : ViewModelBase
         if (units == null)
             units = SearchText.Split('\n');
 
+        CancellationTokenSource cts = null;
         try
         {
             IsBusy = true;
 
             // Cancels the token held by the previous Query before a new source replaces it. A
             // search that is still running then sees its own token cancelled rather than the new
-            // one.
+            // one, and leaves IsBusy to the search that replaced it.
             _cts?.Cancel();
-            _cts = new CancellationTokenSource();
+            _cts = cts = new CancellationTokenSource();
             _qry = new Query(_cts.Token);
 
             SearchResultUnits.Clear();
@@ -388,7 +389,8 @@ public class ListSearchPageViewModel : ViewModelBase
         }
         finally
         {
-            IsBusy = false;
+            if (_cts == cts)
+                IsBusy = false;
 
         }
 
