@@ -204,25 +204,35 @@ public partial class DataGridExportPopUp : UserControl
         ofd.FileOk += async (_, _) =>
         {
             model.OnLoading = true;
-            switch (model.SelectedFormat)
+            // A file that cannot be written (locked, no rights) is reported here; an exception
+            // escaping this async void handler would end the application.
+            try
             {
-                case "Excel":
-                    // Each exporter does its work synchronously before returning a completed task,
-                    // so Wait here only keeps the work on the pool thread.
-                    await Task.Run(() => ExportToExcel(model.ColumnNames, model.Values,ofd.FileName).Wait());
-                    break;
-                case "CSV":
-                    await Task.Run(() => ExportToCsv(model.ColumnNameChecked ? model.ColumnNames : null, model.Values, model.SplitChar, ofd.FileName).Wait());
-                    break;
-                case "JSON":
-                    await Task.Run(() => ExportToJs(model.ColumnNames, model.Values, false, ofd.FileName).Wait());
-                    break;
-                case "Markdown":
-                    await Task.Run(() => ExportToMd(model.ColumnNames, model.Values, false, ofd.FileName).Wait());
-                    break;
-                case "XML":
-                    await Task.Run(() => ExportToXml(model.ColumnNames, model.Values, false, ofd.FileName).Wait());
-                    break;
+                switch (model.SelectedFormat)
+                {
+                    case "Excel":
+                        // Each exporter does its work synchronously before returning a completed task,
+                        // so Wait here only keeps the work on the pool thread.
+                        await Task.Run(() => ExportToExcel(model.ColumnNames, model.Values,ofd.FileName).Wait());
+                        break;
+                    case "CSV":
+                        await Task.Run(() => ExportToCsv(model.ColumnNameChecked ? model.ColumnNames : null, model.Values, model.SplitChar, ofd.FileName).Wait());
+                        break;
+                    case "JSON":
+                        await Task.Run(() => ExportToJs(model.ColumnNames, model.Values, false, ofd.FileName).Wait());
+                        break;
+                    case "Markdown":
+                        await Task.Run(() => ExportToMd(model.ColumnNames, model.Values, false, ofd.FileName).Wait());
+                        break;
+                    case "XML":
+                        await Task.Run(() => ExportToXml(model.ColumnNames, model.Values, false, ofd.FileName).Wait());
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex);
+                System.Windows.MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             model.OnLoading = false;
         };
@@ -252,16 +262,18 @@ public partial class DataGridExportPopUp : UserControl
 
     /// <summary>
     /// With a file path, the workbook is saved and Excel quits; without one, the hidden instance is
-    /// made visible and left open for the user. Errors are shown in a message box and the task
-    /// still completes normally.
+    /// made visible and left open for the user. Errors close the workbook unsaved, quit Excel and
+    /// are shown in a message box; the task still completes normally.
     /// </summary>
     private Task ExportToExcel(List<ExportColumnOption> columnNames = null, List<List<string>> rows = null, string filePath = null)
     {
+        Microsoft.Office.Interop.Excel.Application xlApp = null;
+        Microsoft.Office.Interop.Excel.Workbook xlWorkBook = null;
         try
         {
             SetLoadingText(Loc.Tr("App.ExportWindow.ExcelLoad", "Excel betöltése"));
-            Microsoft.Office.Interop.Excel.Application xlApp = new(){Visible = false,DisplayAlerts = false};
-            Microsoft.Office.Interop.Excel.Workbook xlWorkBook = xlApp.Workbooks.Add(Type.Missing);
+            xlApp = new(){Visible = false,DisplayAlerts = false};
+            xlWorkBook = xlApp.Workbooks.Add(Type.Missing);
             Microsoft.Office.Interop.Excel.Worksheet xlWorkSheet = (Microsoft.Office.Interop.Excel.Worksheet)xlWorkBook.Sheets[1];
             SetLoadingText(Loc.Tr("App.ExportWindow.CreateTableData", "Tábla adatok létrehozása"));
             // Header names go in row 1, so data rows start at row 2. Excel cell indices are
@@ -304,6 +316,8 @@ public partial class DataGridExportPopUp : UserControl
         catch (Exception e)
         {
             Console.WriteLine(e);
+            xlWorkBook?.Close(false, Type.Missing, Type.Missing);
+            xlApp?.Quit();
             System.Windows.MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
         }
         return Task.CompletedTask;
