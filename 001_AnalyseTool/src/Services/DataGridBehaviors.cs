@@ -96,39 +96,43 @@ namespace AnalyseTool.Services
             // A value that is not a bool is ignored.
             if (e.NewValue is not bool enabled) return;
 
+            // Detached before it is attached, so false turns copying off and true never adds a
+            // second copy.
+            dg.PreviewMouseRightButtonUp -= DataGrid_PreviewMouseRightButtonUp;
             if (enabled)
+                dg.PreviewMouseRightButtonUp += DataGrid_PreviewMouseRightButtonUp;
+        }
+
+        private static void DataGrid_PreviewMouseRightButtonUp(object sender, MouseButtonEventArgs de)
+        {
+            var dg = (DataGrid)sender;
+            // Defers the copy to a later dispatcher pass, so it runs after the right-click
+            // has finished routing through the grid.
+            dg.Dispatcher.InvokeAsync(() =>
             {
-                dg.PreviewMouseRightButtonUp += (s, de) =>
-                {
-                    // Defers the copy to a later dispatcher pass, so it runs after the right-click
-                    // has finished routing through the grid.
-                    dg.Dispatcher.InvokeAsync(() =>
-                    {
-                        // Cella meghatározása
-                        var originalSource = (DependencyObject)de.OriginalSource;
-                        // Walks up the visual tree from the clicked element to the cell that
-                        // contains it.
-                        while (originalSource != null && originalSource is not DataGridCell)
-                            originalSource = VisualTreeHelper.GetParent(originalSource);
+                // Cella meghatározása
+                var originalSource = (DependencyObject)de.OriginalSource;
+                // Walks up the visual tree from the clicked element to the cell that
+                // contains it.
+                while (originalSource != null && originalSource is not DataGridCell)
+                    originalSource = VisualTreeHelper.GetParent(originalSource);
 
-                        if (originalSource is not DataGridCell cell) return;
+                if (originalSource is not DataGridCell cell) return;
 
-                        // Only cells whose content is a TextBlock are copied, so template cells
-                        // and editing cells are skipped.
-                        if (cell.Content is not TextBlock tb) return;
+                // Only cells whose content is a TextBlock are copied, so template cells
+                // and editing cells are skipped.
+                if (cell.Content is not TextBlock tb) return;
 
-                        var copiedText = tb.Text;
-                        // The clipboard is set even when the text is empty or whitespace. Only the
-                        // notice below depends on the text having content.
-                        Clipboard.SetText(copiedText);
+                var copiedText = tb.Text;
+                // The clipboard is set even when the text is empty or whitespace. Only the
+                // notice below depends on the text having content.
+                Clipboard.SetText(copiedText);
 
-                        // The notice shows the localized label followed by the copied text. If the
-                        // key is missing, the Hungarian text given as the fallback is shown.
-                        if (!string.IsNullOrWhiteSpace(copiedText))
-                            SnackBarHelper.ShowSnackBar("CopyBehavior", $"{Loc.Tr("App.SnackBar.ClipboardSet", "Vágólapra másolva")} : {copiedText}", SnackBarMessageType.Info);
-                    });
-                };
-            }
+                // The notice shows the localized label followed by the copied text. If the
+                // key is missing, the Hungarian text given as the fallback is shown.
+                if (!string.IsNullOrWhiteSpace(copiedText))
+                    SnackBarHelper.ShowSnackBar("CopyBehavior", $"{Loc.Tr("App.SnackBar.ClipboardSet", "Vágólapra másolva")} : {copiedText}", SnackBarMessageType.Info);
+            });
         }
 
         // ----------------------------------------------------------------

@@ -148,8 +148,9 @@ namespace AnalyseTool.Services
                 return;
 
             // The current text is the command parameter, the same value that Enter passes to
-            // Execute.
-            bool can = command.CanExecute(tb.Text);
+            // Execute. An empty box stays enabled: a disabled box takes no typing, so a command
+            // that refuses empty text would lock it for good.
+            bool can = command.CanExecute(tb.Text) || string.IsNullOrEmpty(tb.Text);
             tb.IsEnabled = can;
         }
 
@@ -228,7 +229,8 @@ namespace AnalyseTool.Services
         }
 
         /// <summary>
-        /// Setting the property to false does not detach a handler added earlier.
+        /// The handler is detached before it is attached, so false turns copying off and true never
+        /// adds a second copy.
         /// </summary>
         private static void OnRightButtonCopy(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -238,26 +240,28 @@ namespace AnalyseTool.Services
             if (e.NewValue is not bool isEnabled)
                 return;
 
+            tb.PreviewMouseRightButtonUp -= TextBox_PreviewMouseRightButtonUp;
             if (isEnabled)
+                tb.PreviewMouseRightButtonUp += TextBox_PreviewMouseRightButtonUp;
+        }
+
+        private static void TextBox_PreviewMouseRightButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            var tb = (TextBox)sender;
+            // The copy is posted to the dispatcher, so it runs after the mouse event has
+            // finished.
+            tb.Dispatcher.InvokeAsync(() =>
             {
-                tb.PreviewMouseRightButtonUp += (_, _) =>
+                // Empty text is still copied, but the notice is shown only when the text
+                // has visible characters.
+                Clipboard.SetText(tb.Text);
+                if (!string.IsNullOrWhiteSpace(tb.Text))
                 {
-                    // The copy is posted to the dispatcher, so it runs after the mouse event has
-                    // finished.
-                    tb.Dispatcher.InvokeAsync(() =>
-                    {
-                        // Empty text is still copied, but the notice is shown only when the text
-                        // has visible characters.
-                        Clipboard.SetText(tb.Text);
-                        if (!string.IsNullOrWhiteSpace(tb.Text))
-                        {
-                            SnackBarHelper.ShowSnackBar("CopyBehavior", 
-                                Loc.Tr("App.SnackBar.ClipboardSet", "Vágólapra másolva") + " : " + tb.Text, 
-                                SnackBarMessageType.Info, 1);
-                        }
-                    });
-                };
-            }
+                    SnackBarHelper.ShowSnackBar("CopyBehavior", 
+                        Loc.Tr("App.SnackBar.ClipboardSet", "Vágólapra másolva") + " : " + tb.Text, 
+                        SnackBarMessageType.Info, 1);
+                }
+            });
         }
     }
 }
