@@ -74,17 +74,17 @@ public static class VisualTreeHelpers
             var itemContainer = listBox.ItemContainerGenerator.ContainerFromItem(item) as FrameworkElement;
             if (itemContainer == null) return;
 
-            // Position is relative to the scroll viewer, so the item's top-left edge is scrolled
-            // to the viewport start.
+            // Position is relative to the scroll viewer's visible area, so the current offset is
+            // added to scroll the item's top-left edge to the viewport start.
             var itemPosition = itemContainer.TransformToAncestor(scrollViewer).Transform(new Point(0, 0));
 
             switch (orientation)
             {
                 case Orientation.Horizontal:
-                    scrollViewer.ScrollToHorizontalOffset(itemPosition.X);
+                    scrollViewer.ScrollToHorizontalOffset(scrollViewer.HorizontalOffset + itemPosition.X);
                     break;
                 case Orientation.Vertical:
-                    scrollViewer.ScrollToVerticalOffset(itemPosition.Y);
+                    scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset + itemPosition.Y);
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(orientation), orientation, null);
