@@ -176,6 +176,32 @@ public class SettingsTests : IDisposable
         Initialize();
         Assert.Equal(new[] { 5 }, _migratedFrom);
     }
+
+    [Fact]
+    public void TheSetIndexerWritesValuesAndMissingPathsAreReadAndRemovedWithoutBeingMade()
+    {
+        Initialize();
+        Settings.Set["Application"]["Theme"] = "Dark";
+        Settings.Set["Application"]["Recent"][1] = 7;
+        Assert.Equal("Dark", (string)Settings.GetToken("Application.Theme"));
+        Assert.Equal(7, (int)Settings.GetToken("Application.Recent[1]"));
+
+        var before = System.IO.File.ReadAllText(File("settings.json"));
+        Assert.Null(Settings.GetToken("Plugins.Example.Enabled"));
+        Assert.Null(Settings.GetToken("Application.Recent[0].Name"));
+        Settings.RemovePath("Plugins.Example.Enabled");
+        Assert.Equal(before, System.IO.File.ReadAllText(File("settings.json")));
+    }
+
+    [Fact]
+    public void ABareFileNameIsKeptInTheCurrentFolder()
+    {
+        var current = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = _dir;
+        try { Settings.Initialize("settings.json", 6); }
+        finally { Environment.CurrentDirectory = current; }
+        Assert.True(System.IO.File.Exists(File("settings.json")));
+    }
 }
 
 /// <summary>The built-in translations LangService.Init reads from the program's embedded files.</summary>

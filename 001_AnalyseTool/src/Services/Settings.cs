@@ -54,10 +54,11 @@ namespace AnalyseTool.Services
                 _filePath = filePath;
                 _currentVersion = currentVersion;
 
-                // Throws when the path has no directory part, e.g. a root path, because
-                // CreateDirectory needs one.
+                // Throws for a root path, which names no file. A bare file name has an empty
+                // directory part and stays in the current folder.
                 var dir = Path.GetDirectoryName(_filePath) ?? throw new InvalidOperationException();
-                Directory.CreateDirectory(dir);
+                if (dir.Length > 0)
+                    Directory.CreateDirectory(dir);
 
                 if (File.Exists(_filePath))
                 {
@@ -303,6 +304,9 @@ namespace AnalyseTool.Services
                         arr = new JArray();
                         ReplaceCurrent(ref current, arr);
                     }
+                    // Reads and removes stop at a missing slot instead of making one.
+                    if (!createMissing && (s.Index >= arr.Count || arr[s.Index].Type == JTokenType.Null))
+                        return (null, null);
                     EnsureArraySize(arr, s.Index);
                     // A null slot is replaced by a container whose type follows the next segment:
                     // an index gets an array, a name gets an object.
@@ -326,6 +330,7 @@ namespace AnalyseTool.Services
                     }
                     if (obj[s.Name] == null)
                     {
+                        if (!createMissing) return (null, null);
                         var nextIsIndex = segs[i + 1].IsIndex;
                         obj[s.Name] = nextIsIndex ? new JArray() : new JObject();
                     }
@@ -515,7 +520,8 @@ namespace AnalyseTool.Services
 
         /// <summary>
         /// Each indexer step builds a longer path, so Set["log"]["files"][2] = v writes to
-        /// "log.files[2]". Nothing is written until a setter runs.
+        /// "log.files[2]". Nothing is written until a setter runs. The steps are dynamic, so the last
+        /// one takes a value of any type.
         /// </summary>
         public sealed class JsonSetter
         {
@@ -528,13 +534,13 @@ namespace AnalyseTool.Services
                 _path = pathPrefix ?? "";
             }
 
-            public JsonSetter this[string key]
+            public dynamic this[string key]
             {
                 get => new JsonSetter(_writer, Combine(_path, key));
                 set => _writer(Combine(_path, key), value);
             }
 
-            public JsonSetter this[int index]
+            public dynamic this[int index]
             {
                 get => new JsonSetter(_writer, CombineIndex(_path, index));
                 set => _writer(CombineIndex(_path, index), value);
