@@ -61,7 +61,7 @@ namespace AnalyseTool.Services
             );
 
         public static string AppVersion => Assembly.GetExecutingAssembly()
-                                            .GetCustomAttribute<AssemblyVersionAttribute>()?
-                                            .Version ?? "1.0.0.0";
+                                            .GetName().Version?
+                                            .ToString() ?? "1.0.0.0";
     }
 }
