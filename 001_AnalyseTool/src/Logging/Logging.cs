@@ -205,6 +205,15 @@ namespace AnalyseTool.Logging
             foreach (var s in cfgSnapshot.Sinks) { try { s.Flush(); } catch { } }
             foreach (var s in cfgSnapshot.Sinks) { try { s.Shutdown(); } catch { } }
         }
+
+        /// <summary>Writes out queued lines and leaves every sink running.</summary>
+        public static void Flush()
+        {
+            LogConfig cfgSnapshot;
+            lock (_lock) cfgSnapshot = _cfg;
+
+            foreach (var s in cfgSnapshot.Sinks) { try { s.Flush(); } catch { } }
+        }
     }
 
     internal sealed class Logger : ILogger
@@ -249,9 +258,10 @@ namespace AnalyseTool.Logging
             {
                 WriteCrash("TaskScheduler.UnobservedTaskException", e.Exception);
                 // Marks the task exception as observed, so the runtime does not escalate it under
-                // its unobserved-exception policy.
+                // its unobserved-exception policy. The application keeps running, so the sinks
+                // are only flushed, not shut down.
                 e.SetObserved();
-                LogManager.FlushAndShutdown();
+                LogManager.Flush();
             };
 
             if (System.Windows.Application.Current != null)
@@ -269,14 +279,14 @@ namespace AnalyseTool.Logging
 
         /// <summary>
         /// Swallows every error, so the crash handlers themselves never throw. The file name has
-        /// one-second resolution.
+        /// one-second resolution, so reports within the same second are appended to one file.
         /// </summary>
         private static void WriteCrash(string source, Exception ex)
         {
             try
             {
                 var fileName = $"crash_{DateTime.Now:yyyy-MM-dd_HH-mm-ss}.txt";
-                using var sw = new StreamWriter(Path.Combine(_dir, fileName));
+                using var sw = new StreamWriter(Path.Combine(_dir, fileName), append: true);
 
                 sw.WriteLine($"Source: {source}");
                 sw.WriteLine($"Time: {DateTime.Now:yyyy-MM-dd HH:mm:ss.fff}");
