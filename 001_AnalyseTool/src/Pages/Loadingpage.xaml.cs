@@ -78,8 +78,9 @@ namespace AnalyseTool.Pages
             {
                 string appPath = Environment.ProcessPath;
                 string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-                // The copy runs off the UI thread so the window stays responsive.
-                await Task.Run(() => System.IO.File.Copy(appPath, System.IO.Path.Combine(desktopPath, "AnalyseTool2.exe")));
+                // The copy runs off the UI thread so the window stays responsive. A copy left by an
+                // earlier run is replaced.
+                await Task.Run(() => System.IO.File.Copy(appPath, System.IO.Path.Combine(desktopPath, "AnalyseTool2.exe"), true));
 
                 // Restart only when the copy exists; otherwise the message card stays open.
                 if (System.IO.File.Exists(System.IO.Path.Combine(desktopPath, "AnalyseTool2.exe")))
