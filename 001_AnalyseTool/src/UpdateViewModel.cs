@@ -165,8 +165,11 @@ namespace AnalyseTool
                 {
                     Completed?.Invoke(this, result);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    // A failing handler, e.g. the updater not starting, is shown like any other error.
+                    PhaseTitle = "Hiba";
+                    ProgressDetail = ex.Message;
                 }
             }
         }

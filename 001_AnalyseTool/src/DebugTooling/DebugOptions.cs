@@ -25,12 +25,12 @@ namespace AnalyseTool.DebugTooling
             if (string.IsNullOrWhiteSpace(key))
                 return;
 
-            _values[key.Trim()] = value ?? string.Empty;
+            lock (_lock) _values[key.Trim()] = value ?? string.Empty;
         }
 
         public static bool Remove(string key)
         {
-            return _values.Remove(key);
+            lock (_lock) return _values.Remove(key);
         }
 
         public static bool TryGet(string key, out string value)
@@ -114,7 +114,7 @@ namespace AnalyseTool.DebugTooling
 
         public static void Clear()
         {
-            _values.Clear();
+            lock (_lock) _values.Clear();
         }
     }
 }

@@ -68,7 +68,7 @@ namespace AnalyseTool.Languages
             {
                 var baseHeader = GetHeader(d) ?? hcc.Header as string ?? string.Empty;
                 // No return here. HeaderedContentControl derives from ContentControl, so the next
-                // branch also wraps its Content.
+                // branch also wraps its Content when that is text.
                 hcc.Header = prefix + baseHeader + suffix;
 
 
@@ -76,6 +76,9 @@ namespace AnalyseTool.Languages
 
             if (d is ContentControl cc)
             {
+                // Content that is an element, such as a panel, is kept as it is.
+                if (GetContent(d) == null && cc.Content != null && !(cc.Content is string))
+                    return;
                 var baseContent = GetContent(d) ?? cc.Content as string ?? string.Empty;
                 cc.Content = prefix + baseContent + suffix;
                 return;

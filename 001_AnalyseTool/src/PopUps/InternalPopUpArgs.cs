@@ -132,6 +132,7 @@ namespace AnalyseTool.PopUps {
             set {
                 _customContent = value;
                 OnPropertyChanged( nameof( CustomContent ) );
+                OnPropertyChanged( nameof( CustomContentSet ) );
             }
         }
 

@@ -160,7 +160,7 @@ namespace AnalyseTool.Pages.SettingsPage
                 OnPropertyChanged();
             }
         }
-        private bool _dbArgsChecking = default;
+        private int _dbArgsChecking = default;
         public ICommand SearchUpdates { get; }
         public ICommand OpenUpdateHistory { get; }
         public ICommand UpdateApplication { get; }
@@ -202,7 +202,7 @@ namespace AnalyseTool.Pages.SettingsPage
                         var vers = await SessionHelper.GetSession.GetVersionsAsync();
                         if (vers is not null)
                         {
-                            LogManager.For("App").Info("Session", $"Versions count : {vers.Versions.Count}");
+                            LogManager.For("App").Info("Session", $"Versions count : {vers.Versions?.Count}");
                             if (vers.Versions?.Count > 0)
                             {
                                 // Only the entry whose Id equals LatestId is considered, not the
@@ -261,13 +261,14 @@ namespace AnalyseTool.Pages.SettingsPage
                 ApplicationHelper.ShowMainWindow();
             });
             // The argument picks which connection to test: "MES", "PA" or "APP". Any other value
-            // falls through without changing a result. While a check runs, _dbArgsChecking makes
-            // CanExecute report false.
+            // falls through without changing a result. While any check runs, _dbArgsChecking counts
+            // it and CanExecute reports false.
             CheckConnection = new RelayCommand(async arg =>
             {
                 if (arg is not string db
                 ) return;
-                _dbArgsChecking = true;
+                _dbArgsChecking++;
+                ((RelayCommand)CheckConnection).RaiseCanExecuteChanged();
                 switch (db)
                 {
                     case "MES":
@@ -282,8 +283,8 @@ namespace AnalyseTool.Pages.SettingsPage
                             // A short fixed delay keeps the busy state on screen even when the
                             // connection answers at once.
                             await Task.Delay(500);
-                            // A null connection is shown as a failure with a red close icon. An
-                            // exception skips the rest of this block and is only logged.
+                            // A null connection or an exception is shown as a failure with a red
+                            // close icon; the exception is also logged.
                             var conn = await MesDataBaseClient.GetConnection(true);
                             if (conn is not null)
                             {
@@ -305,6 +306,9 @@ namespace AnalyseTool.Pages.SettingsPage
                         catch (Exception ex)
                         {
                             LogManager.For("App").Error("Mes", ex.Message, ex);
+                            MesDbArgs.Foreground = new SolidColorBrush(Colors.Red);
+                            MesDbArgs.Icon = PackIconKind.CloseCircle;
+                            MesDbArgs.IsBusy = false;
                         }
                         break;
                     case "PA":
@@ -337,6 +341,9 @@ namespace AnalyseTool.Pages.SettingsPage
                         catch (Exception ex)
                         {
                             LogManager.For("App").Error("ProductAnalyse", ex.Message, ex);
+                            PaDbArgs.Foreground = new SolidColorBrush(Colors.Red);
+                            PaDbArgs.Icon = PackIconKind.CloseCircle;
+                            PaDbArgs.IsBusy = false;
                         }
                         break;
                     case "APP":
@@ -386,14 +393,14 @@ namespace AnalyseTool.Pages.SettingsPage
                     default:
                         break;
                 }
-                _dbArgsChecking = false;
-            }, _ => !_dbArgsChecking);
-            // All three connections are checked as soon as the page is built.
+                _dbArgsChecking--;
+                ((RelayCommand)CheckConnection).RaiseCanExecuteChanged();
+            }, _ => _dbArgsChecking == 0);
+            // All three connections are checked as soon as the page is built; the check buttons
+            // are enabled again once the last of them has finished.
             CheckConnection.Execute("MES");
             CheckConnection.Execute("PA");
             CheckConnection.Execute("APP");
-            // The flag is cleared here so the check button starts out enabled.
-            _dbArgsChecking = false;
 
 
             // The list is null when the Application section or the CodeSchemaCollection key is
@@ -475,7 +482,7 @@ namespace AnalyseTool.Pages.SettingsPage
                         var vers = await SessionHelper.GetSession.GetVersionsAsync();
                         if (vers is not null)
                         {
-                            LogManager.For("App").Info("Session", $"Versions count : {vers.Versions.Count}");
+                            LogManager.For("App").Info("Session", $"Versions count : {vers.Versions?.Count}");
                             if (vers.Versions?.Count > 0)
                             {
                                 // Only released or snapshot versions are listed, newest release
