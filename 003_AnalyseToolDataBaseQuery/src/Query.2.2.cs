@@ -19,12 +19,12 @@ namespace AnalyseTool.DataBase.Query
         public async Task<ArrayResult<OrderInventoryUnit>> GetOrderInventoryEvaMatch(string order, QuerySettings settings = null)
         {
             // Get the query
-            var query = QuerySelector.Get("DefaultQueries", "OrderInventoryInfoEvaMatch", new() { { ":jobId", $"'{order?.Replace("'", "''")}'" }, { ":order", settings?.OrderBy ?? "CREATED" } }, false);
+            var query = QuerySelector.Get("DefaultQueries", "OrderInventoryInfoEvaMatch", new() { { ":jobId", $"'{order?.Replace("'", "''")}' {settings?.CustomWhere}" }, { ":order", settings?.OrderBy ?? "CREATED" } }, false);
 
             // Check if this query has custom filters
             if (settings?.ResultCount > 0)
             {
-                query = QuerySelector.Get("DefaultQueries", "OrderInventoryInfoTest", new()
+                query = QuerySelector.Get("DefaultQueries", "OrderInventoryInfoEvaMatchTest", new()
                 {
                     { ":jobId", $"'{order?.Replace("'", "''")}' {settings.CustomWhere}" },
                     { ":order", settings?.OrderBy ?? "CREATED" },

@@ -155,10 +155,10 @@ namespace AnalyseTool.DataBase.Query
                 }
 
                 var itm = filter.GetWhere(filterIndex);
-                if (itm.Where != null && itm.WhereParam != null)
+                if (itm.Where != null)
                 {
                     rtnWheres.Add(itm.Where);
-                    rtnParameters.Add(itm.WhereParam);
+                    if (itm.WhereParam != null) rtnParameters.Add(itm.WhereParam);
                 }
             }
 

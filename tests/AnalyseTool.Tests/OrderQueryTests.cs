@@ -160,6 +160,7 @@ public class OrderQueryTests : IAsyncLifetime
         Assert.Equal((4, "U1 U2 U3 U4"), (all.InitialCount, Ids(all.Values.Select(u => u.UnitId).Order())));
         Assert.Equal(4, await query.GetResultCount("WIP.V_WIP_SUBSET_JOIN", "JOB", "'J1'"));
         Assert.Equal(["U4"], (await query.GetOrderInventoryEvaMatch("J1")).Values.Select(u => u.UnitId));
+        Assert.Equal(["U4"], (await query.GetOrderInventoryEvaMatch("J1", new QuerySettings { ResultCount = 2, OrderBy = "UNIT_ID_IN" })).Values.Select(u => u.UnitId));
     }
 
     [Fact]

@@ -54,10 +54,11 @@ public class QueryFilterTests
             new TextFilter { Column = "JOB", SrcText = "J1", ExactMatch = true },
             new QueryFilterGroup { UseOr = true, SeparatedWhere = true, Filters =
                 [new TextFilter { Column = "A", SrcText = "x", CaseSensitive = true }, new TextFilter { Column = "B", SrcText = "y", CaseSensitive = true }] },
+            new CustomFilter { CustomWhere = "1 = 1" },
             new TextFilter { Column = "C", SrcText = "" },
         ];
         var (where, ps) = ((string, List<OracleParameter>))buildWhere.Invoke(null, [filters])!;
-        Assert.Equal(" WHERE UPPER(JOB) = UPPER(:p1) AND ( A LIKE :p3 ESCAPE '\\' OR B LIKE :p4 ESCAPE '\\' )", where);
+        Assert.Equal(" WHERE UPPER(JOB) = UPPER(:p1) AND ( A LIKE :p3 ESCAPE '\\' OR B LIKE :p4 ESCAPE '\\' ) AND 1 = 1", where);
         Assert.Equal(["J1", "%x%", "%y%"], ps.Select(x => (string)x.Value));
 
         var (none, noParams) = ((string, List<OracleParameter>))buildWhere.Invoke(null, [new QueryFilter[] { new TextFilter() }])!;
