@@ -21,7 +21,7 @@ namespace AnalyseTool.DataBase.Query
         public async Task<ArrayResult<OrderStep>> GetOrderOperationFlow(string order)
         {
             //Load queries
-            string qry1 = QuerySelector.Get("DefaultQueries", "OrderOperationFlow",
+            string flowQuery = QuerySelector.Get("DefaultQueries", "OrderOperationFlow",
                                             new Dictionary<string, string>() { { ":jobId", order } }, true);
 
             var rtn = new ArrayResult<OrderStep>()
@@ -38,44 +38,44 @@ namespace AnalyseTool.DataBase.Query
                     {
                         while (await reader.ReadAsync(CancelToken))
                         {
-                            var tmp = new OrderStep()
+                            var step = new OrderStep()
                             {
                                 Job = reader["JOB"].ToString(),
-                                StepIndex = int.TryParse(reader["PROCESS_STEP_ID"].ToString(), out int tmp1) ? tmp1 : (int?)null,
+                                StepIndex = int.TryParse(reader["PROCESS_STEP_ID"].ToString(), out int stepIndex) ? stepIndex : (int?)null,
                                 ProcessPlan = reader["PROCESS_PLAN"].ToString(),
                                 ProcessGroup = reader["PROCESS_GROUP"].ToString(),
                                 StepName = reader["DESCRIPTION_SHORT"].ToString(),
                                 StepId = reader["PROCESS_STEP"].ToString(),
                                 StepDescription = reader["DESCRIPTION_LONG"].ToString(),
-                                RepeatCounter = int.TryParse(reader["STEP_REPEAT_COUNTER"].ToString(), out int tmp2) ? tmp2 : (int?)null,
-                                SubsetCounter = int.TryParse(reader["SUBSET_COUNTER"].ToString(), out int tmp3) ? tmp3 : (int?)null,
+                                RepeatCounter = int.TryParse(reader["STEP_REPEAT_COUNTER"].ToString(), out int repeatCounter) ? repeatCounter : (int?)null,
+                                SubsetCounter = int.TryParse(reader["SUBSET_COUNTER"].ToString(), out int subsetCounter) ? subsetCounter : (int?)null,
                                 IsOptionalStep = reader["MANDATORY"]?.ToString() == "N" ? true : false,
                                 Equipment = reader["EQUIPMENT_LIST"].ToString(),
                                 ProcessStart = reader.IsDBNull(reader.GetOrdinal("PROCESS_START")) ? (DateTime?)null : reader.GetDateTime(reader.GetOrdinal("PROCESS_START")),
                                 ProcessEnd = reader.IsDBNull(reader.GetOrdinal("PROCESS_END")) ? (DateTime?)null : reader.GetDateTime(reader.GetOrdinal("PROCESS_END")),
-                                QtyYield = int.TryParse(reader["QTY_YIELD"].ToString(), out int tmp4) ? tmp4 : (int?)null,
-                                QtyCheckIn = int.TryParse(reader["QTY_CHECKIN"].ToString(), out int tmp5) ? tmp5 : (int?)null,
-                                QtyProcessStart = int.TryParse(reader["QTY_PROCESS_START"].ToString(), out int tmp6) ? tmp6 : (int?)null,
-                                QtyProcessEnd = int.TryParse(reader["QTY_PROCESS_END"].ToString(), out int tmp7) ? tmp7 : (int?)null,
-                                QtyLoss = int.TryParse(reader["QTY_LOSS"].ToString(), out int tmp8) ? tmp8 : (int?)null,
-                                QtyFail = int.TryParse(reader["QTY_FAIL"].ToString(), out int tmp9) ? tmp9 : (int?)null,
-                                QtyStartTotal = int.TryParse(reader["QTY_START_TOTAL"].ToString(), out int tmp10) ? tmp10 : (int?)null,
-                                QtyYieldTotal = int.TryParse(reader["QTY_YIELD_TOTAL"].ToString(), out int tmp11) ? tmp11 : (int?)null,
+                                QtyYield = int.TryParse(reader["QTY_YIELD"].ToString(), out int qtyYield) ? qtyYield : (int?)null,
+                                QtyCheckIn = int.TryParse(reader["QTY_CHECKIN"].ToString(), out int qtyCheckIn) ? qtyCheckIn : (int?)null,
+                                QtyProcessStart = int.TryParse(reader["QTY_PROCESS_START"].ToString(), out int qtyProcessStart) ? qtyProcessStart : (int?)null,
+                                QtyProcessEnd = int.TryParse(reader["QTY_PROCESS_END"].ToString(), out int qtyProcessEnd) ? qtyProcessEnd : (int?)null,
+                                QtyLoss = int.TryParse(reader["QTY_LOSS"].ToString(), out int qtyLoss) ? qtyLoss : (int?)null,
+                                QtyFail = int.TryParse(reader["QTY_FAIL"].ToString(), out int qtyFail) ? qtyFail : (int?)null,
+                                QtyStartTotal = int.TryParse(reader["QTY_START_TOTAL"].ToString(), out int qtyStartTotal) ? qtyStartTotal : (int?)null,
+                                QtyYieldTotal = int.TryParse(reader["QTY_YIELD_TOTAL"].ToString(), out int qtyYieldTotal) ? qtyYieldTotal : (int?)null,
                                 UserStringId = reader["USER_STR_ID"].ToString(),
                                 LockId = reader["LOCK_ID"].ToString(),
                                 AttachId = reader["ATTACH_ID"].ToString(),
                                 Created = reader.IsDBNull(reader.GetOrdinal("CREATED")) ? (DateTime?)null : reader.GetDateTime(reader.GetOrdinal("CREATED")),
                                 Updated = reader.IsDBNull(reader.GetOrdinal("UPDATED")) ? (DateTime?)null : reader.GetDateTime(reader.GetOrdinal("UPDATED"))
                             };
-                            tmp.SetEndTime();
-                            rtn.Values.Add(tmp);
+                            step.SetEndTime();
+                            rtn.Values.Add(step);
                         }
                         rtn.SetEndTime();
                         return rtn;
                     }
-                }, qry1);
+                }, flowQuery);
                 //Flow part
-                string qry2 = QuerySelector.Get("DefaultQueries", "OrderStepMap",
+                string stepMapQuery = QuerySelector.Get("DefaultQueries", "OrderStepMap",
                                                 new Dictionary<string, string>() { { ":jobId", order } }, true);
 
                 return await ExecuteMesQuery(async (cmd) =>
@@ -84,21 +84,21 @@ namespace AnalyseTool.DataBase.Query
                     {
                         while (await reader.ReadAsync(CancelToken))
                         {
-                            var tmpFlow = new OrderStepFlow()
+                            var stepFlow = new OrderStepFlow()
                             {
-                                CurrentStep = (int.TryParse(reader["PROCESS_STEP_ID"].ToString(), out int tmp3)) ? tmp3 : -1,
-                                NextStep = (int.TryParse(reader["NEXT_PROCESS_STEP"].ToString(), out int tmp4)) ? tmp4 : -1,
+                                CurrentStep = (int.TryParse(reader["PROCESS_STEP_ID"].ToString(), out int currentStep)) ? currentStep : -1,
+                                NextStep = (int.TryParse(reader["NEXT_PROCESS_STEP"].ToString(), out int nextStep)) ? nextStep : -1,
                                 FlowType = Converters.StringToFlowType(reader["SUCCESSOR_TYPE"].ToString())
                             };
 
-                            tmpFlow.SetEndTime();
+                            stepFlow.SetEndTime();
 
-                            flowBase.Values.Find(x => x.StepIndex == tmp3)?.Flow?.Add(tmpFlow);
+                            flowBase.Values.Find(x => x.StepIndex == currentStep)?.Flow?.Add(stepFlow);
                         }
                         rtn.SetEndTime();
                         return flowBase;
                     }
-                }, qry2);
+                }, stepMapQuery);
             }
             catch (Exception ex)
             {
@@ -125,13 +125,13 @@ namespace AnalyseTool.DataBase.Query
             //Build filter conditions
             var (whereSql, ps) = (filters == null) ? (null, new List<OracleParameter>()) : BuildWhere(filters);
             //Load base query
-            string qry = QuerySelector.Get("DefaultQueries", "OrderInventoryInfo",
+            string inventoryQuery = QuerySelector.Get("DefaultQueries", "OrderInventoryInfo",
                                            new Dictionary<string, string>() { { ":jobId", order } }, true);
             if (page == null)
             { page = new QueryPage(); }
 
             // 1) Count
-            string countSql = "WITH INV AS ( " + qry + " ) SELECT COUNT(1) FROM INV " + whereSql;
+            string countSql = "WITH INV AS ( " + inventoryQuery + " ) SELECT COUNT(1) FROM INV " + whereSql;
 
             int totalCount;
             try
@@ -157,7 +157,7 @@ namespace AnalyseTool.DataBase.Query
             }
 
             // 2) Page
-            string pageSql = "WITH INV AS ( " + qry + " ) \r\n" +
+            string pageSql = "WITH INV AS ( " + inventoryQuery + " ) \r\n" +
                              "                              SELECT * FROM INV " + whereSql + " \r\n" +
                              "                              " + ((orderBy == null) ? "" : string.Format("ORDER BY {0}", orderBy)) + " \r\n" +
                              "                              OFFSET :off ROWS FETCH NEXT :psize ROWS ONLY";
@@ -185,7 +185,7 @@ namespace AnalyseTool.DataBase.Query
 
                         while (await reader.ReadAsync(CancelToken))
                         {
-                            var tmp = new OrderInventoryUnit()
+                            var unit = new OrderInventoryUnit()
                             {
                                 Name = "OrderInventoryUnit",
                                 Job = reader["JOB"].ToString(),
@@ -196,33 +196,33 @@ namespace AnalyseTool.DataBase.Query
                                 ProcessStepId = reader["PROCESS_STEP_ID"].ToString(),
                                 ProcessStep = reader["PROCESS_STEP"].ToString(),
                                 SubsetId = reader["SUBSET_ID_L"].ToString(),
-                                RepeatCounter = int.TryParse(reader["STEP_REPEAT_COUNTER"].ToString(), out int tmp1) ? tmp1 : (int?)null,
-                                QtyCheckIn = int.TryParse(reader["QTY_CHECKIN"].ToString(), out int tmp2) ? tmp2 : (int?)null,
-                                QtyFail = int.TryParse(reader["QTY_FAIL"].ToString(), out int tmp3) ? tmp3 : (int?)null,
-                                QtyYield = int.TryParse(reader["QTY_YIELD"].ToString(), out int tmp4) ? tmp4 : (int?)null,
-                                QtyLoss = int.TryParse(reader["QTY_LOSS"].ToString(), out int tmp5) ? tmp5 : (int?)null,
+                                RepeatCounter = int.TryParse(reader["STEP_REPEAT_COUNTER"].ToString(), out int repeatCounter) ? repeatCounter : (int?)null,
+                                QtyCheckIn = int.TryParse(reader["QTY_CHECKIN"].ToString(), out int qtyCheckIn) ? qtyCheckIn : (int?)null,
+                                QtyFail = int.TryParse(reader["QTY_FAIL"].ToString(), out int qtyFail) ? qtyFail : (int?)null,
+                                QtyYield = int.TryParse(reader["QTY_YIELD"].ToString(), out int qtyYield) ? qtyYield : (int?)null,
+                                QtyLoss = int.TryParse(reader["QTY_LOSS"].ToString(), out int qtyLoss) ? qtyLoss : (int?)null,
                                 Result = Converters.ResArrayToUnitState(reader["QTY_CHECKIN"].ToString(), reader["QTY_FAIL"].ToString(), reader["QTY_YIELD"].ToString(), reader["QTY_LOSS"].ToString()),
                                 UserStringId = reader["USER_STR_DESCRIPT"].ToString(),
                                 LockId = reader["LOCK_DESCRIPT"].ToString(),
                                 Created = reader.IsDBNull(reader.GetOrdinal("CREATED")) ? (DateTime?)null : reader.GetDateTime(reader.GetOrdinal("CREATED")),
                                 Updated = reader.IsDBNull(reader.GetOrdinal("UPDATED")) ? (DateTime?)null : reader.GetDateTime(reader.GetOrdinal("UPDATED"))
                             };
-                            if (!string.IsNullOrWhiteSpace(tmp.LockId) && tmp.LockId != "0")
+                            if (!string.IsNullOrWhiteSpace(unit.LockId) && unit.LockId != "0")
                             {
-                                tmp.LockInfo = new LockInfoShort()
+                                unit.LockInfo = new LockInfoShort()
                                 {
                                     Name = "Unit LockInfo",
-                                    Id = tmp.LockId,
+                                    Id = unit.LockId,
                                     StepId = reader["LOCK_STEP_ID"].ToString(),
                                     Operator = reader["LOCK_OPERATOR"].ToString(),
                                     Comment = reader["LOCK_COMMENT"].ToString(),
                                     Created = reader.IsDBNull(reader.GetOrdinal("LOCK_CREATED")) ? (DateTime?)null : reader.GetDateTime(reader.GetOrdinal("LOCK_CREATED"))
                                 };
-                                tmp.LockInfo?.SetEndTime();
+                                unit.LockInfo?.SetEndTime();
                             }
 
-                            tmp.SetEndTime();
-                            rtn.Add(tmp);
+                            unit.SetEndTime();
+                            rtn.Add(unit);
                         }
 
                         return rtn;

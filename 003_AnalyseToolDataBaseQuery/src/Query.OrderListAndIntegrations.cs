@@ -67,7 +67,7 @@ namespace AnalyseTool.DataBase.Query
             if (page == null) page = new QueryPage();
 
             // Compose page total count sql
-            var SQLTotal = "WITH JOBS AS ( " + sql + " ) " +
+            var countSql = "WITH JOBS AS ( " + sql + " ) " +
                             "SELECT COUNT(1) " +
                             "FROM JOBS " + filterClause;
 
@@ -95,7 +95,7 @@ namespace AnalyseTool.DataBase.Query
                         return Convert.ToInt32(
                             await cmd.ExecuteScalarAsync(CancelToken));
                     },
-                    SQLTotal);
+                    countSql);
             }
             catch (Exception err)
             {
@@ -215,11 +215,11 @@ namespace AnalyseTool.DataBase.Query
                                         reader["QTY_RECEIVED"].ToString(), out var qtyReceived)
                                         ? qtyReceived : (int?)null,
                                     QtyYieldTotal = int.TryParse(
-                                        reader["QTY_YIELD_TOTAL"].ToString(), out var QtyYieldTotal)
-                                        ? QtyYieldTotal : (int?)null,
+                                        reader["QTY_YIELD_TOTAL"].ToString(), out var qtyYieldTotal)
+                                        ? qtyYieldTotal : (int?)null,
                                     QtyYieldTarget = int.TryParse(
-                                        reader["QTY_YIELD_TARGET"].ToString(), out var QtyYieldTarget)
-                                        ? QtyYieldTarget : (int?)null,
+                                        reader["QTY_YIELD_TARGET"].ToString(), out var qtyYieldTarget)
+                                        ? qtyYieldTarget : (int?)null,
                                     LockId = reader["LOCK_DESCRIPT"].ToString(),
                                     Created = reader.IsDBNull(
                                         reader.GetOrdinal("CREATED"))
@@ -305,20 +305,20 @@ namespace AnalyseTool.DataBase.Query
                             {
 
                                 // convert results to OrderIntegration
-                                var x = new OrderIntegration() { Name = "OrderIntegration" };
+                                var integration = new OrderIntegration() { Name = "OrderIntegration" };
 
-                                x.Job = reader["JOB"].ToString();
-                                x.ProcessStep = reader["PROCESS_STEP"].ToString();
-                                x.ProcessStepId = reader["PROCESS_STEP_ID"].ToString();
-                                x.Material = reader["PART_NUMBER"].ToString();
-                                x.MaterialType = reader["PART_TYPE"].ToString();
-                                x.MaterialGroup = reader["PART_GROUP"].ToString();
-                                x.MaterialName = reader["PART_NAME"].ToString();
-                                x.Qty = double.TryParse(reader["PART_QTY_DOUBLE"].ToString(), out var rslt) ? rslt : 0d;
-                                x.SetEndTime();
+                                integration.Job = reader["JOB"].ToString();
+                                integration.ProcessStep = reader["PROCESS_STEP"].ToString();
+                                integration.ProcessStepId = reader["PROCESS_STEP_ID"].ToString();
+                                integration.Material = reader["PART_NUMBER"].ToString();
+                                integration.MaterialType = reader["PART_TYPE"].ToString();
+                                integration.MaterialGroup = reader["PART_GROUP"].ToString();
+                                integration.MaterialName = reader["PART_NAME"].ToString();
+                                integration.Qty = double.TryParse(reader["PART_QTY_DOUBLE"].ToString(), out var qty) ? qty : 0d;
+                                integration.SetEndTime();
 
                                 // add to list
-                                rtn.Values.Add(x);
+                                rtn.Values.Add(integration);
                             }
                             rtn.SetEndTime();
                             return rtn;
@@ -375,20 +375,20 @@ namespace AnalyseTool.DataBase.Query
                             {
 
                                 // convert results to OrderIntegration
-                                var x = new OrderIntegration() { Name = "OrderIntegration" };
+                                var integration = new OrderIntegration() { Name = "OrderIntegration" };
 
-                                x.Job = reader["JOB"].ToString();
-                                x.ProcessStep = reader["PROCESS_STEP"].ToString();
-                                x.ProcessStepId = reader["PROCESS_STEP_ID"].ToString();
-                                x.Material = reader["PART_NUMBER"].ToString();
-                                x.MaterialType = reader["PART_TYPE"].ToString();
-                                x.MaterialGroup = reader["PART_GROUP"].ToString();
-                                x.MaterialName = reader["PART_NAME"].ToString();
-                                x.Qty = double.TryParse(reader["PART_QTY_DOUBLE"].ToString(), out var rslt) ? rslt : 0d;
-                                x.SetEndTime();
+                                integration.Job = reader["JOB"].ToString();
+                                integration.ProcessStep = reader["PROCESS_STEP"].ToString();
+                                integration.ProcessStepId = reader["PROCESS_STEP_ID"].ToString();
+                                integration.Material = reader["PART_NUMBER"].ToString();
+                                integration.MaterialType = reader["PART_TYPE"].ToString();
+                                integration.MaterialGroup = reader["PART_GROUP"].ToString();
+                                integration.MaterialName = reader["PART_NAME"].ToString();
+                                integration.Qty = double.TryParse(reader["PART_QTY_DOUBLE"].ToString(), out var qty) ? qty : 0d;
+                                integration.SetEndTime();
 
                                 // add to list
-                                rtn.Values.Add(x);
+                                rtn.Values.Add(integration);
                             }
                             rtn.SetEndTime();
                             return rtn;
@@ -443,22 +443,22 @@ namespace AnalyseTool.DataBase.Query
                             {
 
                                 // convert results to OrderLog
-                                var x = new OrderLog() { Name = "OrderLog" };
+                                var log = new OrderLog() { Name = "OrderLog" };
 
-                                x.Job = reader["JOB"].ToString();
-                                x.Transaction = reader["TRANSACTION_TYPE"].ToString();
-                                x.Comment = reader["USER_COMMENT"].ToString();
-                                x.Operator = reader["OPERATOR"].ToString();
-                                x.Created = reader.IsDBNull(
+                                log.Job = reader["JOB"].ToString();
+                                log.Transaction = reader["TRANSACTION_TYPE"].ToString();
+                                log.Comment = reader["USER_COMMENT"].ToString();
+                                log.Operator = reader["OPERATOR"].ToString();
+                                log.Created = reader.IsDBNull(
                                             reader.GetOrdinal("CREATED"))
                                             ? (DateTime?)null
                                             : reader.GetDateTime(
                                                 reader.GetOrdinal("CREATED"));
-                                x.Log = reader["LOG_TEXT"].ToString();
-                                x.SetEndTime();
+                                log.Log = reader["LOG_TEXT"].ToString();
+                                log.SetEndTime();
 
                                 // add to list
-                                rtn.Values.Add(x);
+                                rtn.Values.Add(log);
                             }
                             rtn.SetEndTime();
                             return rtn;
@@ -518,18 +518,18 @@ namespace AnalyseTool.DataBase.Query
                             {
 
                                 // convert results to OrderIntegration
-                                var x = new OrderIntegration() { Name = "OrderIntegration" };
+                                var integration = new OrderIntegration() { Name = "OrderIntegration" };
 
-                                x.ProcessStep = reader["PROCESS_STEP"].ToString();
-                                x.Material = reader["PART_NUMBER"].ToString();
-                                x.MaterialType = reader["PART_TYPE"].ToString();
-                                x.MaterialGroup = reader["PART_GROUP"].ToString();
-                                x.MaterialName = reader["PART_NAME"].ToString();
-                                x.Qty = double.TryParse(reader["PART_QTY_DOUBLE"].ToString(), out var rslt) ? rslt : 0d;
-                                x.SetEndTime();
+                                integration.ProcessStep = reader["PROCESS_STEP"].ToString();
+                                integration.Material = reader["PART_NUMBER"].ToString();
+                                integration.MaterialType = reader["PART_TYPE"].ToString();
+                                integration.MaterialGroup = reader["PART_GROUP"].ToString();
+                                integration.MaterialName = reader["PART_NAME"].ToString();
+                                integration.Qty = double.TryParse(reader["PART_QTY_DOUBLE"].ToString(), out var qty) ? qty : 0d;
+                                integration.SetEndTime();
 
                                 // add to list
-                                rtn.Values.Add(x);
+                                rtn.Values.Add(integration);
                             }
                             rtn.SetEndTime();
                             return rtn;

@@ -72,15 +72,15 @@ namespace AnalyseTool.DataBase.Query
                     using OracleDataReader reader = await cmd.ExecuteReaderAsync(CancelToken);
                     while (await reader.ReadAsync(CancelToken))
                     {
-                        TestPlanAttribute atributes = new TestPlanAttribute() { Name = $"TestPlanAttribute" };
-                        atributes.Sequence = reader["AT_ORDER"].ToString();
-                        atributes.Description = reader["AT_DESCRIPTION"].ToString();
-                        atributes.Result = reader["AT_RESULT"].ToString();
-                        atributes.GroupName = reader["GROUP_NAME"].ToString();
-                        atributes.GroupDescription = reader["GROUP_DESCRIPTION"].ToString();
+                        TestPlanAttribute attribute = new TestPlanAttribute() { Name = $"TestPlanAttribute" };
+                        attribute.Sequence = reader["AT_ORDER"].ToString();
+                        attribute.Description = reader["AT_DESCRIPTION"].ToString();
+                        attribute.Result = reader["AT_RESULT"].ToString();
+                        attribute.GroupName = reader["GROUP_NAME"].ToString();
+                        attribute.GroupDescription = reader["GROUP_DESCRIPTION"].ToString();
 
-                        atributes.SetEndTime();
-                        rtn.Values.Add(atributes);
+                        attribute.SetEndTime();
+                        rtn.Values.Add(attribute);
                     }
 
                     rtn.SetEndTime();
