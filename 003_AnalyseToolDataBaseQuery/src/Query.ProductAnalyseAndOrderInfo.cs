@@ -243,14 +243,14 @@ namespace AnalyseTool.DataBase.Query
                             // non-integer text or a value outside the Int32 range all give null
                             // instead of throwing. For example "12" gives 12, while "" or "12.5"
                             // gives null.
-                            rtn.QtyTotal = int.TryParse(reader["QTY_TOTAL"].ToString(),out int qtyTotal)?(int?)qtyTotal:(int?)null;
-                            rtn.QtyStarted = int.TryParse(reader["QTY_STARTED"].ToString(), out int qtyStarted) ? (int?)qtyStarted : (int?)null;
-                            rtn.QtyYield = int.TryParse(reader["QTY_YIELD"].ToString(), out int qtyYield) ? (int?)qtyYield : (int?)null;
-                            rtn.QtyLoss = int.TryParse(reader["QTY_LOSS"].ToString(), out int qtyLoss) ? (int?)qtyLoss : (int?)null;
-                            rtn.QtyRemoved = int.TryParse(reader["QTY_REMOVED"].ToString(), out int qtyRemoved) ? (int?)qtyRemoved : (int?)null;
-                            rtn.QtyReceived = int.TryParse(reader["QTY_RECEIVED"].ToString(), out int qtyReceived) ? (int?)qtyReceived : (int?)null;
-                            rtn.QtyYieldTotal = int.TryParse(reader["QTY_YIELD_TOTAL"].ToString(), out int qtyYieldTotal) ? (int?)qtyYieldTotal : (int?)null;
-                            rtn.QtyYieldTarget = int.TryParse(reader["QTY_YIELD_TARGET"].ToString(), out int qtyYieldTarget) ? (int?)qtyYieldTarget : (int?)null;
+                            rtn.QtyTotal = int.TryParse(reader["QTY_TOTAL"].ToString(),out int qtyTotal) ? qtyTotal : (int?)null;
+                            rtn.QtyStarted = int.TryParse(reader["QTY_STARTED"].ToString(), out int qtyStarted) ? qtyStarted : (int?)null;
+                            rtn.QtyYield = int.TryParse(reader["QTY_YIELD"].ToString(), out int qtyYield) ? qtyYield : (int?)null;
+                            rtn.QtyLoss = int.TryParse(reader["QTY_LOSS"].ToString(), out int qtyLoss) ? qtyLoss : (int?)null;
+                            rtn.QtyRemoved = int.TryParse(reader["QTY_REMOVED"].ToString(), out int qtyRemoved) ? qtyRemoved : (int?)null;
+                            rtn.QtyReceived = int.TryParse(reader["QTY_RECEIVED"].ToString(), out int qtyReceived) ? qtyReceived : (int?)null;
+                            rtn.QtyYieldTotal = int.TryParse(reader["QTY_YIELD_TOTAL"].ToString(), out int qtyYieldTotal) ? qtyYieldTotal : (int?)null;
+                            rtn.QtyYieldTarget = int.TryParse(reader["QTY_YIELD_TARGET"].ToString(), out int qtyYieldTarget) ? qtyYieldTarget : (int?)null;
                             rtn.UserStringId = reader["USER_STR_ID"].ToString();
                             rtn.LockId = reader["LOCK_ID"].ToString();
                             rtn.Created = reader.IsDBNull(reader.GetOrdinal("CREATED")) ? (DateTime?)null : reader.GetDateTime(reader.GetOrdinal("CREATED"));

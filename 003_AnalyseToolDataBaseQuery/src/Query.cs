@@ -195,7 +195,7 @@ namespace AnalyseTool.DataBase.Query
 
             try
             {
-                var unit = await ExecuteMesQuery(async cmd =>
+                return await ExecuteMesQuery(async cmd =>
             {
                 using OracleDataReader reader = await cmd.ExecuteReaderAsync(CancelToken);
                 while (await reader.ReadAsync(CancelToken))
@@ -220,8 +220,6 @@ namespace AnalyseTool.DataBase.Query
                 }
                 return null;
             }, sql);
-
-            return unit;
             }
             catch (Exception ex)
             {

@@ -28,10 +28,9 @@ namespace AnalyseTool.DataBase.Query
                     return;
                 }
 
-                using (StreamReader oStreamReader = new StreamReader(stream))
+                using (StreamReader reader = new StreamReader(stream))
                 {
-                    string tmp = oStreamReader.ReadToEnd();
-                    data = tmp;
+                    data = reader.ReadToEnd();
                 }
             }
         }
