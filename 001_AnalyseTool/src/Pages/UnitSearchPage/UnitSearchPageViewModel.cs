@@ -313,16 +313,16 @@ namespace AnalyseTool.Pages.UnitSearchPage
                 }
             });
 
-            SearchOrderCommand = new RelayCommand((arm) =>
+            SearchOrderCommand = new RelayCommand((_) =>
             {
-                var orderNumber = Model?.UnitInfo?.UnitId;
-                if (orderNumber != null && !string.IsNullOrWhiteSpace(orderNumber))
+                var unitId = Model?.UnitInfo?.UnitId;
+                if (unitId != null && !string.IsNullOrWhiteSpace(unitId))
                 {
                     LogManager.For("App").Info("General", "Unit order history open");
                     PopUpHelper.ShowPopUp(new InternalPopUpArgs
                     {
-                        Content = new OrderHistoryPopUp(orderNumber),
-                        ContentFactory = () => new OrderHistoryPopUp(orderNumber),
+                        Content = new OrderHistoryPopUp(unitId),
+                        ContentFactory = () => new OrderHistoryPopUp(unitId),
                         Title = "Egység rendelés előzmények",
                         VerticalContentAlignment = System.Windows.VerticalAlignment.Stretch,
                         HorizontalContentAlignment = System.Windows.HorizontalAlignment.Stretch,
@@ -344,13 +344,13 @@ namespace AnalyseTool.Pages.UnitSearchPage
                 if (unitId != null && !string.IsNullOrWhiteSpace(unitId))
                 {
                     var cvm = new CarrierPopUpViewModel();
-                    cvm.SelectedUnitAction = ((string selectedUnitAction) =>
+                    cvm.SelectedUnitAction = ((string selectedUnitId) =>
                     {
                         // A null selection leaves the carrier popup open and starts no search.
-                        if (selectedUnitAction != null)
+                        if (selectedUnitId != null)
                         {
                             PopUpHelper.ClosePopUp();
-                            SearchUnit(selectedUnitAction);
+                            SearchUnit(selectedUnitId);
                         }
                     });
                     PopUpHelper.ShowPopUp(new InternalPopUpArgs
