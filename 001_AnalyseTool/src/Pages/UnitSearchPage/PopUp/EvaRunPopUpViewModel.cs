@@ -447,8 +447,7 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
                     new(0, Loc.Tr("Pages.UnitSearch.PopUps.EvaRunsPopUp.TestRunGrid.Sequence", "Sorrend"), null, true),
                     new(1, Loc.Tr("Pages.UnitSearch.PopUps.EvaRunsPopUp.TestRunGrid.SubSequence", "Alsorrend"), null, true),
                 };
-                var extra = new DataGridExportPopUp("EVA_TEST_STEPS", ctrl, exportColumns);
-                _externalArgs.Content = extra;
+                _externalArgs.Content = new DataGridExportPopUp("EVA_TEST_STEPS", ctrl, exportColumns);
                 new ExternalWindow(_externalArgs).ShowDialog();
             });
 
@@ -458,8 +457,7 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
                 {
                     return;
                 }
-                var extra = new DataGridExportPopUp("EVA_TEST_INFO_TEXT", ctrl, null);
-                _externalArgs.Content = extra;
+                _externalArgs.Content = new DataGridExportPopUp("EVA_TEST_INFO_TEXT", ctrl, null);
                 new ExternalWindow(_externalArgs).ShowDialog();
             });
 
@@ -474,8 +472,7 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
                     new(0, Loc.Tr("Pages.UnitSearch.PopUps.EvaRunsPopUp.TestPlanGrid.Sequence", "Sorrend"), null, true),
                     new(1, Loc.Tr("Pages.UnitSearch.PopUps.EvaRunsPopUp.TestPlanGrid.SubSequence", "Alsorrend"), null, true),
                 };
-                var extra = new DataGridExportPopUp("EVA_TEST_PLAN_STEPS", ctrl, exportColumns);
-                _externalArgs.Content = extra;
+                _externalArgs.Content = new DataGridExportPopUp("EVA_TEST_PLAN_STEPS", ctrl, exportColumns);
                 new ExternalWindow(_externalArgs).ShowDialog();
             });
 
@@ -489,8 +486,7 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
                 {
                     new(0, Loc.Tr("Pages.UnitSearch.PopUps.EvaRunsPopUp.TestPlanGrid.Sequence", "Sorrend"), null, true)
                 };
-                var extra = new DataGridExportPopUp("EVA_TEST_PLAN_ATTRIBUTES", ctrl, exportColumns);
-                _externalArgs.Content = extra;
+                _externalArgs.Content = new DataGridExportPopUp("EVA_TEST_PLAN_ATTRIBUTES", ctrl, exportColumns);
                 new ExternalWindow(_externalArgs).ShowDialog();
             });
 

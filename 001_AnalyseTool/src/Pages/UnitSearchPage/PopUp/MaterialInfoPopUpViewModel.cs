@@ -117,8 +117,7 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
             ExportToExcelCommand = new RelayCommand(dg =>
             {
                 if (dg is not System.Windows.Controls.DataGrid grid) return;
-                string jobNo = "MATERIAL_INFO";
-                var exportWindowPopUp = new DataGridExportPopUp(jobNo, grid);
+                var exportWindowPopUp = new DataGridExportPopUp("MATERIAL_INFO", grid);
                 var exportPopUp = new InternalPopUpArgs
                 {
                     VerticalContentAlignment = System.Windows.VerticalAlignment.Stretch,

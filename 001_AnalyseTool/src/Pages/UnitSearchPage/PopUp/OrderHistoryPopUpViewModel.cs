@@ -81,8 +81,7 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
                 {
                     new(0, Loc.Tr("Pages.OrderSearch.List.SearchOrdersGrid.Status", "Státusz"), null, true)
                 };
-                string jobNo = "ORDER_UNIT_HISTORY";
-                var exportWindowPopUp = new DataGridExportPopUp(jobNo, grid, columOption);
+                var exportWindowPopUp = new DataGridExportPopUp("ORDER_UNIT_HISTORY", grid, columOption);
                 var exportPopUp = new InternalPopUpArgs
                 {
                     VerticalContentAlignment = System.Windows.VerticalAlignment.Stretch,
