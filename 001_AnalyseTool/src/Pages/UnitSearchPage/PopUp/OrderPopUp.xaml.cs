@@ -79,7 +79,7 @@ public partial class OrderPopUp : UserControl
         });
     }
 
-    private bool _onFirstLoadInventory = false;
+    private bool _inventoryLoaded = false;
     private int _inventoryMaxPage;
     private int _inventoryCurrentCount;
 
@@ -94,7 +94,7 @@ public partial class OrderPopUp : UserControl
     {
         // Reload guard. Every caller that wants fresh data sets this false first. It turns true
         // only after the rows and counters are filled.
-        if (_onFirstLoadInventory)
+        if (_inventoryLoaded)
         {
             return;
         }
@@ -150,13 +150,13 @@ public partial class OrderPopUp : UserControl
                 _inventoryCurrentCount);
         });
 
-        _onFirstLoadInventory = true;
+        _inventoryLoaded = true;
     }
 
     private void InventoryPageCalculator(int resultPerPage, int resultCount)
     {
         // For example, 1234 results at 500 per page give 2.468, rounded up to 3 pages.
-        int pages = (int)Math.Ceiling((double)resultCount / (double)resultPerPage);
+        int pages = (int)Math.Ceiling((double)resultCount / resultPerPage);
 
         if (pages == 0)
         {
@@ -183,7 +183,7 @@ public partial class OrderPopUp : UserControl
         }
 
         _inventoryQuerySettings.Page = 1;
-        _onFirstLoadInventory = false;
+        _inventoryLoaded = false;
 
         LoadInventory();
     }
@@ -196,7 +196,7 @@ public partial class OrderPopUp : UserControl
         }
 
         _inventoryQuerySettings.Page--;
-        _onFirstLoadInventory = false;
+        _inventoryLoaded = false;
 
         LoadInventory();
     }
@@ -210,7 +210,7 @@ public partial class OrderPopUp : UserControl
         }
 
         _inventoryQuerySettings.Page += 1;
-        _onFirstLoadInventory = false;
+        _inventoryLoaded = false;
 
         LoadInventory();
     }
@@ -223,7 +223,7 @@ public partial class OrderPopUp : UserControl
         }
 
         _inventoryQuerySettings.Page = _inventoryMaxPage;
-        _onFirstLoadInventory = false;
+        _inventoryLoaded = false;
 
         LoadInventory();
     }
@@ -236,7 +236,7 @@ public partial class OrderPopUp : UserControl
     {
         // Ignores the event until the first inventory load has finished, including the change from
         // the ComboBox's initial SelectedIndex.
-        if (!_onFirstLoadInventory)
+        if (!_inventoryLoaded)
         {
             return;
         }
@@ -270,7 +270,7 @@ public partial class OrderPopUp : UserControl
             }
         });
 
-        _onFirstLoadInventory = false;
+        _inventoryLoaded = false;
 
         LoadInventory();
     }
@@ -309,7 +309,7 @@ public partial class OrderPopUp : UserControl
             case 10: _inventoryQuerySettings.OrderBy = "UPDATED " + direction; break;
         }
 
-        _onFirstLoadInventory = false;
+        _inventoryLoaded = false;
         _onSort = true;
         
         // e.Handled is not set, so the grid also sorts the loaded rows in memory after this reload
@@ -340,7 +340,7 @@ public partial class OrderPopUp : UserControl
 
     private void InventorySearchButton_OnClick(object sender, RoutedEventArgs e)
     {
-        _onFirstLoadInventory = false;
+        _inventoryLoaded = false;
 
         LoadInventory();
     }
@@ -360,7 +360,7 @@ public partial class OrderPopUp : UserControl
     private void OnPopUpInvSearchButton_OnClick(object sender, RoutedEventArgs e)
     {
         InvSearchSettingsPopUp.IsPopupOpen = false;
-        _onFirstLoadInventory = false;
+        _inventoryLoaded = false;
 
         LoadInventory();
     }
