@@ -136,12 +136,12 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
                 // Both queries run one after the other on the same token, so Stop cancels
                 // whichever one is running.
                 ArrayResult<UnitIdChangeInfo> beforeIds = await _query.GetBeforeAllUnitId(unitId);
-                ArrayResult<UnitIdChangeInfo> nextIds = await _query.GetAfterAllUnitId(unitId);
+                ArrayResult<UnitIdChangeInfo> afterIds = await _query.GetAfterAllUnitId(unitId);
 
                 // Rows are added only after both queries return, so the grid stays empty if either
                 // one fails. "After" rows go in first. The collection is never cleared, so a
                 // repeated call appends to it.
-                foreach (UnitIdChangeInfo item in nextIds.Values)
+                foreach (UnitIdChangeInfo item in afterIds.Values)
                     UnitIdChanges.Add(new(true, item));
 
                 foreach (UnitIdChangeInfo item in beforeIds.Values)
