@@ -66,7 +66,7 @@ namespace AnalyseTool.Pages.UnitSearchPage.PopUp
         /// Rounded to two decimals. Example: total 200 with loss 3 gives 19700 / 200 = 98.5, shown
         /// as "98.50%". A total of zero or null gives "0.00%".
         /// </summary>
-        public string QtyPassPercentage { get => string.Format("{0:F2}%", Math.Round((double)((QtyTotalInt ?? 0) == 0 ? 0 : (100.0 * ((QtyTotalInt ?? 0) - (QtyLossInt ?? 0))) / QtyTotalInt ?? 0), 2)); }
+        public string QtyPassPercentage { get => string.Format("{0:F2}%", Math.Round(((QtyTotalInt ?? 0) == 0 ? 0 : (100.0 * ((QtyTotalInt ?? 0) - (QtyLossInt ?? 0))) / QtyTotalInt ?? 0), 2)); }
         public string QtyPass { get => QtyPassInt.ToString() ?? "0"; }
         public int? QtyPassInt { get; set; }
         public string QtyFail { get => QtyFailInt.ToString() ?? "0"; }
