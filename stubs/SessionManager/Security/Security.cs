@@ -1,4 +1,4 @@
-// Stand-in for SessionManager.Security (the client's secure value storage): Loadingpage.xaml.cs imports the
+// Stand-in for SessionManager.Security (the client's secure value storage): LoadingPage.xaml.cs imports the
 // namespace and uses nothing from it, so it holds no public type.
 namespace SessionManager.Security
 {

@@ -10,7 +10,7 @@ using System.Reflection;
 namespace AnalyseTool.Pages
 {
     /// <summary>
-    /// Loadingpage.xaml 的交互逻辑
+    /// LoadingPage.xaml 的交互逻辑
     /// </summary>
     public partial class LoadingPage : UserControl
     {
