@@ -99,11 +99,11 @@ public class OrderInventoryPageViewModel : ViewModelBase
         ExportToExcelCommand = new RelayCommand(dg =>
         {
             if (dg is not DataGrid dataGrid) return;
-            var args = new[]
+            var cols = new[]
             {
                 new ExportColumnOption(0, Loc.Tr("Pages.OrderSearch.List.SearchOrdersGrid.Status", "Státusz"), null, true),
             };
-            var body = new DataGridExportPopUp("ORDER_INVENTORY_LIST", dataGrid, args);
+            var body = new DataGridExportPopUp("ORDER_INVENTORY_LIST", dataGrid, cols);
             PopUpHelper.ShowPopUp(new InternalPopUpArgs
             {
                 VerticalContentAlignment = System.Windows.VerticalAlignment.Stretch,
@@ -114,7 +114,7 @@ public class OrderInventoryPageViewModel : ViewModelBase
                 MinHeight = 600,
                 MinWidth = 600,
                 Content = body,
-                ContentFactory = () => new DataGridExportPopUp("ORDER_INVENTORY_LIST", dataGrid, args),
+                ContentFactory = () => new DataGridExportPopUp("ORDER_INVENTORY_LIST", dataGrid, cols),
             });
         });
         // Rows holds only the loaded page, so only that page's unit IDs are passed on.
@@ -164,9 +164,9 @@ public class OrderInventoryPageViewModel : ViewModelBase
     public async Task RefreshDataAsync()
     {
         // _order is cleared so the equality check in InitDataAsync cannot skip the reload.
-        var tmp = _order;
+        var order = _order;
         _order = null;
-        await InitDataAsync(tmp);
+        await InitDataAsync(order);
     }
 
     public async Task ReloadPageAsync(bool resetToFirst = false)

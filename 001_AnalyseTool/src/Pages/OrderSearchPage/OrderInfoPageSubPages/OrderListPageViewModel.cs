@@ -134,7 +134,7 @@ namespace AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages
                     new ExportColumnOption(0, Loc.Tr("Pages.OrderSearch.List.SearchOrdersGrid.Status", "Státusz"),   null, true),
                 };
 
-                var ppup = new DataGridExportPopUp("ORDER_SRC_LIST", grid, cols);
+                var popup = new DataGridExportPopUp("ORDER_SRC_LIST", grid, cols);
                 PopUpHelper.ShowPopUp(new InternalPopUpArgs
                 {
                     VerticalContentAlignment = VerticalAlignment.Stretch,
@@ -147,7 +147,7 @@ namespace AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages
                     MinHeight = 600,
                     MinWidth = 600,
 
-                    Content = ppup,
+                    Content = popup,
                     ContentFactory = () => new DataGridExportPopUp("ORDER_SRC_LIST", grid, cols)
                 });
             });
@@ -239,17 +239,17 @@ namespace AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages
             if (resetToFirst)
                 Page.PageIndex = 1;
 
-            var loc = (QueryLocator)SelectedLocator;
+            var locator = (QueryLocator)SelectedLocator;
             // A copy is taken so adding the search bar group does not change Filters, which the
             // header filter set replaces on its own.
-            var fil = new List<QueryFilter>(Filters);
+            var filters = new List<QueryFilter>(Filters);
 
             if (SearchBarFilterEnabled)
             {
-                fil.Add(_searchBarFilter!);
+                filters.Add(_searchBarFilter!);
             }
 
-            var pgg = new QueryPage
+            var page = new QueryPage
             {
                 PageIndex = Page.PageIndex,
                 PageSize = Page.PageSize
@@ -279,7 +279,7 @@ namespace AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages
             ArrayResult<OrderInfo> result;
             try
             {
-                (total, result) = await _queryBase.GetOrderInfoPageAsync(fil, pgg, OrderBy, loc);
+                (total, result) = await _queryBase.GetOrderInfoPageAsync(filters, page, OrderBy, locator);
             }
             catch (Exception ex)
             {

@@ -178,9 +178,9 @@ namespace AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages
         {
             // Clearing _order forces a reload; if nothing was loaded yet, both values are null and
             // no query runs.
-            var os = _order;
+            var order = _order;
             _order = null;
-            await InitDataAsync(os);
+            await InitDataAsync(order);
         }
 
 
