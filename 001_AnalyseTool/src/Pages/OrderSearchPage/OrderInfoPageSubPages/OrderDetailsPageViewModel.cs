@@ -137,7 +137,7 @@ namespace AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages
                     {
                         case 0:
                         {
-                            var integrations = await new global::AnalyseTool.DataBase.Query.Query().GetOrderAllIntegrations(Model.Order);
+                            var integrations = await new Query().GetOrderAllIntegrations(Model.Order);
                             if (load != _integrationsLoad) return;
                             // A null query result yields a null list, not an empty one.
                             Integrations = integrations?.Values?.ToList().Select(integration => new OrderIntegrationViewModel(integration)).ToList();
@@ -145,7 +145,7 @@ namespace AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages
                         }
                         case 1:
                         {
-                            var integrations = await new global::AnalyseTool.DataBase.Query.Query().GetOrderBomIntegrations(Model.Material,
+                            var integrations = await new Query().GetOrderBomIntegrations(Model.Material,
                                 Model.Stations.Select(s => s.WorkCenter).ToArray());
                             if (load != _integrationsLoad) return;
                             Integrations = integrations?.Values?.ToList().Select(integration => new OrderIntegrationViewModel(integration)).ToList();
@@ -156,7 +156,7 @@ namespace AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages
             }
             catch (Exception exception)
             {
-                global::AnalyseTool.Logging.LogManager.For("App").Error("OrderDetails", exception.Message);
+                LogManager.For("App").Error("OrderDetails", exception.Message);
             }
             finally
             {
@@ -182,12 +182,9 @@ namespace AnalyseTool.Pages.OrderSearchPage.OrderInfoPageSubPages
                     Model = null;
                     IntegrationGridFilterSet.ClearAllFilters(true);
 
-                    var orderInfoTask = new global::AnalyseTool.DataBase.Query.Query().GetOrderInfo(order);
-                    var orderInfo = await orderInfoTask;
-                    var stepsTask = new global::AnalyseTool.DataBase.Query.Query().GetOrderOperationFlow(order);
-                    var steps = await stepsTask;
-                    var allIntegrationsTask = new global::AnalyseTool.DataBase.Query.Query().GetOrderAllIntegrations(order);
-                    var integrations = await allIntegrationsTask;
+                    var orderInfo = await new Query().GetOrderInfo(order);
+                    var steps = await new Query().GetOrderOperationFlow(order);
+                    var integrations = await new Query().GetOrderAllIntegrations(order);
 
                     InitData(orderInfo, steps?.Values?.ToList(), integrations?.Values?.ToList());
 
