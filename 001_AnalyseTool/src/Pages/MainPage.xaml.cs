@@ -15,7 +15,7 @@ namespace AnalyseTool.Pages
 
             // Invoke runs at once when already on the UI thread, so the page lists are filled
             // before the constructor returns.
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 foreach (PageData page in PagesHost.InternalPages)
                 {
@@ -55,7 +55,7 @@ namespace AnalyseTool.Pages
                 // Shows the first registered page at startup.
                 PageShift(0);
 
-            }));
+            });
             // Lets other code navigate by name, type or index, with an optional argument. An
             // unknown event type throws.
             PagesHost.GoToPageEvent += (sender, s) =>

@@ -1,5 +1,4 @@
 using AnalyseTool.DataObjects;
-using System.ComponentModel;
 
 namespace AnalyseTool.Pages.OrderSearchPage
 {
@@ -15,7 +14,7 @@ namespace AnalyseTool.Pages.OrderSearchPage
             PageContent = new OrderInfoPage();
 
             // Only PageTag changes reach the view, switching its tab to match.
-            PropertyChanged += new PropertyChangedEventHandler((sender, args) =>
+            PropertyChanged += (sender, args) =>
             {
                 if(args != null)
                 {
@@ -24,7 +23,7 @@ namespace AnalyseTool.Pages.OrderSearchPage
                         OrderPage.SetPageTab(PageTag);
                     }
                 }
-            });
+            };
         }
 
         /// <summary>
