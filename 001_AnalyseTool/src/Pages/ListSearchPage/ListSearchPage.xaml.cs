@@ -32,14 +32,14 @@ public partial class ListSearchPage
 
     private void UpdateLineNumbers()
     {
-        var t = SearchTextBox.Text;
-        var lines = t.Split('\n');
+        var text = SearchTextBox.Text;
+        var lines = text.Split('\n');
         // Empty text would still split into one element, so it counts as zero lines.
-        var lc = string.IsNullOrEmpty(t) ? 0 : lines.Length;
+        var lineCount = string.IsNullOrEmpty(text) ? 0 : lines.Length;
         var builder = new StringBuilder();
         var index = 1;
         // Blank lines show no number and don't advance it: "a\n\nb" numbers 1, blank, 2.
-        for (int i = 1; i <= lc; i++)
+        for (int i = 1; i <= lineCount; i++)
         {
             if (string.IsNullOrWhiteSpace(lines[i - 1]))
             {
@@ -54,7 +54,7 @@ public partial class ListSearchPage
         }
 
         TextBoxLineNumbers.Text = builder.ToString();
-        SearchTextBox.Text = t ?? "";
+        SearchTextBox.Text = text ?? "";
     }
     
 

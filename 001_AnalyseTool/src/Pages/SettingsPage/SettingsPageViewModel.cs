@@ -360,13 +360,13 @@ namespace AnalyseTool.Pages.SettingsPage
                             {
                                 await Task.Delay(500);
 
-                                var r = await SessionHelper.GetSession.TestTokenAsync();
+                                var response = await SessionHelper.GetSession.TestTokenAsync();
                                 // A response counts as a success only when it carries a token.
-                                if (r is not null && r.Token is not null)
+                                if (response is not null && response.Token is not null)
                                 {
                                     AppDbArgs.DataBase = "SESSIONSRV";
-                                    AppDbArgs.ConnectionId = "ID : " + r.Token;
-                                    AppDbArgs.DataSource = "[sessions.example]Session" + r.SessonId + "//" + r.ApplicationId;
+                                    AppDbArgs.ConnectionId = "ID : " + response.Token;
+                                    AppDbArgs.DataSource = "[sessions.example]Session" + response.SessonId + "//" + response.ApplicationId;
                                     AppDbArgs.Foreground = new SolidColorBrush(Colors.LimeGreen);
                                     AppDbArgs.Icon = PackIconKind.CheckboxMarkedCircle;
 
