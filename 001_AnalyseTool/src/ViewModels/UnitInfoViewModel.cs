@@ -14,10 +14,8 @@ namespace AnalyseTool.ViewModels
   public class UnitInfoViewModel
   {
     public string UnitId { get; set; }
-    //Y26 - ADD - Next and Previous ID////START
     public string NextId { get; set; }
     public string PrevId { get; set; }
-    //Y26 - ADD - Next and Previous ID////STOP
     public string IdType { get; set; }
     public string Material { get; set; }
     public string Description { get; set; }
@@ -135,10 +133,8 @@ namespace AnalyseTool.ViewModels
     public UnitInfoViewModel(UnitInfo unitInfo)
     {
       UnitId = unitInfo.UnitId;
-      //Y26 - ADD - Next and Previous ID////START
       PrevId = unitInfo.BeforeUnitId;
       NextId = unitInfo.AfterUnitId;
-      //Y26 - ADD - Next and Previous ID////STOP
       IdType = unitInfo.UnitIdType;
       Material = unitInfo.Material;
       Description = unitInfo.Description;
