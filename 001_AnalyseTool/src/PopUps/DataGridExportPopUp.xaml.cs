@@ -245,8 +245,7 @@ public partial class DataGridExportPopUp : UserControl
         // with a blocking Invoke.
         Dispatcher.Invoke(() =>
         {
-            object context = DataContext;
-            DataGridExportPopUpViewModel model = context as DataGridExportPopUpViewModel;
+            DataGridExportPopUpViewModel model = DataContext as DataGridExportPopUpViewModel;
             if (model == null) return;
             model.LoadingText = text;
         });

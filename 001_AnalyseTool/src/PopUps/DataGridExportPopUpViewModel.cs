@@ -502,8 +502,7 @@ public class DataGridExportPopUpViewModel : ViewModelBase {
         // Applies the same Viewable filter as ColumnNames so cells line up with headers: one cell
         // per column, read through the column's Binding path or, for a template column, its
         // SortMemberPath (empty when it has none). The new-item placeholder row is skipped.
-        var values = dataGrid.Items.Cast < object > ().Where ( row => row != CollectionView.NewItemPlaceholder ).Select ( row => columns.FindAll ( x => columnOptions ? .FirstOrDefault ( y => y.TargetName == x.Header ? .ToString () || y.TargetIndex == x.DisplayIndex ) ? .Viewable ?? true ).Select ( static x => ( x as DataGridBoundColumn ) ? .Binding is Binding binding ? binding.Path.Path : x.SortMemberPath ).Select ( propertyName => PropertyPathReader.GetValue ( row , propertyName ) ).Select ( value => ( string? ) $"{value}" ).ToList () ).ToList () ;
-        Values = values ;
+        Values = dataGrid.Items.Cast < object > ().Where ( row => row != CollectionView.NewItemPlaceholder ).Select ( row => columns.FindAll ( x => columnOptions ? .FirstOrDefault ( y => y.TargetName == x.Header ? .ToString () || y.TargetIndex == x.DisplayIndex ) ? .Viewable ?? true ).Select ( static x => ( x as DataGridBoundColumn ) ? .Binding is Binding binding ? binding.Path.Path : x.SortMemberPath ).Select ( propertyName => PropertyPathReader.GetValue ( row , propertyName ) ).Select ( value => ( string? ) $"{value}" ).ToList () ).ToList () ;
 
         OnLoading = false ;
     }

@@ -252,9 +252,7 @@ namespace AnalyseTool.PopUps {
         /// </summary>
         public void EnsureContent() {
             if (Content == null) {
-                var newContent = ContentFactory?.Invoke();
-
-                Content = newContent;
+                Content = ContentFactory?.Invoke();
             }
         }
 

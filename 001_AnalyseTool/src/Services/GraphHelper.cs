@@ -50,9 +50,8 @@ namespace AnalyseTool.Services
         /// </summary>
         public static void ApplySCurves(GraphArea<DataVertex, DataEdge, BidirectionalGraph<DataVertex, DataEdge>> area)
         {
-            foreach (var eObj in area.EdgesList.Values)
+            foreach (var e in area.EdgesList.Values)
             {
-                var e = eObj as EdgeControl;
                 if (e is null) continue;
 
                 // Manual drawing makes GraphX keep the path set here instead of routing the edge
@@ -316,11 +315,7 @@ namespace AnalyseTool.Services
                         var (ss, _) = ChoosePortSides45(CenterOf(e.Source), CenterOf(e.Target));
                         return ss == sSide;
                     })
-                    .OrderBy(e =>
-                    {
-                        double key = PerpCoord(CenterOf(e.Target), sSide);
-                        return key;
-                    })
+                    .OrderBy(e => PerpCoord(CenterOf(e.Target), sSide))
                     .ToList();
 
             count = all.Count;
@@ -347,11 +342,7 @@ namespace AnalyseTool.Services
                       var (_, tt) = ChoosePortSides45(CenterOf(e.Source), CenterOf(e.Target));
                       return tt == tSide;
                   })
-                  .OrderBy(e =>
-                  {
-                      double key = PerpCoord(CenterOf(e.Source), tSide);
-                      return key;
-                  })
+                  .OrderBy(e => PerpCoord(CenterOf(e.Source), tSide))
                   .ToList();
 
             count = all.Count;
@@ -542,9 +533,8 @@ namespace AnalyseTool.Services
         {
             // This is a lazy iterator, so positions are read again on every Any call during hit
             // testing.
-            foreach (var vcObj in area.VertexList.Values)
+            foreach (var vc in area.VertexList.Values)
             {
-                var vc = vcObj as VertexControl;
                 // The two end boxes are not obstacles, since the curve always touches them.
                 if (vc == null || vc == excludeA || vc == excludeB) continue;
 

@@ -75,7 +75,7 @@ public static class PagesHost
         => AllPage.Find(x => x.GetType() == type || x.PageContent.GetType() == type);
 
     public static PageData GetPage(string name)
-        => AllPage.FirstOrDefault(page => page.Name == name) ?? null;
+        => AllPage.FirstOrDefault(page => page.Name == name);
 
     /// <summary>
     /// An out-of-range index returns null instead of throwing.

@@ -263,7 +263,7 @@ namespace AnalyseTool.ViewModels
         {
           // Counts how often each test plan, test id and description combination failed across all
           // runs, most frequent first; ties keep their encounter order.
-          var failedIds = fails.SelectMany(fr => fr.FailRuns.Select(f => new { fr.TestPlan, f.TestId, f.Description }))
+          AllFailRuns = fails.SelectMany(fr => fr.FailRuns.Select(f => new { fr.TestPlan, f.TestId, f.Description }))
                                     .GroupBy(x => new { x.TestPlan, x.TestId, x.Description })
                                     .Select(g => new
                                     {
@@ -281,7 +281,6 @@ namespace AnalyseTool.ViewModels
                                       TestDescription = x.Description
                                     })
                                     .ToList();
-          AllFailRuns = failedIds;
         }
       }
 
