@@ -7,7 +7,7 @@ public static class ColumnOptions {
     /// <summary>
     /// The argument only fixes T by inference; the sequence itself is never read.
     /// </summary>
-    public static ColumnOptions < T > For < T > ( IEnumerable < T > a ) {
+    public static ColumnOptions < T > For < T > ( IEnumerable < T > items ) {
         return new ColumnOptions < T > () ;
     }
 }

@@ -175,7 +175,7 @@ public partial class DataGridExportPopUp : UserControl
             case "JSON":
                 // The JSON copied here is the compact ToJsonString form, while the saved file is
                 // serialized indented.
-                Clipboard.SetText((await Task.Run(() => ExportToJs(model.ColumnNames, model.Values))).ToJsonString());
+                Clipboard.SetText((await Task.Run(() => ExportToJson(model.ColumnNames, model.Values))).ToJsonString());
                 break;
             case "Markdown":
                 Clipboard.SetText(await Task.Run(() => ExportToMd(model.ColumnNames, model.Values)));
@@ -192,7 +192,7 @@ public partial class DataGridExportPopUp : UserControl
     private async void SaveButton_OnClick(object sender, RoutedEventArgs e)
     {
         if (DataContext is not DataGridExportPopUpViewModel model) return;
-        SaveFileDialog ofd = new()
+        SaveFileDialog saveDialog = new()
         {
             Filter = model.SaveFormat + "|Összes (*.*)|*.*",
             FileName = model.SourceName,
@@ -201,7 +201,7 @@ public partial class DataGridExportPopUp : UserControl
         };
         // The export runs inside FileOk, so it starts once the user confirms a file name in the
         // dialog.
-        ofd.FileOk += async (_, _) =>
+        saveDialog.FileOk += async (_, _) =>
         {
             model.OnLoading = true;
             // A file that cannot be written (locked, no rights) is reported here; an exception
@@ -213,19 +213,19 @@ public partial class DataGridExportPopUp : UserControl
                     case "Excel":
                         // Each exporter does its work synchronously before returning a completed task,
                         // so Wait here only keeps the work on the pool thread.
-                        await Task.Run(() => ExportToExcel(model.ColumnNames, model.Values,ofd.FileName).Wait());
+                        await Task.Run(() => ExportToExcel(model.ColumnNames, model.Values,saveDialog.FileName).Wait());
                         break;
                     case "CSV":
-                        await Task.Run(() => ExportToCsv(model.ColumnNameChecked ? model.ColumnNames : null, model.Values, model.SplitChar, ofd.FileName).Wait());
+                        await Task.Run(() => ExportToCsv(model.ColumnNameChecked ? model.ColumnNames : null, model.Values, model.SplitChar, saveDialog.FileName).Wait());
                         break;
                     case "JSON":
-                        await Task.Run(() => ExportToJs(model.ColumnNames, model.Values, false, ofd.FileName).Wait());
+                        await Task.Run(() => ExportToJson(model.ColumnNames, model.Values, false, saveDialog.FileName).Wait());
                         break;
                     case "Markdown":
-                        await Task.Run(() => ExportToMd(model.ColumnNames, model.Values, false, ofd.FileName).Wait());
+                        await Task.Run(() => ExportToMd(model.ColumnNames, model.Values, false, saveDialog.FileName).Wait());
                         break;
                     case "XML":
-                        await Task.Run(() => ExportToXml(model.ColumnNames, model.Values, false, ofd.FileName).Wait());
+                        await Task.Run(() => ExportToXml(model.ColumnNames, model.Values, false, saveDialog.FileName).Wait());
                         break;
                 }
             }
@@ -236,7 +236,7 @@ public partial class DataGridExportPopUp : UserControl
             }
             model.OnLoading = false;
         };
-        ofd.ShowDialog();
+        saveDialog.ShowDialog();
     }
 
     private void SetLoadingText(string text)
@@ -346,7 +346,7 @@ public partial class DataGridExportPopUp : UserControl
     }
 
 
-    private Task<JsonArray> ExportToJs(List<ExportColumnOption> columnNames, List<List<string>> rows, bool horizontal = false , string filePath = null)
+    private Task<JsonArray> ExportToJson(List<ExportColumnOption> columnNames, List<List<string>> rows, bool horizontal = false , string filePath = null)
     {
         JsonArray jArr = new();
         // Without column names the array stays empty, because fields are keyed by name; each row

@@ -414,10 +414,10 @@ public class DataGridExportPopUpViewModel : ViewModelBase {
                 for ( var i = 0 ; i < Math.Min ( 10 , Values!.Count ) ; i ++ ) {
                     var jsonObject = new JsonObject () ;
                     for ( var j = 0 ; j < ColumnNames.Count ; j ++ ) {
-                        var columName = ColumnNames [ j ]! ;
+                        var columnName = ColumnNames [ j ]! ;
                         // Null cells become empty strings. If two columns share a name, the later
                         // value overwrites the earlier key in the object.
-                        jsonObject [ columName.ToString() ] = Values! [ i ] [ j ] ?? string.Empty ;
+                        jsonObject [ columnName.ToString() ] = Values! [ i ] [ j ] ?? string.Empty ;
                     }
 
                     json.Add ( jsonObject ) ;

@@ -111,8 +111,8 @@ public class ExportColumnOption : INotifyPropertyChanged {
 
     public event PropertyChangedEventHandler? PropertyChanged ;
 
-    protected void OnPropertyChanged ( [ CallerMemberName ] string? n = null ) {
-        PropertyChanged ? .Invoke ( this , new PropertyChangedEventArgs ( n ) ) ;
+    protected void OnPropertyChanged ( [ CallerMemberName ] string? propertyName = null ) {
+        PropertyChanged ? .Invoke ( this , new PropertyChangedEventArgs ( propertyName ) ) ;
     }
 
     public override string ToString () {
