@@ -61,7 +61,7 @@ namespace AnalyseTool
                     case "Application.HardwareOnly":
                         // A missing value passes true, yet the default settings object stores
                         // false.
-                        HardwareHelper.EnabledHardwareAcceleration(args.NewValue?.ToObject<bool>() ?? true);
+                        HardwareHelper.EnableHardwareAcceleration(args.NewValue?.ToObject<bool>() ?? true);
                         break;
                 }
             };

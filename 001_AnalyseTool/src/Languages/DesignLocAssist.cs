@@ -86,8 +86,8 @@ namespace AnalyseTool.Languages
 
             if (d is AccessText at)
             {
-                var baseText2 = GetText(d) ?? at.Text ?? string.Empty;
-                at.Text = prefix + baseText2 + suffix;
+                var baseText = GetText(d) ?? at.Text ?? string.Empty;
+                at.Text = prefix + baseText + suffix;
                 return;
             }
 
@@ -95,8 +95,8 @@ namespace AnalyseTool.Languages
             var textProp = d.GetType().GetProperty("Text");
             if (textProp != null && textProp.CanWrite)
             {
-                var baseText3 = GetText(d) ?? textProp.GetValue(d) as string ?? string.Empty;
-                textProp.SetValue(d, prefix + baseText3 + suffix);
+                var baseText = GetText(d) ?? textProp.GetValue(d) as string ?? string.Empty;
+                textProp.SetValue(d, prefix + baseText + suffix);
                 return;
             }
 
@@ -105,8 +105,8 @@ namespace AnalyseTool.Languages
             // Content and Header are both tried, so a type exposing both gets both wrapped.
             if (contentProp != null && contentProp.CanWrite)
             {
-                var baseContent2 = GetContent(d) ?? contentProp.GetValue(d) as string ?? string.Empty;
-                contentProp.SetValue(d, prefix + baseContent2 + suffix);
+                var baseContent = GetContent(d) ?? contentProp.GetValue(d) as string ?? string.Empty;
+                contentProp.SetValue(d, prefix + baseContent + suffix);
             }
             var headerProp = d.GetType().GetProperty("Header");
             if (headerProp != null && headerProp.CanWrite)

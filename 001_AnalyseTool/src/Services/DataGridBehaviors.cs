@@ -103,7 +103,7 @@ namespace AnalyseTool.Services
                 dg.PreviewMouseRightButtonUp += DataGrid_PreviewMouseRightButtonUp;
         }
 
-        private static void DataGrid_PreviewMouseRightButtonUp(object sender, MouseButtonEventArgs de)
+        private static void DataGrid_PreviewMouseRightButtonUp(object sender, MouseButtonEventArgs e)
         {
             var dg = (DataGrid)sender;
             // Defers the copy to a later dispatcher pass, so it runs after the right-click
@@ -111,7 +111,7 @@ namespace AnalyseTool.Services
             dg.Dispatcher.InvokeAsync(() =>
             {
                 // Cella meghatározása
-                var originalSource = (DependencyObject)de.OriginalSource;
+                var originalSource = (DependencyObject)e.OriginalSource;
                 // Walks up the visual tree from the clicked element to the cell that
                 // contains it.
                 while (originalSource != null && originalSource is not DataGridCell)

@@ -5,7 +5,7 @@ namespace AnalyseTool.Services
 {
     public static class HardwareHelper
     {
-        public static void EnabledHardwareAcceleration(bool enable)
+        public static void EnableHardwareAcceleration(bool enable)
         {
             // This setting is process-wide and affects every window in the process.
             RenderOptions.ProcessRenderMode = enable ? RenderMode.Default : RenderMode.SoftwareOnly;

@@ -38,8 +38,8 @@ public static class PopUpHelper
         PopUpHostServiceInstance.IsHitTestVisible = true;
         
         var popUpBase = new PopUpBaseLayer(args);
-        popUpBase.PopUpCloseInvoke += (sender2, o2) => ClosePopUp();
-        popUpBase.PopUpOpenExternalInvoke += (sender2, o2) =>
+        popUpBase.PopUpCloseInvoke += (_, _) => ClosePopUp();
+        popUpBase.PopUpOpenExternalInvoke += (_, _) =>
         {
             new ExternalWindow(args.CreateExternalArgs()).Show();
             ClosePopUp();

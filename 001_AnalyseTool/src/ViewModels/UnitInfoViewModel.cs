@@ -239,21 +239,21 @@ namespace AnalyseTool.ViewModels
           UnitResult.CheckIn => StatusColorHelper.BlueStatus,
           _ => System.Windows.Media.Brushes.Transparent
         };
-        foreach (var EvaInfoObject in unitInfo.EvaInfo)
+        foreach (var evaInfo in unitInfo.EvaInfo)
         {
           EvaInfo.Add(new EvaInfoViewModel()
           {
-            Date = EvaInfoObject.RunDate?.ToString("yyyy-MM-dd HH:mm:ss"),
-            Type = EvaInfoObject.UnitIdType,
-            Material = EvaInfoObject.Material,
-            Result = EvaInfoObject.Result.ToString("G").ToUpper(),
-            TestPlan = EvaInfoObject.TestPlan,
-            TestPlanVersion = EvaInfoObject.TestPlanVersion,
-            Station = EvaInfoObject.Station,
-            Key = EvaInfoObject.RunKey,
-            Seq = EvaInfoObject.RunSeq,
-            EvaInfo = EvaInfoObject,
-            FailRuns = EvaInfoObject.FailRuns?.Select(r => new EvaTestInfoViewModel(r)).ToList(),
+            Date = evaInfo.RunDate?.ToString("yyyy-MM-dd HH:mm:ss"),
+            Type = evaInfo.UnitIdType,
+            Material = evaInfo.Material,
+            Result = evaInfo.Result.ToString("G").ToUpper(),
+            TestPlan = evaInfo.TestPlan,
+            TestPlanVersion = evaInfo.TestPlanVersion,
+            Station = evaInfo.Station,
+            Key = evaInfo.RunKey,
+            Seq = evaInfo.RunSeq,
+            EvaInfo = evaInfo,
+            FailRuns = evaInfo.FailRuns?.Select(r => new EvaTestInfoViewModel(r)).ToList(),
           });
         }
         // Takes the first run whose fail list is non-null, even if that list is empty.

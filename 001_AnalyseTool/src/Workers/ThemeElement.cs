@@ -26,27 +26,25 @@ namespace AnalyseTool.Workers
             string json = File.ReadAllText(path);
 
             // 2. Beágyazott objektum létrehozása, és nyers JSON hozzárendelése
-            var obj = new ThemeElement { RawJson = json };
+            var element = new ThemeElement { RawJson = json };
 
             // 3. JSON parse és mezők olvasása
             var root = JToken.Parse(json) as JObject;
             if (root != null)
             {
                 var header = root["Header"] as JObject;
-                string? source = (string?)header?["Source"];
-                string? name = (string?)header?["Name"];
                 string? baseType = (string?)header?["BaseType"];
 
-                obj.Source = source;
-                obj.ThemeName = name;
+                element.Source = (string?)header?["Source"];
+                element.ThemeName = (string?)header?["Name"];
                 // Only "Dark", "dark" or "1" select Dark; any other value, including a missing
                 // BaseType or "DARK", falls back to Light.
-                obj.ThemeBaseType = (baseType == "Dark" || baseType == "dark" || baseType == "1")
+                element.ThemeBaseType = (baseType == "Dark" || baseType == "dark" || baseType == "1")
                     ? AnalyseToolPluginContracts.ThemeBaseType.Dark
                     : AnalyseToolPluginContracts.ThemeBaseType.Light;
             }
 
-            return obj;
+            return element;
         }
     }
 }
