@@ -302,10 +302,10 @@ namespace AnalyseTool.ViewModels
             // Record status "Analízis" gives orange; an analysis status then overrides it, and
             // "Vissza a gyártásba" clears it to transparent. Any other analysis status keeps the
             // record colour.
-            var color = item.RecordStatus == "Analízis" ? System.Windows.Media.Color.FromArgb(255, 255, 165, 000) : System.Windows.Media.Colors.Transparent;
+            var color = item.RecordStatus == "Analízis" ? System.Windows.Media.Colors.Orange : System.Windows.Media.Colors.Transparent;
             color = item.AnalyzeStatus switch
             {
-              "Analízis" => System.Windows.Media.Color.FromArgb(255, 255, 165, 000),
+              "Analízis" => System.Windows.Media.Colors.Orange,
               "Selejt" => System.Windows.Media.Colors.Red,
               "Vissza a gyártásba" => System.Windows.Media.Colors.Transparent,
               _ => color,
