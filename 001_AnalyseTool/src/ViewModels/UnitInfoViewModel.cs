@@ -14,10 +14,8 @@ namespace AnalyseTool.ViewModels
   public class UnitInfoViewModel
   {
     public string UnitId { get; set; }
-    //Y26 - ADD - Next and Previous ID////START
     public string NextId { get; set; }
     public string PrevId { get; set; }
-    //Y26 - ADD - Next and Previous ID////STOP
     public string IdType { get; set; }
     public string Material { get; set; }
     public string Description { get; set; }
@@ -135,10 +133,8 @@ namespace AnalyseTool.ViewModels
     public UnitInfoViewModel(UnitInfo unitInfo)
     {
       UnitId = unitInfo.UnitId;
-      //Y26 - ADD - Next and Previous ID////START
       PrevId = unitInfo.BeforeUnitId;
       NextId = unitInfo.AfterUnitId;
-      //Y26 - ADD - Next and Previous ID////STOP
       IdType = unitInfo.UnitIdType;
       Material = unitInfo.Material;
       Description = unitInfo.Description;
@@ -243,21 +239,21 @@ namespace AnalyseTool.ViewModels
           UnitResult.CheckIn => StatusColorHelper.BlueStatus,
           _ => System.Windows.Media.Brushes.Transparent
         };
-        foreach (var EvaInfoObject in unitInfo.EvaInfo)
+        foreach (var evaInfo in unitInfo.EvaInfo)
         {
           EvaInfo.Add(new EvaInfoViewModel()
           {
-            Date = EvaInfoObject.RunDate?.ToString("yyyy-MM-dd HH:mm:ss"),
-            Type = EvaInfoObject.UnitIdType,
-            Material = EvaInfoObject.Material,
-            Result = EvaInfoObject.Result.ToString("G").ToUpper(),
-            TestPlan = EvaInfoObject.TestPlan,
-            TestPlanVersion = EvaInfoObject.TestPlanVersion,
-            Station = EvaInfoObject.Station,
-            Key = EvaInfoObject.RunKey,
-            Seq = EvaInfoObject.RunSeq,
-            EvaInfo = EvaInfoObject,
-            FailRuns = EvaInfoObject.FailRuns?.Select(r => new EvaTestInfoViewModel(r)).ToList(),
+            Date = evaInfo.RunDate?.ToString("yyyy-MM-dd HH:mm:ss"),
+            Type = evaInfo.UnitIdType,
+            Material = evaInfo.Material,
+            Result = evaInfo.Result.ToString("G").ToUpper(),
+            TestPlan = evaInfo.TestPlan,
+            TestPlanVersion = evaInfo.TestPlanVersion,
+            Station = evaInfo.Station,
+            Key = evaInfo.RunKey,
+            Seq = evaInfo.RunSeq,
+            EvaInfo = evaInfo,
+            FailRuns = evaInfo.FailRuns?.Select(r => new EvaTestInfoViewModel(r)).ToList(),
           });
         }
         // Takes the first run whose fail list is non-null, even if that list is empty.
@@ -267,7 +263,7 @@ namespace AnalyseTool.ViewModels
         {
           // Counts how often each test plan, test id and description combination failed across all
           // runs, most frequent first; ties keep their encounter order.
-          var failedIds = fails.SelectMany(fr => fr.FailRuns.Select(f => new { fr.TestPlan, f.TestId, f.Description }))
+          AllFailRuns = fails.SelectMany(fr => fr.FailRuns.Select(f => new { fr.TestPlan, f.TestId, f.Description }))
                                     .GroupBy(x => new { x.TestPlan, x.TestId, x.Description })
                                     .Select(g => new
                                     {
@@ -285,7 +281,6 @@ namespace AnalyseTool.ViewModels
                                       TestDescription = x.Description
                                     })
                                     .ToList();
-          AllFailRuns = failedIds;
         }
       }
 
@@ -307,10 +302,10 @@ namespace AnalyseTool.ViewModels
             // Record status "Analízis" gives orange; an analysis status then overrides it, and
             // "Vissza a gyártásba" clears it to transparent. Any other analysis status keeps the
             // record colour.
-            var color = item.RecordStatus == "Analízis" ? System.Windows.Media.Color.FromArgb(255, 255, 165, 000) : System.Windows.Media.Colors.Transparent;
+            var color = item.RecordStatus == "Analízis" ? System.Windows.Media.Colors.Orange : System.Windows.Media.Colors.Transparent;
             color = item.AnalyzeStatus switch
             {
-              "Analízis" => System.Windows.Media.Color.FromArgb(255, 255, 165, 000),
+              "Analízis" => System.Windows.Media.Colors.Orange,
               "Selejt" => System.Windows.Media.Colors.Red,
               "Vissza a gyártásba" => System.Windows.Media.Colors.Transparent,
               _ => color,
