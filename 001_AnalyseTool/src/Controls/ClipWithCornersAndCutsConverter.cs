@@ -13,7 +13,7 @@ namespace AnalyseTool.Controls
     {
         /// <summary>
         /// Builds a rounded rectangle of the given size with two notches removed: 140×38 at the
-        /// top-left, and 210×30 in the bottomRightCut figure, which starts at y = 0 and so sits at
+        /// top-left, and 210×30 in the topRightCut figure, which starts at y = 0 and so sits at
         /// the top-right.
         /// </summary>
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
@@ -27,8 +27,8 @@ namespace AnalyseTool.Controls
             const double radius = 15.0;
 
             // 기본치(픽셀)
-            const double bottomRightCutWidth = 210.0; // 우상 패널 가로 길이
-            const double bottomRightCutHeight = 30.0; // 우상 패널 세로 높이
+            const double topRightCutWidth = 210.0; // 우상 패널 가로 길이
+            const double topRightCutHeight = 30.0; // 우상 패널 세로 높이
             const double topLeftCutWidth = 140.0;     // 좌상 패널 가로 길이
             const double topLeftCutHeight = 38.0;     // 좌상 패널 세로 높이
 
@@ -60,24 +60,24 @@ namespace AnalyseTool.Controls
             topLeftCut.Figures.Add(topLeftCutFigure);
 
             // 우상 패널 절단 모양
-            PathFigure bottomRightCutFigure = new PathFigure { StartPoint = new Point(actualWidth, 0) };
+            PathFigure topRightCutFigure = new PathFigure { StartPoint = new Point(actualWidth, 0) };
             // Mirrors the top-left notch. E.g. width 800 gives corners at (605, 15), (620, 30),
             // (785, 30) and (800, 45), cutting x 590–800.
-            bottomRightCutFigure.Segments.Add(new LineSegment(new Point(actualWidth - bottomRightCutWidth, 0), false));
-            bottomRightCutFigure.Segments.Add(new BezierSegment(new Point(actualWidth - bottomRightCutWidth, 0), new Point(actualWidth - bottomRightCutWidth + radius, 0), new Point(actualWidth - bottomRightCutWidth + radius, radius), false));
-            bottomRightCutFigure.Segments.Add(new LineSegment(new Point(actualWidth - bottomRightCutWidth + radius, bottomRightCutHeight - radius), false));
-            bottomRightCutFigure.Segments.Add(new BezierSegment(new Point(actualWidth - bottomRightCutWidth + radius, bottomRightCutHeight - radius), new Point(actualWidth - bottomRightCutWidth + radius, bottomRightCutHeight), new Point(actualWidth - bottomRightCutWidth + 2 * radius, bottomRightCutHeight), false));
-            bottomRightCutFigure.Segments.Add(new LineSegment(new Point(actualWidth - radius, bottomRightCutHeight), false));
-            bottomRightCutFigure.Segments.Add(new BezierSegment(new Point(actualWidth - radius, bottomRightCutHeight), new Point(actualWidth, bottomRightCutHeight), new Point(actualWidth, bottomRightCutHeight + radius), false));
+            topRightCutFigure.Segments.Add(new LineSegment(new Point(actualWidth - topRightCutWidth, 0), false));
+            topRightCutFigure.Segments.Add(new BezierSegment(new Point(actualWidth - topRightCutWidth, 0), new Point(actualWidth - topRightCutWidth + radius, 0), new Point(actualWidth - topRightCutWidth + radius, radius), false));
+            topRightCutFigure.Segments.Add(new LineSegment(new Point(actualWidth - topRightCutWidth + radius, topRightCutHeight - radius), false));
+            topRightCutFigure.Segments.Add(new BezierSegment(new Point(actualWidth - topRightCutWidth + radius, topRightCutHeight - radius), new Point(actualWidth - topRightCutWidth + radius, topRightCutHeight), new Point(actualWidth - topRightCutWidth + 2 * radius, topRightCutHeight), false));
+            topRightCutFigure.Segments.Add(new LineSegment(new Point(actualWidth - radius, topRightCutHeight), false));
+            topRightCutFigure.Segments.Add(new BezierSegment(new Point(actualWidth - radius, topRightCutHeight), new Point(actualWidth, topRightCutHeight), new Point(actualWidth, topRightCutHeight + radius), false));
 
-            PathGeometry bottomRightCut = new PathGeometry();
-            bottomRightCut.Figures.Add(bottomRightCutFigure);
+            PathGeometry topRightCut = new PathGeometry();
+            topRightCut.Figures.Add(topRightCutFigure);
 
             // 좌상/우상 절단 제거
             CombinedGeometry result = new CombinedGeometry(GeometryCombineMode.Exclude, mainClip, topLeftCut);
             // The second Exclude runs on the result of the first, so both notches are removed from
             // the rounded rectangle.
-            result = new CombinedGeometry(GeometryCombineMode.Exclude, result, bottomRightCut);
+            result = new CombinedGeometry(GeometryCombineMode.Exclude, result, topRightCut);
 
             return result;
         }
