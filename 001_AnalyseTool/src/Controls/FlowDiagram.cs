@@ -284,7 +284,7 @@ namespace AnalyseTool.Controls
             };
 
             // 创建所有基础面板
-            foreach (var point in Nodes)
+            foreach (var node in Nodes)
             {
                 // Each column is a fixed MaxBasePanelWidth wide with two equal rows. A transparent
                 // background is needed so that empty areas still receive mouse events.
@@ -318,7 +318,7 @@ namespace AnalyseTool.Controls
                     Storyboard.SetTarget(animation, basePanel);
                     sb.Children.Add(animation);
                     sb.Begin();
-                    if (point.Content is OrderFlowInfoViewModel hovered)
+                    if (node.Content is OrderFlowInfoViewModel hovered)
                     {
                         hovered.MouseHover = true;
                     }
@@ -335,7 +335,7 @@ namespace AnalyseTool.Controls
                     Storyboard.SetTarget(animation, basePanel);
                     sb.Children.Add(animation);
                     sb.Begin();
-                    if (point.Content is OrderFlowInfoViewModel left)
+                    if (node.Content is OrderFlowInfoViewModel left)
                     {
                         left.MouseHover = false;
                     }
@@ -354,36 +354,36 @@ namespace AnalyseTool.Controls
                         }
                         return x;
                     }).ToList(); ;
-                    if (point.Content is OrderFlowInfoViewModel selected)
+                    if (node.Content is OrderFlowInfoViewModel selected)
                     {
                         selected.Selected = true;
                     }
                 };
 
                 // 统计箭头数量，用于计算箭头坐标
-                point.LeftPinoutCount = Arrows.FindAll(x => x.From < point.Id && x.To == point.Id).Count
-                    + Arrows.FindAll(x => x.From == point.Id && x.To < point.Id).Count;
+                node.LeftPinoutCount = Arrows.FindAll(x => x.From < node.Id && x.To == node.Id).Count
+                    + Arrows.FindAll(x => x.From == node.Id && x.To < node.Id).Count;
                 // Self-loops are not counted on either side, and an arrow whose From equals its To
                 // never adds to a count.
-                point.RightPinoutCount = Arrows.FindAll(x => x.From > point.Id && x.To == point.Id).Count
-                    + Arrows.FindAll(x => x.From == point.Id && x.To > point.Id).Count;
+                node.RightPinoutCount = Arrows.FindAll(x => x.From > node.Id && x.To == node.Id).Count
+                    + Arrows.FindAll(x => x.From == node.Id && x.To > node.Id).Count;
 
                 // 创建包含内容的Container
                 var container = new ContentPresenter()
                 {
                     MaxWidth = MaxBasePanelWidth - 2 * BasePanelPadding,
                     Margin = new Thickness(BasePanelPadding),
-                    VerticalAlignment = point.LineStartAlign ? VerticalAlignment.Top : VerticalAlignment.Center,
+                    VerticalAlignment = node.LineStartAlign ? VerticalAlignment.Top : VerticalAlignment.Center,
                     HorizontalAlignment = HorizontalAlignment.Stretch,
-                    Name = $"FlowNode{point.Id}",
-                    Tag = point,
-                    DataContext = point.DataContext,
-                    Content = point.Content
+                    Name = $"FlowNode{node.Id}",
+                    Tag = node,
+                    DataContext = node.DataContext,
+                    Content = node.Content
                 };
                 // A top-aligned node sits only in the lower row; otherwise it spans both rows and
                 // is centred vertically.
-                Grid.SetRow(container, point.LineStartAlign ? 1 : 0);
-                Grid.SetRowSpan(container, point.LineStartAlign ? 1 : 2);
+                Grid.SetRow(container, node.LineStartAlign ? 1 : 0);
+                Grid.SetRowSpan(container, node.LineStartAlign ? 1 : 2);
 
                 // 添加Container
                 basePanel.Children.Add(container);
