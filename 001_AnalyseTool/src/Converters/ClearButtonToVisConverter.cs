@@ -24,7 +24,7 @@ namespace AnalyseTool.Converters
             if (!(values[1] is bool _))
                 return Visibility.Visible;
 
-            bool _hasContent = (bool)values[1];
+            bool hasContent = (bool)values[1];
 
             // No text always collapses the button, whatever the content and focus.
             if (!hasText)
@@ -32,14 +32,14 @@ namespace AnalyseTool.Converters
 
             // With content, a third value of false collapses the button; a missing or non-bool
             // third value is ignored.
-            if (_hasContent && values.Length > 2)
+            if (hasContent && values.Length > 2)
             {
-                if (values[2] is bool _hasFocus && !_hasFocus)
+                if (values[2] is bool hasFocus && !hasFocus)
                     return Visibility.Collapsed;
             }
             // Content with focus, or with no focus value, gives Visible; no content gives
             // ContentEmptyVisibility (Hidden by default).
-            return _hasContent ? Visibility.Visible : ContentEmptyVisibility;
+            return hasContent ? Visibility.Visible : ContentEmptyVisibility;
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter,
