@@ -109,9 +109,9 @@ namespace AnalyseTool.DataObjects
         /// </summary>
         public void SetContentDataContext(Object dataContext)
         {
-            if (PageContent is FrameworkElement a)
+            if (PageContent is FrameworkElement element)
             {
-                a.DataContext = dataContext;
+                element.DataContext = dataContext;
             }
         }
         /// <summary>
@@ -121,16 +121,16 @@ namespace AnalyseTool.DataObjects
         {
             set
             {
-                if (PageContent is FrameworkElement a)
+                if (PageContent is FrameworkElement element)
                 {
-                    a.DataContext = value;
+                    element.DataContext = value;
                 }
             }
             get
             {
-                if (PageContent is FrameworkElement a)
+                if (PageContent is FrameworkElement element)
                 {
-                    return a.DataContext;
+                    return element.DataContext;
                 }
                 return null;
             }
