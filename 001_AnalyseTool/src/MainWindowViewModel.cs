@@ -148,7 +148,7 @@ namespace AnalyseTool
 
             DebugButtonCommand = new RelayCommand(_ =>
             {
-                var t = new InternalPopUpArgs
+                var popUpArgs = new InternalPopUpArgs
                 {
                     CustomContent = new NewsPopUp(),
                     ExternalModeEnabled = false,
@@ -156,7 +156,7 @@ namespace AnalyseTool
                     VerticalContentAlignment = VerticalAlignment.Stretch,
                     HorizontalContentAlignment = HorizontalAlignment.Stretch
                 };
-                PopUpHelper.ShowPopUp(t);
+                PopUpHelper.ShowPopUp(popUpArgs);
             });
             CancelUpdateButtonCommand = new RelayCommand(_ =>
             {
@@ -311,14 +311,14 @@ namespace AnalyseTool
                 await Task.Run(async () =>
                 {
                     ((LoadingPage)LoadingContent).SetString(Loc.Tr("App.OnLoadMsg.MesServerConnecting", "MES szerver csatlakozás") + "...");
-                    var QT = new QueryTerminal(new TerminalOptions { AutoReconnect = true});
-                    await QT.Connect(ConnectionType.MesDataBase);
+                    var queryTerminal = new QueryTerminal(new TerminalOptions { AutoReconnect = true});
+                    await queryTerminal.Connect(ConnectionType.MesDataBase);
                 });
                 await Task.Run(async () =>
                 {
                     ((LoadingPage)LoadingContent).SetString(Loc.Tr("App.OnLoadMsg.PaServerConnecting", "ProductAnalyze szerver csatlakozás") + "...");
-                    var QT = new QueryTerminal(new TerminalOptions { AutoReconnect = true });
-                    await QT.Connect(ConnectionType.ProductAnalyseDataBase);
+                    var queryTerminal = new QueryTerminal(new TerminalOptions { AutoReconnect = true });
+                    await queryTerminal.Connect(ConnectionType.ProductAnalyseDataBase);
                 });
                 // A session failure is only logged. An empty SessionId then skips the version
                 // check.
@@ -400,7 +400,7 @@ namespace AnalyseTool
             // afterwards limits it to the first start of each version.
             if (Version.Parse(ApplicationHelper.Version) != Settings.Get["Application"]?["FirstStart"]?.ToObject<Version>())
             {
-                var t = new InternalPopUpArgs
+                var popUpArgs = new InternalPopUpArgs
                 {
                     CustomContent = new NewsPopUp(),
                     ExternalModeEnabled = false,
@@ -408,7 +408,7 @@ namespace AnalyseTool
                     VerticalContentAlignment = VerticalAlignment.Stretch,
                     HorizontalContentAlignment = HorizontalAlignment.Stretch
                 };
-                PopUpHelper.ShowPopUp(t);
+                PopUpHelper.ShowPopUp(popUpArgs);
             }
             Settings.SetPath("Application.FirstStart", ApplicationHelper.Version);
             if (updateAvailable)
