@@ -19,8 +19,8 @@ namespace AnalyseTool
         private string _extraInfo;
         public event PropertyChangedEventHandler PropertyChanged;
 
-        void OnPropertyChanged([CallerMemberName] string n = null) =>
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(n));
+        void OnPropertyChanged([CallerMemberName] string propertyName = null) =>
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 
         public double ProgressPercent
         {
@@ -176,16 +176,16 @@ namespace AnalyseTool
 
         private static string FormatBytes(long bytes)
         {
-            string[] s = { "B", "KB", "MB", "GB" };
-            double b = bytes;
+            string[] units = { "B", "KB", "MB", "GB" };
+            double size = bytes;
             int i = 0;
-            while (b >= 1024 && i < s.Length - 1)
+            while (size >= 1024 && i < units.Length - 1)
             {
-                b /= 1024;
+                size /= 1024;
                 i++;
             }
 
-            return $"{b:0.##} {s[i]}";
+            return $"{size:0.##} {units[i]}";
         }
 
         /// <summary>
