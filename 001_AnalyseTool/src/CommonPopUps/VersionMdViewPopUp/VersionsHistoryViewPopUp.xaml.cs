@@ -59,9 +59,9 @@ public partial class VersionsHistoryViewPopUp
         await InitBrowserAsync();
 
         // A Dark base theme gives "dark"; any other theme gives "light".
-        var darkMode = ThemeManager.CurrentBaseTheme == BaseTheme.Dark ? "dark" : "light";
+        var theme = ThemeManager.CurrentBaseTheme == BaseTheme.Dark ? "dark" : "light";
 
-        await LoadPageAsync($"https://www.updates-host.example/AnalyseTool/Updates/?view=all&theme={darkMode}");
+        await LoadPageAsync($"https://www.updates-host.example/AnalyseTool/Updates/?view=all&theme={theme}");
     }
 
     private void Browser_NavigationStarting(object sender, CoreWebView2NavigationStartingEventArgs e)
