@@ -176,7 +176,7 @@ namespace AnalyseTool.Controls.GridHeaderFilters.Filtering.RemoteAdapters
             RequestQuery();
         }
 
-        #region ADD : Clear all filters
+        #region Clear all filters
 
         /// <summary>
         /// true si au moins un filtre secondaire est actif
@@ -238,7 +238,7 @@ namespace AnalyseTool.Controls.GridHeaderFilters.Filtering.RemoteAdapters
 
         #endregion
         
-        #region ADD : SORT
+        #region SORT
 
         /// <summary>
         /// Tri distant :
@@ -399,7 +399,7 @@ namespace AnalyseTool.Controls.GridHeaderFilters.Filtering.RemoteAdapters
 
         #endregion
         
-        #region ADD: Suspend Query
+        #region Suspend Query
         
         private int _suspendQueryDepth;
         private bool _pendingQuery;
