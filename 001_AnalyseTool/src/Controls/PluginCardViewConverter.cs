@@ -69,11 +69,9 @@ namespace AnalyseTool.Controls
                 pathGeometry.Figures.Add(figure);
 
                 // 合并形状
-                var combinedGeometry = new CombinedGeometry(GeometryCombineMode.Exclude, mainRect, pathGeometry);
-
                 // Exclude subtracts the tab outline from the rounded rectangle, which leaves the
                 // card with a notch in its top-left corner.
-                return combinedGeometry;
+                return new CombinedGeometry(GeometryCombineMode.Exclude, mainRect, pathGeometry);
             }
             return Geometry.Empty;
         }
